@@ -1,0 +1,14 @@
+using MATCH.Logger;
+
+namespace MATCH
+{
+    public enum MATCHProduct 
+    {
+        MATCHDerivatives,
+        MATCHCash,
+        /// <summary>
+        /// Count of the members above; keep it last.
+        /// </summary>
+        NumberDats
+    }
+}

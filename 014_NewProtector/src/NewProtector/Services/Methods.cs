@@ -1,0 +1,96 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace NewProtector.Services
+{
+  public class Methods
+  {
+    public enum CurrencyConversionType : byte
+    { Standard = 1, Imperial = 2 }
+    public enum CurrencyUnitPlace : byte
+    { BothAtInitial = 1, BothAtLast, UnitIntialDecimalEnd, UnitEndDecimalInitial }
+
+    /// <summary>
+    /// Base instant for the seconds-based times used by GetDateTime and GetTimeInSeconds; parsed
+    /// once using the current culture.
+    /// </summary>
+    static DateTime dtFromTime = DateTime.Parse("01-01-1970");
+
+    public static DateTime GetDateTime(int Seconds)
+    {
+      // Round-trips the base date through a string before adding seconds, so the result depends on
+      // the current culture parsing its own output.
+      return DateTime.Parse(dtFromTime.ToString()).AddSeconds(Seconds);
+    }
+    /// <summary>
+    /// Converts a structure to array of bytes
+    /// </summary>
+    /// <param name="structure"></param>
+    /// <returns></returns>
+    public static byte[] StructToBytes(object structure)
+    {
+      // The size comes from the marshalled layout, not the managed object, so StructLayout and
+      // MarshalAs attributes decide the byte count.
+      int iSize = Marshal.SizeOf(structure);
+      byte[] bufferBytes = new byte[iSize];
+      IntPtr structurePtr = Marshal.AllocCoTaskMem(iSize);
+      // The unmanaged buffer is uninitialised, yet the third argument asks for the old contents to
+      // be destroyed first.
+      Marshal.StructureToPtr(structure, structurePtr, true);
+      Marshal.Copy(structurePtr, bufferBytes, 0, iSize);
+      Marshal.FreeCoTaskMem(structurePtr);
+      return bufferBytes;
+    }
+
+    /// <summary>
+    /// Method to convert a byte array to routing structure...
+    /// </summary>
+    /// <param name="byteArray"> Byte array which contains the structure</param>
+    /// <param name="structType">Type of the structure</param>
+    /// <returns></returns>
+    public static object BytesToStruct(byte[] byteArray, Type structType)
+    {
+      // The array length is taken as the structure size; a shorter array leaves PtrToStructure
+      // reading past the copied bytes.
+      IntPtr ptrData = Marshal.AllocCoTaskMem(byteArray.Length);
+      Marshal.Copy(byteArray, 0, ptrData, byteArray.Length);
+      object objStruct = Activator.CreateInstance(structType);
+      objStruct = Marshal.PtrToStructure(ptrData, structType);
+      Marshal.FreeCoTaskMem(ptrData);
+      return objStruct;
+    }
+
+    /// <summary>
+    /// Method to convert a byte array to routing structure...
+    /// </summary>
+    /// <param name="byteArray"> Byte array which contains the structure</param>
+    /// <param name="structType">Type of the structure</param>
+    /// <returns></returns>
+    public static object BytesToStruct(byte[] byteArray, Type structType, int m_Size)
+    {
+      // When the array is longer than the expected size the buffer grows to the array length plus
+      // one, so the copy never overruns it; a shorter array still gets an m_Size buffer.
+      if (byteArray.Length > m_Size)
+      {
+        m_Size = byteArray.Length + 1;
+      }
+      IntPtr ptrData = Marshal.AllocCoTaskMem(m_Size);
+      Marshal.Copy(byteArray, 0, ptrData, byteArray.Length);
+      object objStruct = Activator.CreateInstance(structType);
+      objStruct = Marshal.PtrToStructure(ptrData, structType);
+      Marshal.FreeCoTaskMem(ptrData);
+      return objStruct;
+    }
+    /// <summary>
+    /// Retrieves the difference in seconds for a given time
+    /// </summary>
+    /// <param name="dateTime">Input time</param>
+    /// <returns></returns>
+    public static int GetTimeInSeconds(DateTime dateTime)
+    {
+      TimeSpan difference = dateTime - dtFromTime;
+      // The cast truncates fractional seconds; for example 1.9 seconds past the base returns 1.
+      return (int)difference.TotalSeconds;
+    }
+  }
+}

@@ -1,0 +1,12 @@
+namespace MATCH
+{
+	/// <summary>
+	/// Summary description for Product.
+	/// </summary>
+	public enum MATCHProduct
+    {
+        MATCHDerivatives,
+        MATCHCash,
+        NumberDats
+    }
+}
