@@ -432,6 +432,10 @@ namespace RENBEMEX.Match.Common
             _DetailedErrorMessage = string.Empty;
             _ExceptionObject = null;
         }
+        public MethodExecResult(long ReturnCode, string ErrorMessage, string MethodProcessDetails)
+            : this(ReturnCode, ErrorMessage, MethodProcessDetails, null)
+        {
+        }
         public MethodExecResult(long ReturnCode, string ErrorMessage, string MethodProcessDetails, Exception ExceptionObject)
         {
             _ReturnCode = ReturnCode;
@@ -490,6 +494,28 @@ namespace RENBEMEX.Match.Common
             get { return _ExceptionObject; }
         }
         #endregion
+    }
+
+    /// <summary>
+    /// Return codes of a method's outcome, as MethodExecResult takes them.
+    /// </summary>
+    public static class MethodResult
+    {
+        public const long Success = MethodExecResult.SuccessfulReturnCode;
+        public const long Fail = 1;
+    }
+
+    /// <summary>
+    /// Return codes of the connection-string checks; None is success.
+    /// </summary>
+    public static class ExecErrors
+    {
+        public const long None = MethodExecResult.SuccessfulReturnCode;
+        public const long Init_InvalidConnString = 101;
+        public const long Init_InvalidConnStringParams = 102;
+        public const long Init_ConnStringParseError = 103;
+        public const long Init_RequiredParamNotFoundInConString = 104;
+        public const long Init_PasswordDecryptionFailed = 105;
     }
 }
 

@@ -27,6 +27,13 @@ namespace ZalsaLix
         RC2 = 1,
         DES = 2,
         TripleDES = 3,
-        Rijndael = 4
+        Rijndael = 4,
+        AES = 10,
+        RC2_Algo = RC2,
+        DES_Algo = DES,
+        Triple_DES_Algo = TripleDES,
+        X3DES = TripleDES,
+        Rijndael_Algo = Rijndael,
+        RIJNDAEL = Rijndael
     }
 }

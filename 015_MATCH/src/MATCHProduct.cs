@@ -7,6 +7,7 @@ namespace MATCH
     {
         MATCHDerivatives,
         MATCHCash,
-        NumberDats
+        NumberDats,
+        CashDats
     }
 }

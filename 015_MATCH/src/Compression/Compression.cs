@@ -6,6 +6,7 @@ using MATCH.Logger;
 using System.Windows.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
+using ZipFile = ICSharpCode.SharpZipLib.Zip.ZipFile;
 
 namespace MATCH.Compression
 {
@@ -78,7 +79,7 @@ namespace MATCH.Compression
                     NumberOfBytesRead = DeCompressedGZipStream.Read(GZipBuffer, 0, GZipBuffer.Length);
                     UnCompressedFileStream.Write(GZipBuffer, 0, NumberOfBytesRead);
                 }
-                while (NumberOfBytesRead == GZipBuffer.Length);
+                while (NumberOfBytesRead > 0);
                               
                 CompressedFileStream.Close();
                 UnCompressedFileStream.Close();
