@@ -49,23 +49,21 @@ public class ATOMSMSGateway : ISMSGateway
         {
             string smsUrl = string.Empty;
 
-            smsUrl = ms_Provider;
-            if (sCompleteURL == "")
+            // A complete URL is requested as given; otherwise the provider template is filled.
+            smsUrl = string.IsNullOrEmpty(sCompleteURL) ? ms_Provider : sCompleteURL;
+            if (string.IsNullOrEmpty(sCompleteURL))
             {
                 smsUrl = smsUrl.Replace("<#UserName#>", ms_username);
                 smsUrl = smsUrl.Replace("<#SenderName#>", ms_sendername);
                 smsUrl = smsUrl.Replace("<#Password#>", ms_password);
-                // The message is HTML-encoded, not URL-encoded. For example, "&" becomes "&amp;",
-                // whose own "&" is then read as a query separator.
-                smsUrl = smsUrl.Replace("<#Message#>", HttpUtility.HtmlEncode(message));
+                smsUrl = smsUrl.Replace("<#Message#>", HttpUtility.UrlEncode(message));
                 smsUrl = smsUrl.Replace("<#MobileNumber#>", toNumber);
             }
-            // The response and its reader are never closed here.
             HttpWebRequest smsForm = (HttpWebRequest)System.Net.WebRequest.Create(smsUrl); //Get web request to client
-            WebResponse smsResponse = smsForm.GetResponse();
-            Stream smsStream = smsResponse.GetResponseStream();
-            StreamReader smsReader = new StreamReader(smsStream);
-            string readSREnd = smsReader.ReadToEnd();
+            string readSREnd;
+            using (WebResponse smsResponse = smsForm.GetResponse())
+            using (StreamReader smsReader = new StreamReader(smsResponse.GetResponseStream()))
+                readSREnd = smsReader.ReadToEnd();
             // The raw provider response is logged whole.
             Logger.Write(@"Response : " + readSREnd);
             return (new SMSGatewayResponse()

@@ -110,13 +110,14 @@ namespace RENBEMEX.Match.Common.Db
             string sConParamSeparator = ";";
 
             // The result never ends with a separator. It tags the connection with the entry
-            // assembly name and the machine name.
+            // assembly name (this library's where a host such as a web server has none) and the
+            // machine name.
             return 
                 "Data Source=" + _DataSource + sConParamSeparator +
                 "Initial Catalog=" + _Database + sConParamSeparator +
                 "User Id=" + _UserId + sConParamSeparator +
                 "Password=" + _Password + sConParamSeparator +
-                "Application Name=" + Assembly.GetEntryAssembly().GetName().Name + sConParamSeparator +
+                "Application Name=" + (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name + sConParamSeparator +
                 "Workstation Id=" + System.Environment.MachineName;
         }
 

@@ -328,11 +328,9 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                                 {
                                     string sBuffer = string.Empty;
 
-                                    // fieldData[0] is reported as the record key. This assumes the
-                                    // first slot was already filled, because ToString is called on
-                                    // it.
-                                    if (!string.IsNullOrEmpty(fieldData[0].ToString()))
-                                        sBuffer = fieldData[0].ToString();
+                                    // fieldData[0] is reported as the record key.
+                                    if (!string.IsNullOrEmpty(Convert.ToString(fieldData[0])))
+                                        sBuffer = Convert.ToString(fieldData[0]);
                                     else
                                         sBuffer = "No Data";
 
@@ -379,7 +377,7 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                     lastPosition = dataFileReader.Position - dataBuffer.Length;
                     startFieldIndex = 0;
                     recordCount++;
-                    EnqueueWrite(recordCount.ToString(), Schema.TargetTable, fieldData[0].ToString(), string.Empty, LogType.EndLog);
+                    EnqueueWrite(recordCount.ToString(), Schema.TargetTable, Convert.ToString(fieldData[0]), string.Empty, LogType.EndLog);
                     return true;
                 }
 
@@ -389,8 +387,8 @@ namespace RENBEMEX.Match.Common.Db.FileReader
             {
                 string S_PKey = string.Empty;
 
-                if (!string.IsNullOrEmpty(fieldData[0].ToString()))
-                    S_PKey = fieldData[0].ToString();
+                if (!string.IsNullOrEmpty(Convert.ToString(fieldData[0])))
+                    S_PKey = Convert.ToString(fieldData[0]);
                 else
                     S_PKey = "No Data";
 
@@ -496,8 +494,8 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                                 {
                                     string sBuffer = string.Empty;
 
-                                    if (!string.IsNullOrEmpty(fieldData[0].ToString()))
-                                        sBuffer = fieldData[0].ToString();
+                                    if (!string.IsNullOrEmpty(Convert.ToString(fieldData[0])))
+                                        sBuffer = Convert.ToString(fieldData[0]);
                                     else
                                         sBuffer = "No Data";
 
@@ -523,7 +521,7 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                     }
                     startFieldIndex = 0;
                     recordCount++;
-                    EnqueueWrite(recordCount.ToString(), Schema.TargetTable, fieldData[0].ToString(), string.Empty, LogType.EndLog);
+                    EnqueueWrite(recordCount.ToString(), Schema.TargetTable, Convert.ToString(fieldData[0]), string.Empty, LogType.EndLog);
                     return true;
                 }
 
@@ -533,8 +531,8 @@ namespace RENBEMEX.Match.Common.Db.FileReader
             {
                 string S_PKey = string.Empty;
 
-                if (!string.IsNullOrEmpty(fieldData[0].ToString()))
-                    S_PKey = fieldData[0].ToString();
+                if (!string.IsNullOrEmpty(Convert.ToString(fieldData[0])))
+                    S_PKey = Convert.ToString(fieldData[0]);
                 else
                     S_PKey = "No Data";
 

@@ -180,7 +180,7 @@ namespace RENBEMEX.Match.Common.Db.FileReader
 		{
 			set
 			{
-				this.FieldCount = value;
+				System.Array.Resize(ref this.fields, value);
 			}
 			get
 			{
