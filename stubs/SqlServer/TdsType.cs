@@ -50,11 +50,16 @@ namespace SqlServerStandIn
                 case TypeCode.Double: return Of(FltN, 8);
                 case TypeCode.DateTime: return new TdsType { Type = DateTime2N, Scale = 7 };
                 case TypeCode.Decimal:
+                    // The scale is the largest among the values; a column without values gets 4.
                     byte scale = 0;
+                    bool any = false;
                     foreach (DataRow row in table.Rows)
                         if (row[column] is decimal)
+                        {
+                            any = true;
                             scale = Math.Max(scale, (byte)((decimal.GetBits((decimal)row[column])[3] >> 16) & 0xFF));
-                    return new TdsType { Type = DecimalN, Length = 17, Precision = 38, Scale = scale };
+                        }
+                    return new TdsType { Type = DecimalN, Length = 17, Precision = 38, Scale = any ? scale : (byte)4 };
             }
             if (type == typeof(System.Guid)) return Of(Guid, 16);
             int longest = 0;

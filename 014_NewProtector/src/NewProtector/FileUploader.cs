@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using System.Data.SqlClient;
-using EODBR;
 using TelriVo;
 using MATCH.ELVALIX;
 

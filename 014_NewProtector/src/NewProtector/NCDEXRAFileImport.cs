@@ -4,12 +4,9 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using CTCLGenericServices;
-using TaskScheduler;
 using System.IO;
 using System.Diagnostics;
 using System.Reflection;
-using ProtectorMATCHCommon.Entities;
 
 namespace NewProtector
 {

@@ -4,10 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using CTCLGenericServices;
-using TaskScheduler;
 using System.IO;
-using ProtectorMATCHCommon.Entities;
 
 namespace NewProtector
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.Data.SqlClient;
-using ProtectorFNO;
 using MATCH.ELVALIX;
 
 namespace NewProtector.Masters

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data;
 using NewProtector;
-using PermissionsHelper;
-using ChatRmiClient;
 using MatchCommon;
 using System.Transactions;
 

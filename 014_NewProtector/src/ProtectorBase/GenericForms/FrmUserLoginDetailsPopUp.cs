@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Threading;
 using NewProtector;
-using PermissionsHelper;
-using ChatRmiClient;
 using MatchCommon;
 using System.Transactions;
 
