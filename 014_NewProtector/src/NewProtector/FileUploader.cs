@@ -128,6 +128,8 @@ namespace NewProtector
                         // Passes the FileName property, which returns the same value as the
                         // fileName field.
                         fileImport = new PosFileImport(FileName, exNo, owner, this.exchangeName, userNo, GlobalVariables.logger, EntityEnum.Client, fileType, subtype);
+                        fileImport.OnError += new OnErrorEventHandler(fileImport_OnError);
+                        fileImport.OnComplete += new OnCompleteEventHandler(fileImport_OnComplete);
                         lock (myobject)
                         {
                             // Upload runs inside the lock, so ErrorRecords and RecordsUpdated are
@@ -150,6 +152,8 @@ namespace NewProtector
                     }
                 }
 
+                fileImport.OnError += new OnErrorEventHandler(fileImport_OnError);
+                fileImport.OnComplete += new OnCompleteEventHandler(fileImport_OnComplete);
                 // Already false for POS subtypes after the return above, except for non-position
                 // file types with a POS subtype, which are skipped here entirely.
                 if (subtype != FileType.POS)
@@ -261,10 +265,10 @@ namespace NewProtector
                     this.iRecordsUpdated = imp.RecordsUpdated;
                     this.dtErrorRecords = imp.ErrorRecords;
 
-                    // Casts to DataFileImport; for any other import type this throws and is
-                    // rethrown as FileUploaderException.
-                    DataFileImport data = (DataFileImport)sender;
-                    this.lTickes = data.Tickes;
+                    // Only DataFileImport measures its duration.
+                    DataFileImport data = sender as DataFileImport;
+                    if (data != null)
+                        this.lTickes = data.Tickes;
 
                     FileUploaderEventArge fuea = new FileUploaderEventArge(this.fileName,"");
                     this.OnFileUploadComplete(this, fuea);

@@ -222,7 +222,7 @@ namespace TelriVo
                     {
                         // The name keeps its leading backslash, so it can be appended straight
                         // onto a folder path.
-                        string sFileName = extFile.Substring(extFile.LastIndexOf("\\"));
+                        string sFileName = @"\" + Path.GetFileName(extFile);
                         WatchedFile WF = new WatchedFile(extFile, sFileName, WatcherChangeTypes.Created);
                         EnqueueFile(WF);
                     }
@@ -273,7 +273,7 @@ namespace TelriVo
                     htFailFiles[sFullFileName] = iAttempts;
                 }
 
-                string sFileName = sFullFileName.Substring(sFullFileName.LastIndexOf("\\"));
+                string sFileName = @"\" + Path.GetFileName(sFullFileName);
                 WatchedFile WF = new WatchedFile(sFullFileName, sFileName, WatcherChangeTypes.Created);
 
                 // A file that has gone away is forgotten instead of requeued, so a later file of
@@ -364,7 +364,7 @@ namespace TelriVo
 
             try
             {
-                string sFileName = sSourceFileName.Substring(sSourceFileName.LastIndexOf("\\"));
+                string sFileName = @"\" + Path.GetFileName(sSourceFileName);
                 string sDateFolderName = CheckNGetDateFolder(sDestFolderName);
                 
 
@@ -497,7 +497,7 @@ namespace TelriVo
                         string sFullName = WF.FullName;
                         // This name is recomputed from the full path, so subdirectory parts of the
                         // watcher's relative name are dropped.
-                        string sFileName = sFullName.Substring(sFullName.LastIndexOf("\\"));
+                        string sFileName = @"\" + Path.GetFileName(sFullName);
 
                         if(FileStatusChanged != null)
                         {

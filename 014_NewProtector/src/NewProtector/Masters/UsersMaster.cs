@@ -316,7 +316,7 @@ namespace NewProtector.Masters
                 spLogin["@Ps_UserCode"] = UserCode;
                 spLogin["@Pn_CallingType"] = 0;
               
-                string passwordWitRC2 = GlobalVariables.Connection.GetDataTable(spLogin).ToString();
+                string passwordWitRC2 = Convert.ToString(GlobalVariables.Connection.ExecuteScalar(spLogin));
                 if (Cryptography.Decrypt(passwordWitRC2) == Password)
                 {
                     spLogin = new StoredProcedure("sp_Login");

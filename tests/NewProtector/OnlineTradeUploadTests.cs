@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using NewProtector.ImportForms;
+using Xunit;
+using FlexGrid = C1.Win.C1FlexGrid.C1FlexGrid;
+
+namespace MATCH.Tests.NewProtector
+{
+    [Collection("NewProtector")]
+    public class OnlineTradeUploadTests
+    {
+        private readonly ProtectorFixture fixture;
+
+        public OnlineTradeUploadTests(ProtectorFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private static TextBox PathBox(FrmOnlineTradeImport form, string exchange)
+        {
+            TabControl tabs = Dialogs.Field<TabControl>(form, "tabExchanges");
+            return tabs.TabPages[exchange].Controls.OfType<TextBox>().Single();
+        }
+
+        [Fact]
+        public void ListsTemplatesImportsTradeFilesAndReReadsAChangedFile()
+        {
+            Func<string> log = fixture.LogFromNow();
+            using (FrmOnlineTradeImport form = new FrmOnlineTradeImport())
+            {
+                form.Show();
+                TabControl tabs = Dialogs.Field<TabControl>(form, "tabExchanges");
+                Assert.Equal(new[] { "NSE FO", "BSE CASH" }, tabs.TabPages.Cast<TabPage>().Select(t => t.Text));
+                Assert.Equal(fixture.AppPath + "\\M1001_" + DateTime.Today.ToString("ddMMyyyy") + ".txt", PathBox(form, "NSE FO").Text);
+
+                string nse = Path.Combine(TestFiles.NewFolder(), "trades.txt"), bse = Path.Combine(TestFiles.NewFolder(), "bse.csv");
+                File.WriteAllText(nse, "1001,NIFTY,50,21500.25\n1002,INFY,-10,1450.5\n");
+                File.WriteAllText(bse, "2001,RELIANCE,5,2450\n");
+                PathBox(form, "NSE FO").Text = nse;
+                PathBox(form, "BSE CASH").Text = bse;
+                Assert.Empty(Dialogs.Run(() => Dialogs.Call(form, "btnStart_Click", this, EventArgs.Empty)));
+
+                FlexGrid grid = Dialogs.Field<FlexGrid>(form, "c1FlexGridTradeImport");
+                Assert.Equal("Import Completed successfully", grid[1, 15]);
+                Assert.Equal(2, grid[1, 8]);
+                Assert.Equal(1, grid[2, 8]);
+                Assert.Contains("BULK tbl_OnlineTrade (n_TradeNo, s_Symbol, n_Qty, n_Price) 1001, 'NIFTY', 50, 21500.2500", log());
+                Assert.Contains("RPC sp_ImportOnlineTrades @Exchange='2'", log());
+
+                File.AppendAllText(nse, "1003,TCS,7,3500.75\n");
+                for (int i = 0; i < 100 && !log().Contains("1003, 'TCS'"); i++)
+                    Thread.Sleep(100);
+                Assert.Contains("BULK tbl_OnlineTrade (n_TradeNo, s_Symbol, n_Qty, n_Price) 1003, 'TCS', 7, 3500.7500", log());
+                Assert.DoesNotContain("1001, 'NIFTY'", log().Substring(log().IndexOf("1003")));
+            }
+        }
+
+        [Fact]
+        public void MissingFileOrFileNotFittingItsTemplateIsReported()
+        {
+            using (FrmOnlineTradeImport form = new FrmOnlineTradeImport())
+            {
+                form.Show();
+                PathBox(form, "NSE FO").Text = "/no/such/trades.txt";
+                Assert.Equal(new[] { "File doesnot exist. Please select a valid file." },
+                    Dialogs.Run(() => Dialogs.Call(form, "btnStart_Click", this, EventArgs.Empty)));
+
+                string bad = Path.Combine(TestFiles.NewFolder(), "bad.txt");
+                File.WriteAllText(bad, "1001;NIFTY;50\n");
+                PathBox(form, "NSE FO").Text = bad;
+                Dialogs.Field<TabControl>(form, "tabExchanges").TabPages["BSE CASH"].Controls.OfType<CheckBox>().Single().Checked = false;
+                Dialogs.Run(() => Dialogs.Call(form, "btnStart_Click", this, EventArgs.Empty));
+
+                FlexGrid grid = Dialogs.Field<FlexGrid>(form, "c1FlexGridTradeImport");
+                Assert.StartsWith("Failed - Invalid data file.", (string)grid[1, 15]);
+                Assert.Equal("Stopped", grid[1, 16]);
+            }
+        }
+    }
+}
