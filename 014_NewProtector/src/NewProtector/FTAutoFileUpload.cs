@@ -115,9 +115,8 @@ namespace NewProtector
                         }
 
                         string[] sFiles = Directory.GetFiles(sFileWatcherPath, sFileNamingConvention);
-                        // Comparison uses a backslash join and is case-sensitive, so the path must
-                        // match GetFiles output exactly.
-                        if (sFiles.Contains(sFileWatcherPath + "\\" + fdp.FileName))
+                        // Case-sensitive, so the path must match GetFiles output exactly.
+                        if (sFiles.Contains(Path.Combine(sFileWatcherPath, fdp.FileName)))
                         {
                             fuSchema.FileWatcherPath = sFileWatcherPath;
                             fuSchema.ExchangeNo = int.Parse(dtFile.Rows[0]["n_ExNo"].ToString());
