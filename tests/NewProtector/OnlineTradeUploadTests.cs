@@ -77,6 +77,11 @@ namespace MATCH.Tests.NewProtector
                 FlexGrid grid = Dialogs.Field<FlexGrid>(form, "c1FlexGridTradeImport");
                 Assert.StartsWith("Failed - Invalid data file.", (string)grid[1, 15]);
                 Assert.Equal("Stopped", grid[1, 16]);
+
+                // A second Start after Stop reports on the same row again.
+                Dialogs.Call(form, "btnStop_Click", this, EventArgs.Empty);
+                Dialogs.Run(() => Dialogs.Call(form, "btnStart_Click", this, EventArgs.Empty));
+                Assert.StartsWith("Failed - Invalid data file.", (string)grid[1, 15]);
             }
         }
     }

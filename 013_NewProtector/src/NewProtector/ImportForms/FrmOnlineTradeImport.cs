@@ -342,6 +342,7 @@ namespace NewProtector.ImportForms
             // Rows are walked by index so that RowNo equals the index of the row being loaded. The
             // OnError and OnComplete handlers find their row only through RowNo. Fixed rows just
             // advance the counter.
+            RowNo = 0;
             foreach (C1.Win.C1FlexGrid.Row row in c1FlexGridTradeImport.Rows)
             {
                 if (row.Index < c1FlexGridTradeImport.Rows.Fixed)
