@@ -14,13 +14,14 @@ namespace MATCH.Tests
     internal sealed class LoopbackHttp : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
-        private readonly Dictionary<string, string> pages;
+        private readonly Dictionary<string, byte[]> pages = new Dictionary<string, byte[]>();
         public readonly List<string> Requests = new List<string>();
         public readonly string BaseUrl;
 
         public LoopbackHttp(Dictionary<string, string> pages)
         {
-            this.pages = pages;
+            foreach (KeyValuePair<string, string> page in pages)
+                this.pages[page.Key] = Encoding.UTF8.GetBytes(page.Value);
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -40,14 +41,20 @@ namespace MATCH.Tests
                 catch (Exception) { return; }
                 lock (Requests)
                     Requests.Add(context.Request.HttpMethod + " " + context.Request.RawUrl);
-                string body;
-                context.Response.StatusCode = pages.TryGetValue(context.Request.Url.AbsolutePath, out body) ? 200 : 404;
-                byte[] bytes = Encoding.UTF8.GetBytes(body ?? "not found");
+                byte[] bytes;
+                context.Response.StatusCode = pages.TryGetValue(context.Request.Url.AbsolutePath, out bytes) ? 200 : 404;
+                bytes = bytes ?? Encoding.UTF8.GetBytes("not found");
                 context.Response.ContentLength64 = bytes.Length;
                 if (context.Request.HttpMethod != "HEAD")
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
+        }
+
+        /// <summary>Serves these bytes at the path.</summary>
+        public void Serve(string path, byte[] body)
+        {
+            pages[path] = body;
         }
 
         public void Dispose()

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Web;
+using System;
+using System.Linq;
 using GatewayChannel;
 using MATCH.Network;
 using Xunit;
@@ -30,7 +31,10 @@ namespace MATCH.Tests
 
                 string request = Assert.Single(server.Requests);
                 Assert.StartsWith("GET /send?", request);
-                var query = HttpUtility.ParseQueryString(request.Substring(request.IndexOf('?')));
+                // Parsed by hand: System.Web's HttpUtility would swap Mono's configuration system for
+                // the web one in this process.
+                var query = request.Substring(request.IndexOf('?') + 1).Split('&').Select(p => p.Split('='))
+                    .ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')));
                 Assert.Equal("risk", query["user"]);
                 Assert.Equal("9800000001", query["to"]);
                 Assert.Equal("Margin call: A&B 100% #1", query["text"]);

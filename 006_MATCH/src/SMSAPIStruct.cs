@@ -56,7 +56,7 @@ public class ATOMSMSGateway : ISMSGateway
                 smsUrl = smsUrl.Replace("<#UserName#>", ms_username);
                 smsUrl = smsUrl.Replace("<#SenderName#>", ms_sendername);
                 smsUrl = smsUrl.Replace("<#Password#>", ms_password);
-                smsUrl = smsUrl.Replace("<#Message#>", HttpUtility.UrlEncode(message));
+                smsUrl = smsUrl.Replace("<#Message#>", WebUtility.UrlEncode(message));
                 smsUrl = smsUrl.Replace("<#MobileNumber#>", toNumber);
             }
             HttpWebRequest smsForm = (HttpWebRequest)System.Net.WebRequest.Create(smsUrl); //Get web request to client

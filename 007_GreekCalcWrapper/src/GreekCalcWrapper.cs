@@ -378,6 +378,9 @@ namespace GreekCalcWrapper {
 		/// cache the result or ask again without any difference in behaviour.
 		/// </summary>
 		public Declaration GetDeclaration() {
+			// Not on Windows, or GreekValues.dll not found: the managed stand-in computes the same outputs.
+			if (!ManagedDeclaration.NativeLibraryAvailable())
+				return new ManagedDeclaration();
 			if (m_Is64BitOS)
 				return new Declarations64();
 			else return new Declarations32();

@@ -21,7 +21,7 @@ namespace MATCH.Tests.NewProtector
         }
 
         /// <summary>A one-message SMTP sink on a loopback port; returns what the client sent.</summary>
-        private static string ReceiveOneMail(TcpListener listener)
+        internal static string ReceiveOneMail(TcpListener listener)
         {
             StringBuilder dialogue = new StringBuilder();
             using (TcpClient client = listener.AcceptTcpClient())

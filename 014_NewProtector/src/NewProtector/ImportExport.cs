@@ -102,14 +102,14 @@ namespace NewProtector
                 StoredProcedure sp = SP as StoredProcedure;
                 if (sp != null)
                     errorRecords = connection.GetDataTable(sp);
-                connection.CommitTransaction();
+                connection.CommitTransaction("FileImport");
                 isWorking = false;
                 RaiseComplete();
             }
             catch (Exception ex)
             {
                 if (connection.Transaction != null)
-                    connection.RollbackTransaction();
+                    connection.RollbackTransaction("FileImport");
                 isWorking = false;
                 RaiseError(ex.Message, ex);
             }

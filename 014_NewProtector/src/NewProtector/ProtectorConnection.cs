@@ -118,16 +118,17 @@ namespace NewProtector
             transaction = sqlConnection.BeginTransaction(name);
         }
 
-        public void CommitTransaction()
+        public void CommitTransaction(string name)
         {
             transaction.Commit();
             transaction = null;
             AfterCommand();
         }
 
-        public void RollbackTransaction()
+        public void RollbackTransaction(string name)
         {
-            transaction.Rollback();
+            if (transaction != null)
+                transaction.Rollback();
             transaction = null;
             AfterCommand();
         }

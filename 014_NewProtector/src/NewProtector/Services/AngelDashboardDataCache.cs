@@ -16,8 +16,8 @@ namespace NewProtector.Services
             con = new ProtectorConnection(connectionKeyName, false, true, logger);
             spAngelClientDashboard = new StoredProcedure("sp_AngelClientDashboard_Datacache");
             spAngelClientDashboard.AddParameter("@Pn_UserNo", SqlDbType.Int, 0);
-            currentState = CurrentStateEnum.Stopped;
             serviceNo = 258;
+            currentState = CurrentStateEnum.Stopped;
         }
 
         protected override void Worker()

@@ -54,9 +54,9 @@ namespace NewProtector.Services
             // later replaces that with n_EmailAlertInterval from the third result set.
             this.interval = 60000;//One Minute
             this.connectionKeyName = connectionKeyName;
+            this.serviceNo = 259;
             this.currentState = CurrentStateEnum.Stopped;
             this.userNo = userNo;
-            this.serviceNo = 259;
             this.blSeparateBanScripTemplate = blSeparateBanScripTemplate;
         }
 
@@ -471,9 +471,9 @@ namespace NewProtector.Services
         {
             this.interval = 60000;//One Minute
             this.connectionKeyName = connectionKeyName;
+            this.serviceNo = 269;
             this.currentState = CurrentStateEnum.Stopped;
             this.userNo = userNo;
-            this.serviceNo = 269;
             this.blSeparateBanScripTemplate = blSeparateBanScripTemplate;
         }
 
@@ -642,8 +642,8 @@ namespace NewProtector.Services
             this.interval = interval;
             this.con = new ProtectorConnection(connectionKeyName, true, true, logger);
             this.spAutoRMS = new StoredProcedure("sp_AutoRMS");
-            this.currentState = CurrentStateEnum.Stopped;
             this.serviceNo = 261;
+            this.currentState = CurrentStateEnum.Stopped;
             // The exchange list is read once, in the constructor, before @Pn_ExNo is added.
             // Exchanges added later are not picked up until the service is recreated.
             this.dtExchangeList = con.GetDataTable(spAutoRMS);
@@ -667,11 +667,9 @@ namespace NewProtector.Services
                     if (dsRMS != null && dsRMS.Tables.Count > 0 && dsRMS.Tables[0].Rows.Count > 0)
                     {
                         int nIndex = 0;
-                        // Once there are at least 16 result sets, the export metadata sits in
-                        // table 17 when system parameter 134 is true and in table 16 otherwise.
-                        // Getting table 17 therefore needs 18 tables, and a count of exactly 16 or
-                        // 17 would fail on the index.
-                        if (dsRMS.Tables.Count >= 16)
+                        // The export metadata sits in table 17 when system parameter 134 is true
+                        // and in table 16 otherwise, when the result has that many tables.
+                        if (dsRMS.Tables.Count > (Convert.ToBoolean(GlobalVariables.SystemParam[134]) ? 17 : 16))
                         {
                             if (Convert.ToBoolean(GlobalVariables.SystemParam[134]))
                             {
@@ -787,8 +785,8 @@ namespace NewProtector.Services
             this.interval = interval;
             this.con = new ProtectorConnection(connectionKeyName, true, true, logger);
             this.spAutoRMS = new StoredProcedure("sp_AutoRMS");
-            this.currentState = CurrentStateEnum.Stopped;
             this.serviceNo = 270;
+            this.currentState = CurrentStateEnum.Stopped;
             DataTable dt = con.GetDataTable(spAutoRMS);
             // Select returns an empty array when no row has ExNo 2, and then Worker does nothing.
             this.dtExchangeList = dt.Select("ExNo = 2");
@@ -811,7 +809,7 @@ namespace NewProtector.Services
                     if (dsRMS != null && dsRMS.Tables.Count > 0 && dsRMS.Tables[0].Rows.Count > 0)
                     {
                         int nIndex = 0;
-                        if (dsRMS.Tables.Count >= 16)
+                        if (dsRMS.Tables.Count > (Convert.ToBoolean(GlobalVariables.SystemParam[134]) ? 17 : 16))
                         {
                             if (Convert.ToBoolean(GlobalVariables.SystemParam[134]))
                             {
@@ -821,8 +819,7 @@ namespace NewProtector.Services
                             {
                                 nIndex = 16;
                             }
-                            // exportPath is never assigned in this class, so it is null when
-                            // passed to ExportOnline.
+                            exportPath = dsRMS.Tables[nIndex].Rows[0]["ExportPath"].ToString();
                             ProtectorBase.GenericModules.ExportPendingTradesAndLog exportPendingTradesAndLog
                                 = new ProtectorBase.GenericModules.ExportPendingTradesAndLog(dsRMS, Convert.ToInt32(dsRMS.Tables[nIndex].Rows[0]["Export BatchNo"]),
                                 exportPath, startTime, Convert.ToInt16(dtExchangeList[i]["ExNo"]));

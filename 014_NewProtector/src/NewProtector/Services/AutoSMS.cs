@@ -38,8 +38,8 @@ namespace NewProtector.Services
             con = new ProtectorConnection(connectionKeyName, true, true, logger);
             spSMSTemplate = new StoredProcedure("sp_SendSMS");
             this.iUserNo = iUserNo;
-            currentState = CurrentStateEnum.Stopped;
             serviceNo = MATCH.ELVALIX.Service.AutoSMS;
+            currentState = CurrentStateEnum.Stopped;
             // The log file name carries the date at construction time; Worker rebuilds it on every
             // run so a long-running service moves to a new file each day.
             sSMSLogPath = System.Windows.Forms.Application.StartupPath + "\\SMSLog\\NewProtectorSMS" +

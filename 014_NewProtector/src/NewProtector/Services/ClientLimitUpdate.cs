@@ -48,8 +48,8 @@ namespace NewProtector.Services
         {
             this.interval = interval;
             this.connectionKeyName = connectionKeyName;
-            currentState = CurrentStateEnum.Stopped;
             serviceNo = MATCH.ELVALIX.Service.ClientLimitUpdate;
+            currentState = CurrentStateEnum.Stopped;
             this.sMSMQIP = sMSMQIP;
             this.sMSMQName = sMSMQName;
             this.sMSMQOutName = sMSMQOutName;
@@ -249,8 +249,7 @@ namespace NewProtector.Services
                 conResponse = new ProtectorConnection(connectionKeyName, true, true, l);
                 StoredProcedure spResponse = new StoredProcedure("sp_ClientLimitUpdateMaster");
                 spResponse.AddParameter("@Ps_Query", SqlDbType.VarChar, "OR");
-                // The reply's UploadType field is what is stored as the message id.
-                spResponse.AddParameter("@Pn_MessageId", SqlDbType.Int, receiveDataReply.UploadType);
+                spResponse.AddParameter("@Pn_MessageId", SqlDbType.Int, receiveDataReply.MessageIdentifier);
                 spResponse.AddParameter("@Ps_OdinFlag", SqlDbType.VarChar, receiveDataReply.SuccessOrFailure ? "S" : "F");
                 spResponse.AddParameter("@Ps_ODINError", SqlDbType.VarChar, receiveDataReply.ResponseString);
                 conResponse.ExecuteNonQuery(spResponse);

@@ -27,8 +27,8 @@ namespace NewProtector.Services
                 this.interval = interval;
                 con = new ProtectorConnection(connectionKeyName, true, true, logger);
                 spGreekNeutralizer = new StoredProcedure("sp_GreekNeutralizer");
-                currentState = CurrentStateEnum.Stopped;
                 serviceNo = (int)ProtectorServices.GreeksVision;
+                currentState = CurrentStateEnum.Stopped;
                 // Called before any parameter is added, so this first run of the procedure returns
                 // the exchange list that Worker loops over; the list is fixed for the life of the
                 // service.

@@ -20,8 +20,8 @@ namespace NewProtector.Services
             this.interval = interval;
             con = new ProtectorConnection(connectionKeyName, true, true, logger);
             spManagementDashboard = new StoredProcedure("sp_ManagementDashboard");
-            currentState = CurrentStateEnum.Stopped;
             serviceNo = (int)ProtectorServices.ManagementDashboard;
+            currentState = CurrentStateEnum.Stopped;
             // Run before any parameter is added, so it returns the exchange list; exchanges added
             // later are picked up only by a new instance.
             dtExchangeList = con.GetDataTable(spManagementDashboard);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using NewProtector;
-using MATCH.ELVALIX.ODINAdapter;
 
 
 namespace NewProtector.Services

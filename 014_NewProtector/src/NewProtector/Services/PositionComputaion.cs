@@ -30,8 +30,8 @@ namespace NewProtector.Services
          {
              this.interval = interval;
              ConnectionKeyName = connectionKeyName;
-             currentState = CurrentStateEnum.Stopped;
              serviceNo = (int)MATCH.ELVALIX.Common.Enums.Enums.ServiceNo.PeakPosition;
+             currentState = CurrentStateEnum.Stopped;
              this.nUserNo = nUserNo; 
 
              // The log file name carries the date of construction, so it does not roll over to a

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Configuration;
 using System.Windows.Forms;
 using System.Data;
-using AppSettingsHelpers;
 #endregion
 namespace NewProtector.Services
 {
@@ -18,6 +17,13 @@ namespace NewProtector.Services
         protected object tag;
         protected string statusMessage;
         protected Form owner;
+
+        /// <summary>The owner form, under the name the services use.</summary>
+        protected Form k
+        {
+            get { return owner; }
+            set { owner = value; }
+        }
         protected ILogger l;
         protected Thread thrdWorker;
         protected int interval;

@@ -23,8 +23,8 @@ namespace NewProtector.Services
             spRevaluateCollateral = new StoredProcedure("sp_RevaluationOfCollaterals");
             spRevaluateCollateral.AddParameter("@Ps_CallingType", SqlDbType.VarChar, "O");
             spRevaluateCollateral.AddParameter("@Pn_UserNo", SqlDbType.Int, 0);
-            currentState = CurrentStateEnum.Stopped;
             serviceNo = (int)MATCH.ELVALIX.Common.Enums.Enums.ServiceNo.SecurityCollateral;
+            currentState = CurrentStateEnum.Stopped;
         }
         protected override void Worker()
         {

@@ -422,7 +422,7 @@ namespace ProtectorBase.Services
                     rows[0][n_Token] = pos.n_Token;
                     rows[0][n_AssetToken] = pos.n_AssetToken;
                     rows[0][n_ClientNo] = pos.n_ClientNo;
-                    rows[0][n_LongHighQty] = pos.n_ClientExNo;
+                    rows[0][n_ClientExNo] = pos.n_ClientExNo;
                     rows[0][n_LongHighQty] = pos.n_LongHighQty;
                     rows[0][n_LongCurrentQty] = pos.n_LongCurrentQty;
                     rows[0][n_LongLowQty] = pos.n_LongLowQty;
@@ -456,7 +456,7 @@ namespace ProtectorBase.Services
                     rows1[0][n_Token] = consolidatedPosition.n_Token;
                     rows1[0][n_AssetToken] = consolidatedPosition.n_AssetToken;
                     rows1[0][n_ClientNo] = consolidatedPosition.n_ClientNo;
-                    rows1[0][n_LongHighQty] = consolidatedPosition.n_ClientExNo;
+                    rows1[0][n_ClientExNo] = consolidatedPosition.n_ClientExNo;
                     rows1[0][n_LongHighQty] = consolidatedPosition.n_LongHighQty;
                     rows1[0][n_LongCurrentQty] = consolidatedPosition.n_LongCurrentQty;
                     rows1[0][n_LongLowQty] = consolidatedPosition.n_LongLowQty;

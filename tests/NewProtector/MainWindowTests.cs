@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using NewProtector;
+using NewProtector.Services;
+using Xunit;
+
+namespace MATCH.Tests.NewProtector
+{
+    [Collection("NewProtector")]
+    public class MainWindowTests
+    {
+        private readonly ProtectorFixture fixture;
+
+        public MainWindowTests(ProtectorFixture fixture)
+        {
+            this.fixture = fixture;
+            GlobalVariables.logger = new FileLogger(Path.Combine(TestFiles.NewFolder(), "main.log"));
+            fixture.Answer("sp_AdminServiceController", "Done|n:int");
+            fixture.Answer("sp_ManagementDashboard", "Exchanges|ExNo:int|1");
+            fixture.Answer("sp_SMSTemplate.R", "Templates|n_TemplateId:int|3");
+            fixture.Answer("sp_AutoRMS", "Exchanges|ExNo:int|1|2");
+            fixture.Answer("sp_GreekNeutralizer", "Exchanges|ExNo:int|1");
+            fixture.Answer("sp_AngelClientDashboard_Datacache", "Done|n:int");
+            fixture.Answer("sp_DoComputation.I", "Settings|s_Title,b_CompPositionLimit:bool,s_LastSPANFile,d_LastSPANFileUploadedAt,n_MarginCompServiceNo:int,s_HostName|NCDEX SPAN,false,,,280,");
+            GlobalVariables.Exchanges.Clear();
+            GlobalVariables.Exchanges[6] = "NCDEX";
+        }
+
+        private static string[] Listed(FrmMain main)
+        {
+            return Dialogs.Field<ListView>(main, "lvServices").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
+        [Fact]
+        public void ListsTheServicesTheLicenceAllows()
+        {
+            GlobalVariables.Gb_Greek = GlobalVariables.Gb_AutoRMS = false;
+            using (FrmMain main = new FrmMain(3))
+            {
+                string[] services = Listed(main);
+                Assert.Contains("Client Dashboard Data Caching", services);
+                Assert.Contains("ODIN Trade Adapter", services);
+                Assert.Contains("NCDEX SPAN", services);
+                Assert.DoesNotContain("Greek Vision", services);
+                Assert.DoesNotContain("Auto RMS", services);
+            }
+            GlobalVariables.Gb_Greek = GlobalVariables.Gb_AutoRMS = true;
+            try
+            {
+                using (FrmMain main = new FrmMain(3))
+                    Assert.Contains("Greek Vision", Listed(main));
+            }
+            finally
+            {
+                GlobalVariables.Gb_Greek = GlobalVariables.Gb_AutoRMS = false;
+            }
+        }
+
+        [Fact]
+        public void StartsAndStopsAServiceAndShowsARefusedStart()
+        {
+            using (FrmMain main = new FrmMain(3))
+            {
+                main.Show();
+                ListView list = Dialogs.Field<ListView>(main, "lvServices");
+                ListViewItem angel = list.Items.Cast<ListViewItem>().Single(i => i.Text == "Client Dashboard Data Caching");
+                angel.Selected = true;
+
+                Assert.Empty(Dialogs.Run(() => Dialogs.Call(main, "btnStart_Click", this, EventArgs.Empty)));
+                Application.DoEvents();
+                Assert.Equal("Running", angel.SubItems[1].Text);
+                Dialogs.Call(main, "btnStop_Click", this, EventArgs.Empty);
+                Application.DoEvents();
+                Assert.Equal("Stopped", angel.SubItems[1].Text);
+
+                fixture.Answer("sp_AdminServiceController.S", "Error|Number:int,Message|50100,The service is already running on another machine.");
+                try
+                {
+                    var said = Dialogs.Run(() => Dialogs.Call(main, "btnStart_Click", this, EventArgs.Empty));
+                    Assert.StartsWith("The service is already running on another machine.", said.Single());
+                }
+                finally
+                {
+                    File.Delete(Path.Combine(fixture.Data, "sp_AdminServiceController.S.xml"));
+                }
+                Assert.Equal(CurrentStateEnum.Stopped, ((ProtectorService)angel.Tag).CurrentState);
+            }
+        }
+    }
+}
