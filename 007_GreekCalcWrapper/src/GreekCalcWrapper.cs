@@ -378,7 +378,7 @@ namespace GreekCalcWrapper {
 		/// cache the result or ask again without any difference in behaviour.
 		/// </summary>
 		public Declaration GetDeclaration() {
-			// Not on Windows, or GreekValues.dll not found: the managed stand-in computes the same outputs.
+			// Not on Windows the native library cannot load: the managed stand-in computes the same outputs.
 			if (!ManagedDeclaration.NativeLibraryAvailable())
 				return new ManagedDeclaration();
 			if (m_Is64BitOS)

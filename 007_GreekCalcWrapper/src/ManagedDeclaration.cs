@@ -1,7 +1,7 @@
 // Managed stand-in for the native GreekValues.dll. It computes the same outputs as that
 // library's exports (option values, Greeks, implied volatility, the normal distribution), in
 // managed code, so the Greeks can be computed where the native library cannot be loaded (not on
-// Windows, or GreekValues.dll not found). DeclarationFactory returns it in that case.
+// Windows). DeclarationFactory returns it in that case.
 //
 // Unit conventions (those of the caller, NewProtector's GreekNeutralizer, whose defaults are a
 // rate of 10, a dividend yield of 0.5 and volatilities of 19 and 22, and which feeds the implied
@@ -34,7 +34,6 @@
 // flags "C"/"P" and "E"/"A", T in years, and r, b (cost of carry) and v as decimals (0.1 = 10%).
 
 using System;
-using System.IO;
 
 namespace GreekCalcWrapper {
 	/// <summary>
@@ -49,50 +48,11 @@ namespace GreekCalcWrapper {
 		/// <summary>Calendar days per year used to turn days into years and theta into per day.</summary>
 		public const double DaysPerYear = 365.0;
 
-		private const string NativeLibraryName = "GreekValues.dll";
-		private static readonly bool s_NativeLibraryAvailable = ProbeNativeLibrary();
-
 		/// <summary>
-		/// True when the native library can be used: running on Windows (Win32NT) and
-		/// GreekValues.dll found in a folder Windows searches when loading a library (the
-		/// application folder, this assembly's folder, the current folder, the system and Windows
-		/// folders, or a folder on PATH). Determined once per process.
+		/// The native library is a Windows one: elsewhere it cannot load.
 		/// </summary>
 		public static bool NativeLibraryAvailable() {
-			return s_NativeLibraryAvailable;
-		}
-
-		private static bool ProbeNativeLibrary() {
-			try {
-				if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-					return false;
-				string path = Environment.GetEnvironmentVariable("PATH") ?? "";
-				string asmLocation = typeof(ManagedDeclaration).Assembly.Location;
-				string[] fixedDirs = {
-					AppDomain.CurrentDomain.BaseDirectory,
-					string.IsNullOrEmpty(asmLocation) ? null : Path.GetDirectoryName(asmLocation),
-					Environment.CurrentDirectory,
-					Environment.SystemDirectory,
-					Environment.GetEnvironmentVariable("windir")
-				};
-				foreach (string dir in fixedDirs)
-					if (ExistsIn(dir)) return true;
-				foreach (string dir in path.Split(Path.PathSeparator))
-					if (ExistsIn(dir.Trim().Trim('"'))) return true;
-			}
-			catch (Exception) {
-				// A folder that cannot be inspected counts as not holding the library.
-			}
-			return false;
-		}
-
-		private static bool ExistsIn(string dir) {
-			try {
-				return !string.IsNullOrEmpty(dir) && File.Exists(Path.Combine(dir, NativeLibraryName));
-			}
-			catch (Exception) {
-				return false;
-			}
+			return Environment.OSVersion.Platform == PlatformID.Win32NT;
 		}
 
 		// ---------------------------------------------------------------------------------
