@@ -51,8 +51,8 @@ namespace MATCH.Tests.NewProtector
             return dialogue.ToString();
         }
 
-        [Fact]
-        public void MailModuleSendsBySmtpFromTheRegistrySettings()
+        /// <summary>A loopback SMTP port, set as the mail sender's server in the registry.</summary>
+        internal static TcpListener StartSmtpSink()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -60,6 +60,13 @@ namespace MATCH.Tests.NewProtector
             sender.SetValue("SMTPServer", "127.0.0.1");
             sender.SetValue("SMTPServerPort", ((IPEndPoint)listener.LocalEndpoint).Port);
             GlobalVariables.SystemParam[36] = "S";
+            return listener;
+        }
+
+        [Fact]
+        public void MailModuleSendsBySmtpFromTheRegistrySettings()
+        {
+            TcpListener listener = StartSmtpSink();
             string mail = null;
             Thread sink = new Thread(() => mail = ReceiveOneMail(listener));
             sink.Start();

@@ -147,12 +147,7 @@ namespace MATCH.Tests.NewProtector
         [Fact]
         public void AutoMailAlertsMailEachRecipientItsAlertRows()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            RegistryKey sender = GlobalVariables.RegKey.CreateSubKey(@"Preferences\email\risk@broker.test");
-            sender.SetValue("SMTPServer", "127.0.0.1");
-            sender.SetValue("SMTPServerPort", ((IPEndPoint)listener.LocalEndpoint).Port);
-            GlobalVariables.SystemParam[36] = "S";
+            TcpListener listener = MailAndSpanTests.StartSmtpSink();
             fixture.Answer("sp_Alerts", "Setup|AlertNo:int|11|17", "ByExchange|AlertNo:int,Exchange:int|11,1|17,1",
                 "Config|n_EmailAlertInterval:int,n_EmailAlertIntervalCPTMLink:int,Disclaimer|60000,60000,Not an offer");
             fixture.Answer("sp_Alerts.1", "Alert|Email ID,Email IDCC,Email IDBCC,ClientName,Margin:decimal|c1@x.test,,,Client One,125000.5");

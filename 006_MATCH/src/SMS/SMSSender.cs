@@ -49,24 +49,8 @@ namespace MATCH.SMS
         /// </summary>
         public void SendSMS(DataTable dtSMS, string colMobileNumberName, string colMessageName, string colStatusName, string sLogPath, int templateId)
         {
-            EnsureStatusColumn(dtSMS, colStatusName);
-            for (int i = 0; i < dtSMS.Rows.Count; i++)
-            {
-                DataRow row = dtSMS.Rows[i];
-                if (IsDeselected(row))
-                {
-                    continue;
-                }
-                string mobileNo = row[colMobileNumberName].ToString().Trim();
-                if (!IsMobileNumberSet(mobileNo))
-                {
-                    row[colStatusName] = "Mobile number not set.";
-                    continue;
-                }
-                SMSGatewayResponse response = Gateway.SendSMS(mobileNo, row[colMessageName].ToString(), sLogPath, null);
-                row[colStatusName] = response.Description;
-                SMSLog.Write(sLogPath, string.Format("TemplateId : {0} | Mobile : {1} | {2}", templateId, mobileNo, response.Description));
-            }
+            SendEachRow(dtSMS, colMobileNumberName, colStatusName, sLogPath, "TemplateId : " + templateId + " | ",
+                (row, mobileNo) => Gateway.SendSMS(mobileNo, row[colMessageName].ToString(), sLogPath, null).Description);
         }
 
         /// <summary>
@@ -79,21 +63,9 @@ namespace MATCH.SMS
         /// </summary>
         public void SendSMSByeBuzz(DataTable dtSMS, string colMobileNumberName, string colStatusName, string colMessageName, DataTable dtQueueConfig, DataTable dtSMSConfig, string sLogPath)
         {
-            EnsureStatusColumn(dtSMS, colStatusName);
             SendSMSeBuzzProtector eBuzz = new SendSMSeBuzzProtector();
-            for (int i = 0; i < dtSMS.Rows.Count; i++)
+            SendEachRow(dtSMS, colMobileNumberName, colStatusName, sLogPath, "eBuzz | ", (row, mobileNo) =>
             {
-                DataRow row = dtSMS.Rows[i];
-                if (IsDeselected(row))
-                {
-                    continue;
-                }
-                string mobileNo = row[colMobileNumberName].ToString().Trim();
-                if (!IsMobileNumberSet(mobileNo))
-                {
-                    row[colStatusName] = "Mobile number not set.";
-                    continue;
-                }
                 string status;
                 try
                 {
@@ -119,8 +91,36 @@ namespace MATCH.SMS
                 {
                     status = "Failed." + ex.Message;
                 }
+                return status;
+            });
+        }
+
+        /// <summary>
+        /// Sends every selected row with a mobile number (see IsDeselected and IsMobileNumberSet)
+        /// and writes its status into the status column, added as a string column when missing.
+        /// send returns the row's status, which is also logged after the prefix.
+        /// </summary>
+        private static void SendEachRow(DataTable dtSMS, string colMobileNumberName, string colStatusName, string sLogPath, string logPrefix, Func<DataRow, string, string> send)
+        {
+            if (!dtSMS.Columns.Contains(colStatusName))
+            {
+                dtSMS.Columns.Add(colStatusName, typeof(string));
+            }
+            foreach (DataRow row in dtSMS.Rows)
+            {
+                if (IsDeselected(row))
+                {
+                    continue;
+                }
+                string mobileNo = row[colMobileNumberName].ToString().Trim();
+                if (!IsMobileNumberSet(mobileNo))
+                {
+                    row[colStatusName] = "Mobile number not set.";
+                    continue;
+                }
+                string status = send(row, mobileNo);
                 row[colStatusName] = status;
-                SMSLog.Write(sLogPath, string.Format("eBuzz | Mobile : {0} | {1}", mobileNo, status));
+                SMSLog.Write(sLogPath, string.Format("{0}Mobile : {1} | {2}", logPrefix, mobileNo, status));
             }
         }
 
@@ -139,14 +139,6 @@ namespace MATCH.SMS
         private static bool IsMobileNumberSet(string mobileNo)
         {
             return mobileNo.Length > 0 && mobileNo != "0";
-        }
-
-        private static void EnsureStatusColumn(DataTable dtSMS, string colStatusName)
-        {
-            if (!dtSMS.Columns.Contains(colStatusName))
-            {
-                dtSMS.Columns.Add(colStatusName, typeof(string));
-            }
         }
 
         /// <summary>
