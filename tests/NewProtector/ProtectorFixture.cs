@@ -70,6 +70,12 @@ namespace MATCH.Tests.NewProtector
         /// </summary>
         public void Answer(string file, params string[] tables)
         {
+            AnswerIn(Data, file, tables);
+        }
+
+        /// <summary>The same, in another stand-in's data folder.</summary>
+        public static void AnswerIn(string folder, string file, params string[] tables)
+        {
             DataSet data = new DataSet();
             foreach (string spec in tables)
             {
@@ -84,7 +90,7 @@ namespace MATCH.Tests.NewProtector
                 foreach (string row in parts.Skip(2))
                     table.Rows.Add(row.Split(',').Select(v => v.Length == 0 ? (object)DBNull.Value : v).ToArray());
             }
-            data.WriteXml(Path.Combine(Data, file + ".xml"), XmlWriteMode.WriteSchema);
+            data.WriteXml(Path.Combine(folder, file + ".xml"), XmlWriteMode.WriteSchema);
         }
 
         public void Dispose()

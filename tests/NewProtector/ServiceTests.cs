@@ -233,8 +233,8 @@ namespace MATCH.Tests.NewProtector
                 settings.SetValue("ODINDatabase", "ODIN");
                 settings.SetValue("ODINUser", "odin");
                 settings.SetValue("ODINPassword", Cryptography.Encrypt("odinpw"));
-                DataAnswer(odinData, "stp_GetTradeInfoProtector", "Trades|n_SequenceNo:int,s_TradeNo,n_Qty:int|1,T1,10|2,T2,20");
-                DataAnswer(odinData, "stp_DPRInfo", "Bands|n_Token:int,n_LowPrice:decimal,n_HighPrice:decimal|101,90.5,110.5");
+                ProtectorFixture.AnswerIn(odinData, "stp_GetTradeInfoProtector", "Trades|n_SequenceNo:int,s_TradeNo,n_Qty:int|1,T1,10|2,T2,20");
+                ProtectorFixture.AnswerIn(odinData, "stp_DPRInfo", "Bands|n_Token:int,n_LowPrice:decimal,n_HighPrice:decimal|101,90.5,110.5");
                 fixture.Answer("sp_ProcessTrades.O", "Adapter|n_FrontOfficeSegmentId:int,n_ODINAdapterId:int|2,9");
                 fixture.Answer("sp_ProcessTrades.M", "Counts|TradeCount:int,ErrorTradeCount:int|2,0");
                 fixture.Answer("tmp_Trades", "tmp_Trades|n_SequenceNo:int,s_TradeNo,n_Qty:int");
@@ -262,21 +262,6 @@ namespace MATCH.Tests.NewProtector
                 Assert.Contains("BULK tmp_CircuitLimit (n_Token, n_LowPrice, n_HighPrice) 101, 90.5000, 110.5000", log());
                 Assert.Contains("RPC stp_CircuitLimit @nConnectionId=0, @sMode='D'", log());
             }
-        }
-
-        private static void DataAnswer(string folder, string file, string table)
-        {
-            string[] parts = table.Split('|');
-            System.Data.DataSet data = new System.Data.DataSet();
-            System.Data.DataTable t = data.Tables.Add(parts[0]);
-            foreach (string column in parts[1].Split(','))
-            {
-                string[] c = column.Split(':');
-                t.Columns.Add(c[0], c.Length == 1 ? typeof(string) : c[1] == "int" ? typeof(int) : typeof(decimal));
-            }
-            foreach (string row in parts.Skip(2))
-                t.Rows.Add(row.Split(','));
-            data.WriteXml(Path.Combine(folder, file + ".xml"), System.Data.XmlWriteMode.WriteSchema);
         }
 
         [Fact]
