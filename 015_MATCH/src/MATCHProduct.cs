@@ -8,6 +8,9 @@ namespace MATCH
         MATCHDerivatives,
         MATCHCash,
         NumberDats,
-        CashDats
+        CashDats,
+        // The names the report builder's save on disk uses.
+        MATCH = MATCHDerivatives,
+        MARS = MATCHCash
     }
 }

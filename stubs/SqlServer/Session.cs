@@ -128,7 +128,7 @@ namespace SqlServerStandIn
             catch (SqlErrorAnswer error)
             {
                 server.Log("ERROR " + error.Number + " " + error.Message);
-                w.Error(error.Number, 1, 16, error.Message, doneToken == DoneProc ? "" : null);
+                w.Error(error.Number, error.State, 16, error.Message, doneToken == DoneProc ? "" : null);
                 w.Done(doneToken, DoneError, 0, 0);
             }
         }
@@ -160,7 +160,7 @@ namespace SqlServerStandIn
                     arguments.Add(new Parameter { Name = "", Value = first.Groups[1].Success ? first.Groups[1].Value.Replace("''", "'") : first.Groups[2].Value });
                 return AnswerProcedure(w, ObjectName(m.Groups[1].Value), arguments, inProc);
             }
-            m = Regex.Match(sql, @"^\s*(?:with\b.*?\)\s*)?select\b.*?\bfrom\s+([\w.\[\]#]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            m = Regex.Match(sql, @"^(?:\s*set\s+\w+\s+(?:on|off)\b\s*;?)*\s*(?:with\b.*?\)\s*)?select\b.*?\bfrom\s+([\w.\[\]#]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (m.Success)
             {
                 string table = ObjectName(m.Groups[1].Value);
@@ -192,7 +192,8 @@ namespace SqlServerStandIn
         {
             DataTable error = data.Tables["Error"];
             if (error != null && error.Rows.Count > 0)
-                throw new SqlErrorAnswer(Convert.ToInt32(error.Rows[0]["Number"]), Convert.ToString(error.Rows[0]["Message"]));
+                throw new SqlErrorAnswer(Convert.ToInt32(error.Rows[0]["Number"]), Convert.ToString(error.Rows[0]["Message"]),
+                    error.Columns.Contains("State") ? Convert.ToInt32(error.Rows[0]["State"]) : 1);
             DataTable output = data.Tables["OutputParameters"];
             List<DataTable> results = data.Tables.Cast<DataTable>().Where(t => t != output && t != error).ToList();
             long count = -1;

@@ -8,7 +8,9 @@
 //                                  its columns to a bulk copy into it;
 //   in such a file, a table named "OutputParameters" (one row) holds output parameter values by
 //   parameter name and the return status in a column "ReturnValue"; a table named "Error"
-//   (Number, Message) makes the call fail with that SQL error; every other table is a result set.
+//   (Number, Message, optionally State) makes the call fail with that SQL error; every other
+//   table is a result set.
+// A batch of SET options followed by a SELECT answers as that SELECT.
 // Other batches (DDL, DML, SET) succeed with no rows; CREATE TABLE is remembered for bulk copies.
 // Every call is appended to the log file, one line each; bulk-copied rows one line per row.
 using System;
@@ -187,7 +189,7 @@ namespace SqlServerStandIn
     /// <summary>An SQL error an answer file names, sent back as the call's error.</summary>
     internal sealed class SqlErrorAnswer : Exception
     {
-        public readonly int Number;
-        public SqlErrorAnswer(int number, string message) : base(message) { Number = number; }
+        public readonly int Number, State;
+        public SqlErrorAnswer(int number, string message, int state = 1) : base(message) { Number = number; State = state; }
     }
 }

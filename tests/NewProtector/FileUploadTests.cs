@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MATCH.Tests.NewProtector
 {
-    [Collection("NewProtector")]
+    [Collection("WinForms")]
     public class FileUploadTests
     {
         private readonly ProtectorFixture fixture;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MATCH.Tests.NewProtector
 {
-    [Collection("NewProtector")]
+    [Collection("WinForms")]
     public class LoginTests
     {
         private readonly ProtectorFixture fixture;

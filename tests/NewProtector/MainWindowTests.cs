@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MATCH.Tests.NewProtector
 {
-    [Collection("NewProtector")]
+    [Collection("WinForms")]
     public class MainWindowTests
     {
         private readonly ProtectorFixture fixture;

@@ -9,7 +9,7 @@ using FlexGrid = C1.Win.C1FlexGrid.C1FlexGrid;
 
 namespace MATCH.Tests.NewProtector
 {
-    [Collection("NewProtector")]
+    [Collection("WinForms")]
     public class OnlineTradeUploadTests
     {
         private readonly ProtectorFixture fixture;

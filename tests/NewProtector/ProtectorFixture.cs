@@ -12,8 +12,11 @@ using Xunit;
 
 namespace MATCH.Tests.NewProtector
 {
-    [CollectionDefinition("NewProtector")]
-    public class NewProtectorCollection : ICollectionFixture<ProtectorFixture>
+    /// <summary>
+    /// The tests that open forms: they run one at a time, since Dialogs closes every modal form.
+    /// </summary>
+    [CollectionDefinition("WinForms")]
+    public class WinFormsCollection : ICollectionFixture<ProtectorFixture>, ICollectionFixture<ReportBuilder.ReportBuilderFixture>
     {
     }
 

@@ -16,7 +16,7 @@ using Xunit;
 namespace MATCH.Tests.NewProtector
 {
     /// <summary>Each background service does one pass of its Worker against the SQL Server stand-in.</summary>
-    [Collection("NewProtector")]
+    [Collection("WinForms")]
     public class ServiceTests : IDisposable
     {
         private readonly ProtectorFixture fixture;

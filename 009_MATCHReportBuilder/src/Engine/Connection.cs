@@ -96,15 +96,15 @@ namespace MATCH.ReportBuilder.Engine
                 dbUserId = regKey.GetValue("USERID", "");
                 dbPwd = regKey.GetValue("PASSWORD", "");
                 appPath = regKey.GetValue("APPLICATIONPATH", "");
-                // A stored password of exactly 100 characters is decrypted with FNO.Cryptography;
+                // A stored password of exactly 100 characters is decrypted with ELVALIX.Cryptography;
                 // any other length, including empty, goes through ZalsaLixDecrypt.
                 if (!string.IsNullOrEmpty(dbPwd) && dbPwd.Length == 100)
                 {
-                    dbPwd = FNO.Cryptography.Decrypt(dbPwd);
+                    dbPwd = MATCH.ELVALIX.Cryptography.Decrypt(dbPwd);
                 }
                 else
                 {
-                    dbPwd = MATCH.ReportBuilder.Win.Utility.ZalsaLixDecrypt(dbPwd);
+                    dbPwd = Utility.ZalsaLixDecrypt(dbPwd);
                 }
             }
             // A missing or unparsable DbCommandTimeOut setting leaves the timeout at 0.

@@ -140,7 +140,8 @@ namespace MATCH.ReportBuilder.Engine
         AllBorders = ((int)('A')),
         VerticalBorders = ((int)('V')),
         HorizontalBorders = ((int)('H')),
-        NoBorder = ((int)('N'))
+        NoBorder = ((int)('N')),
+        Default = AllBorders
     }
 
     public enum ReportTypes

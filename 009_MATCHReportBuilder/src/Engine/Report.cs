@@ -719,19 +719,19 @@ this.Type));
             {
                 System.Object o = DBNull.Value;
                 if (Col.FooterAggregate == AggregateTypes.Max)
-                    o = this.datasource.Table.Compute("Max([" + Col.Caption + "])", "");
+                    o = this.datasource.Table.Compute("Max([" + Col.Caption + "])", this.datasource.RowFilter);
 
                 else if (Col.FooterAggregate == AggregateTypes.Min)
-                    o = this.datasource.Table.Compute("Min([" + Col.Caption + "])", "");
+                    o = this.datasource.Table.Compute("Min([" + Col.Caption + "])", this.datasource.RowFilter);
 
                 else if (Col.FooterAggregate == AggregateTypes.Sum)
-                    o = this.datasource.Table.Compute("Sum([" + Col.Caption + "])", "");
+                    o = this.datasource.Table.Compute("Sum([" + Col.Caption + "])", this.datasource.RowFilter);
 
                 else if (Col.FooterAggregate == AggregateTypes.Average)
-                    o = this.datasource.Table.Compute("Avg([" + Col.Caption + "])", "");
+                    o = this.datasource.Table.Compute("Avg([" + Col.Caption + "])", this.datasource.RowFilter);
 
                 else if (Col.FooterAggregate == AggregateTypes.Count)
-                    o = this.datasource.Table.Compute("Count([" + Col.Caption + "])", "");
+                    o = this.datasource.Table.Compute("Count([" + Col.Caption + "])", this.datasource.RowFilter);
 
                 if (o == null || o == DBNull.Value) o = 0;
                 Col.footerValue = Convert.ToDouble(o);
@@ -1617,6 +1617,7 @@ this.Type));
                 }
 
                 this.csvExportOption.SaveToReportXmlDoc(reportXmlDoc);
+                this.xlsExportOption.SaveToReportXmlDoc(reportXmlDoc);
                 this.saveHeaderFooter(reportXmlDoc);
 
 

@@ -8,7 +8,6 @@ using System.IO;
 using System.Data;
 using System.Threading;
 using MATCH.ReportBuilder.Win.UI.Forms;
-using MATCHCommon;
 using Microsoft.VisualBasic.Devices;
 using MATCH.ReportBuilder.Properties;
 
@@ -329,8 +328,8 @@ namespace MATCH.ReportBuilder.Win
             {
                 base.SelectedCols[0].GroupInfo.Interval = GroupIntervalEnum.Default;
             }
-            int Position = base.GroupedColumns.Add(base.SelectedCols[0]);
-            onColumnGrouped(base.SelectedCols[0], Position);
+            onColumnGrouped(base.SelectedCols[0], base.GroupedColumns.Count);
+            base.GroupedColumns.Add(base.SelectedCols[0]);
         }
 
         private void textAlignmentToolStripMenuItem_Click(object sender, EventArgs e)

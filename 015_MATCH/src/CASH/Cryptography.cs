@@ -17,7 +17,10 @@ namespace MATCH.CASH
         {
             CASH,
             Settlement2210,
-            iMatch
+            iMatch,
+            // The names the report builder's login uses.
+            Regular = CASH,
+            Streamlined = iMatch
         }
         #endregion
 

@@ -793,7 +793,7 @@ namespace MATCH.ReportBuilder.Engine.Export
             else if (dc.DataColumn.Aggregate == AggregateEnum.Max)
             {
                 double? res = null;
-                for (int i = startIndex + 1; i <= endIndex; i++)
+                for (int i = startIndex; i <= endIndex; i++)
                 {
                     object obj = dc.DataColumn.CellValue(i);
                     if (obj != null && obj != DBNull.Value)
@@ -810,7 +810,7 @@ namespace MATCH.ReportBuilder.Engine.Export
             else if (dc.DataColumn.Aggregate == AggregateEnum.Min)
             {
                 double? res = null;
-                for (int i = startIndex + 1; i <= endIndex; i++)
+                for (int i = startIndex; i <= endIndex; i++)
                 {
                     object obj = dc.DataColumn.CellValue(i);
                     if (obj != null && obj != DBNull.Value)

@@ -36,13 +36,12 @@ namespace MATCH.ReportBuilder.Engine.Export
         #region "Constructor"
 
         /// <summary>
-        /// FilePath must contain a backslash, or Substring is given -1 and throws. For example,
-        /// "C:\out\rep.htm" gives the folder "C:\out\rep_files\".
+        /// For example, "C:\out\rep.htm" gives the folder "C:\out\rep_files\".
         /// </summary>
         public ToHTML(string FilePath, MATCH.ReportBuilder.Win.ReportViewer DataGrid)
         {
             this.html = new StringBuilder();
-            this.folderPath = FilePath.Substring(0, FilePath.LastIndexOf('\\')).TrimEnd('\\') + "\\" + Path.GetFileNameWithoutExtension(FilePath) + "_files\\";
+            this.folderPath = Path.Combine(Path.GetDirectoryName(FilePath), Path.GetFileNameWithoutExtension(FilePath) + "_files") + Path.DirectorySeparatorChar;
             this.filePath = FilePath;
             this.grid = DataGrid;
 
@@ -90,7 +89,7 @@ namespace MATCH.ReportBuilder.Engine.Export
             // is cloned so that forcing left alignment does not change the live grid.
             if (this.grid.GroupedColumns.Count > 0)
             {
-                Style groupTextStyle = cloneStyle(this.grid.Splits[0].DisplayColumns[this.grid.GroupedColumns[0]].GroupHeaderStyle);
+                C1.Win.C1TrueDBGrid.Style groupTextStyle = cloneStyle(this.grid.Splits[0].DisplayColumns[this.grid.GroupedColumns[0]].GroupHeaderStyle);
                 groupTextStyle.HorizontalAlignment = AlignHorzEnum.Left;
 
                 if (this.grid.RowDivider.Style == LineStyleEnum.None && this.grid.Splits[0].DisplayColumns[0].ColumnDivider.Style == LineStyleEnum.None)
@@ -108,7 +107,7 @@ namespace MATCH.ReportBuilder.Engine.Export
             // footer cells refer to them by that same index.
             for (int i = 0; i < this.grid.Splits[0].DisplayColumns.Count; i++)
             {
-                Style evenRow, oddRow, header, footer, prgHeader;
+                C1.Win.C1TrueDBGrid.Style evenRow, oddRow, header, footer, prgHeader;
 
                 // These are the grid's own style objects, not copies. Setting their alignment here
                 // changes the grid itself, and each pass leaves the value of the last column.
@@ -145,7 +144,7 @@ namespace MATCH.ReportBuilder.Engine.Export
 
                 if (this.grid.GroupedColumns.Count > 0)
                 {
-                    Style groupText;
+                    C1.Win.C1TrueDBGrid.Style groupText;
                     groupText = cloneStyle(this.grid.Splits[0].DisplayColumns[this.grid.GroupedColumns[0]].GroupHeaderStyle);
                     groupText.HorizontalAlignment = this.grid.Splits[0].DisplayColumns[i].Style.HorizontalAlignment;
 

@@ -229,7 +229,7 @@ namespace MATCH.ReportBuilder.Engine.Export
             currentLine+=HeaderLines;
 
             //Process Data in exportFile
-            foreach (BaseGrid.ViewRow row in grid.Splits[0].Rows)
+            foreach (C1.Win.C1TrueDBGrid.BaseGrid.ViewRow row in grid.Splits[0].Rows)
             {
                 if (row.RowType == RowTypeEnum.ExpandedGroupRow || row.RowType == RowTypeEnum.CollapsedGroupRow)
                 {

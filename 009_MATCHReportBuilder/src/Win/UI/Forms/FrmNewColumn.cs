@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using C1.Win.C1TrueDBGrid;
 using MATCH.ReportBuilder.Engine;
 using System.Text.RegularExpressions;
-using MATCH.Framework.Win;
+using Application = System.Windows.Forms.Application;
 
 namespace MATCH.ReportBuilder.Win.UI.Forms
 {
