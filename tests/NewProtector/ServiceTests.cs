@@ -22,12 +22,13 @@ namespace MATCH.Tests.NewProtector
         private readonly ProtectorFixture fixture;
         private readonly Form owner = new Form();
         private readonly string key = GlobalVariables.Connection.ConnectionKey;
+        private readonly string serviceLog = Path.Combine(TestFiles.NewFolder(), "services.log");
 
         public ServiceTests(ProtectorFixture fixture)
         {
             this.fixture = fixture;
             IntPtr handle = owner.Handle;
-            GlobalVariables.logger = new FileLogger(Path.Combine(TestFiles.NewFolder(), "services.log"));
+            GlobalVariables.logger = new FileLogger(serviceLog);
             fixture.Answer("sp_AdminServiceController", "Done|n:int");
         }
 
@@ -209,13 +210,15 @@ namespace MATCH.Tests.NewProtector
 
                 ComputationService service = new ComputationService(6, key, owner, GlobalVariables.logger, 100);
                 service.AutoSPANUploadActivity += (s, file, message, success) => activity.Add(file + "|" + success);
-                // Downloads are checked at most once a minute from the service's creation.
-                typeof(ComputationService).GetField("lastDownFileCheckedAt", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, DateTime.Now.AddHours(-1));
+                // Downloads are checked at most once a minute since the last check.
+                FieldInfo checkedAt = typeof(ComputationService).GetField("lastDownFileCheckedAt", BindingFlags.NonPublic | BindingFlags.Instance);
                 service.Start();
-                WaitFor(() => log().Contains("@Ps_Mode='A'"));
+                WaitFor(() => { checkedAt.SetValue(service, DateTime.Now.AddHours(-1)); return log().Contains("@Ps_Mode='A'"); });
                 service.Stop();
 
-                Assert.Contains("BULK #dtSpanUnderlyingDetails (s_Symbol, n_SOMRate, n_ExNo,", log());
+                string downloadLog = Path.Combine(System.Windows.Forms.Application.StartupPath, "ApplicationLog", DateTime.Now.ToString("yyyyMMdd") + ".txt");
+                Assert.True(log().Contains("BULK #dtSpanUnderlyingDetails (s_Symbol, n_SOMRate, n_ExNo,"),
+                    string.Join("\n", new[] { serviceLog, downloadLog }.Where(File.Exists).Select(File.ReadAllText)) + log());
                 Assert.Contains("RPC sp_SPANFileUpload @Pn_ExNo=6, @Ps_Mode='U'", log());
                 Assert.Contains("RPC sp_SPANFileUpload @Pn_ExNo=6, @Ps_Mode='A', @Ps_FileName='" + name + ".zip'", log());
             }
