@@ -31,7 +31,7 @@ namespace MATCH.ReportBuilder.Win.UI.Forms {
                 if (bidx >= 1) row.Cells[1].Value = cboAllColumns.Items[bidx];
                 else row.Cells[1].Value = null;
             }
-            if (dgvErrorCols.Rows.Count >= 0) {
+            if (dgvErrorCols.Rows.Count > 0) {
                 // Called directly so the child grid visibility matches the first row before the
                 // user selects anything.
                 dgvErrorCols_SelectionChanged(dgvErrorCols, EventArgs.Empty);

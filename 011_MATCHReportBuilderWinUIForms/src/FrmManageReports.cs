@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Forms;
 using MATCH.ReportBuilder;
 using MATCH.ReportBuilder.Engine;
-using MATCH.ReportBuilder.Win.Common;
-using MATCH.ReportBuilder.Engine.Misc;
 
 namespace MATCH.ReportBuilder.Win.UI.Forms
 {

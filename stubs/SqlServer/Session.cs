@@ -144,13 +144,10 @@ namespace SqlServerStandIn
                 bulkTable = ObjectName(m.Groups[1].Value);
                 return -1;
             }
-            if (Regex.IsMatch(sql, @"^\s*create\s+table\s", RegexOptions.IgnoreCase))
-            {
-                // Every CREATE TABLE of the batch, each with its balanced column list.
-                foreach (Match table in Regex.Matches(sql, @"create\s+table\s+([^\s(]+)\s*\(((?>[^()]+|\((?<d>)|\)(?<-d>))*(?(d)(?!)))\)", RegexOptions.IgnoreCase))
-                    server.RememberTable(ObjectName(table.Groups[1].Value), ColumnDeclarations(table.Groups[2].Value));
-                return -1;
-            }
+            // Every CREATE TABLE of the batch (also after an IF ... DROP TABLE), each with its
+            // balanced column list.
+            foreach (Match table in Regex.Matches(sql, @"create\s+table\s+([^\s(]+)\s*\(((?>[^()]+|\((?<d>)|\)(?<-d>))*(?(d)(?!)))\)", RegexOptions.IgnoreCase))
+                server.RememberTable(ObjectName(table.Groups[1].Value), ColumnDeclarations(table.Groups[2].Value));
             m = Regex.Match(sql, @"^\s*exec(?:ute)?\s+(?:@\w+\s*=\s*)?([\w.\[\]]+)\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (m.Success)
             {

@@ -118,7 +118,10 @@ namespace MATCH.Tests.NewProtector
                         string said = text != null ? (string)text.GetValue(form) : form.Text;
                         if (seen.LastOrDefault() != said || text != null)
                             seen.Add(said);
-                        if (keepOpen == null || !keepOpen(form))
+                        bool open;
+                        try { open = keepOpen != null && keepOpen(form); }
+                        catch (Exception ex) { seen.Add(ex.Message); open = false; }
+                        if (!open)
                             form.Close();
                     }
                 };

@@ -130,20 +130,6 @@ namespace MATCH.Tests.ReportBuilder
         public void SaveOnDiskWritesTheReportsScriptAsADatFile()
         {
             RBApplication app = fixture.LoggedIn();
-            DataTable view = new DataTable("View");
-            foreach (string column in new[] { "s_viewName", "s_reportXML", "s_GroupingLevels", "s_Type" })
-                view.Columns.Add(column);
-            view.Columns.Add("n_CategoryId", typeof(int));
-            view.Columns.Add("n_AllowInMessenger", typeof(int));
-            view.Rows.Add("CUA000_Trades by client", ReportBuilderFixture.ReportXml, "", "R", 2001, 1);
-            DataTable mapping = new DataTable("Mapping");
-            mapping.Columns.Add("n_TypeId", typeof(int));
-            mapping.Columns.Add("s_ColumnCaption");
-            mapping.Rows.Add(1, "Client Name");
-            DataTable text = new DataTable("Text");
-            text.Columns.Add("Text");
-            text.Rows.Add(ReportBuilderFixture.ReportView);
-            fixture.Write("sp_CRWorker.SAVE_REPORT_ONDISK", view, mapping, text);
 
             var log = fixture.LogFromNow();
             string dat = Path.Combine(TestFiles.NewFolder(), "Trades by client.dat");

@@ -14,12 +14,6 @@ namespace MATCH.Tests.ReportBuilder
         public LoginAndCatalogueTests(ReportBuilderFixture fixture)
         {
             this.fixture = fixture;
-            fixture.Answer("sp_CRWorker.GET_REPORTS", "Reports|Id:int,Caption,Name,OwnerUserId:int,OwnerUserCode,OwnerUserName,GroupingLevels,Size:decimal,CreatedDate:datetime,CategoryId:int,AllowInMessenger:int,TypeChar" +
-                "|41,Trades by client,CUA000_Trades by client,7,admin,Administrator,,2.5,2026-01-31,2001,0,A" +
-                "|42,Sample trades,CUG000_Sample trades,0,sa,System Administrator,,1,2026-01-01,9999,1,G");
-            foreach (string command in new[] { "RENAME_REPORT", "UPDATE_OWNER", "UPDATE_REPORTCATEGORY", "INIT_SAVE_RPT", "DELETE_REPORT" })
-                fixture.Answer("sp_CRWorker." + command, "Done|n:int");
-            fixture.Answer("sp_CRWorker.SAVE_RPTXML", "Saved|ReportId:int|44");
         }
 
         [Fact]

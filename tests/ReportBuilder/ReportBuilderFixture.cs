@@ -58,6 +58,12 @@ namespace MATCH.Tests.ReportBuilder
             Answer("sp_CRWorker.GET_REPORTS_CATEGORIES", "Categories|n_CategoryId:int,s_CategoryName|1006,Other Reports|1007,Sample Reports|2001,Exchange Reports");
             Answer("sp_RBTrades", "Done|n:int");
             Answer("RBV001_Trades", Trades);
+            Answer("sp_CRWorker.GET_REPORTS", "Reports|Id:int,Caption,Name,OwnerUserId:int,OwnerUserCode,OwnerUserName,GroupingLevels,Size:decimal,CreatedDate:datetime,CategoryId:int,AllowInMessenger:int,TypeChar" +
+                "|41,Trades by client,CUA000_Trades by client,7,admin,Administrator,,2.5,2026-01-31,2001,0,A" +
+                "|42,Sample trades,CUG000_Sample trades,0,sa,System Administrator,,1,2026-01-01,9999,1,G");
+            foreach (string command in new[] { "RENAME_REPORT", "UPDATE_OWNER", "UPDATE_REPORTCATEGORY", "INIT_SAVE_RPT", "DELETE_REPORT" })
+                Answer("sp_CRWorker." + command, "Done|n:int");
+            Answer("sp_CRWorker.SAVE_RPTXML", "Saved|ReportId:int|44");
 
             DataTable view = new DataTable("View");
             view.Columns.Add("Text");
@@ -73,6 +79,20 @@ namespace MATCH.Tests.ReportBuilder
             mapping.Columns.Add("s_TypeId");
             mapping.Columns.Add("s_ColumnCaption");
             Write("sp_CRWorker.OPEN_RPT", view, definition, mapping);
+            DataTable saved = new DataTable("View");
+            foreach (string column in new[] { "s_viewName", "s_reportXML", "s_GroupingLevels", "s_Type" })
+                saved.Columns.Add(column);
+            saved.Columns.Add("n_CategoryId", typeof(int));
+            saved.Columns.Add("n_AllowInMessenger", typeof(int));
+            saved.Rows.Add("CUA000_Trades by client", ReportXml, "", "R", 2001, 1);
+            mapping = new DataTable("Mapping");
+            mapping.Columns.Add("n_TypeId", typeof(int));
+            mapping.Columns.Add("s_ColumnCaption");
+            mapping.Rows.Add(1, "Client Name");
+            DataTable text = new DataTable("Text");
+            text.Columns.Add("Text");
+            text.Rows.Add(ReportView);
+            Write("sp_CRWorker.SAVE_REPORT_ONDISK", saved, mapping, text);
 
             RegistryKey root = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\RALVARIA\MATCH Report Builder\COMPONENTDATABASE");
             root.SetValue("DATABASECONNECTIONS", "RB");

@@ -34,7 +34,11 @@ namespace MATCH.ReportBuilder.Engine
         RangeDate = ((int)('R')),
         Time = ((int)('T')),
         Hidden = ((int)('H')),
-        Unknown = ((int)('U'))
+        Unknown = ((int)('U')),
+        // Other names of the same types (FrmColumnRebind).
+        Char = String,
+        Float = Numeric,
+        Currency = Numeric
     }
 
     public enum DBOperation
@@ -124,6 +128,12 @@ namespace MATCH.ReportBuilder.Engine
         Cash = 1,
         Protector = 2,
         INT = 3,
+        // The products that start the WinForms report builder through single sign-on (008); the
+        // first three carry the product numbers its arguments give.
+        StoreWorks = 7,
+        StrategicPricing = 16,
+        RepriceRPM = 18,
+        Promax = 19,
     }
 
     /// <summary>

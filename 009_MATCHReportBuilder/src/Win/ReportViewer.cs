@@ -211,19 +211,21 @@ namespace MATCH.ReportBuilder.Win
         /// </summary>
         private void setLogo()
         {
+            // In the order of the preferences' list: Left Align, Right Align, After Text, Before
+            // Text, Above Text, Below Text, Logo Only, No Logo.
             C1.Win.C1TrueDBGrid.ForeGroundPicturePositionEnum[] LogoPositions = 
             { 
-                ForeGroundPicturePositionEnum.LeftOfText,
-                ForeGroundPicturePositionEnum.RightOfText, 
-                ForeGroundPicturePositionEnum.BottomOfText, 
-                ForeGroundPicturePositionEnum.TopOfText, 
-                ForeGroundPicturePositionEnum.PictureOnly, 
                 ForeGroundPicturePositionEnum.Near, 
                 ForeGroundPicturePositionEnum.Far, 
+                ForeGroundPicturePositionEnum.RightOfText, 
+                ForeGroundPicturePositionEnum.LeftOfText,
+                ForeGroundPicturePositionEnum.TopOfText, 
+                ForeGroundPicturePositionEnum.BottomOfText, 
+                ForeGroundPicturePositionEnum.PictureOnly, 
                 C1.Win.C1TrueDBGrid.ForeGroundPicturePositionEnum.Hide
             };
             // The stored LogoPosition is used as an index into LogoPositions, and it defaults to 0
-            // (LeftOfText). The value must be between 0 and 7, or indexing the array throws.
+            // (Near). The value must be between 0 and 7, or indexing the array throws.
             base.PrintInfo.PageHeaderStyle.ForeGroundPicturePosition = LogoPositions[
                 this.Application.Registry.GetValue("Preferences\\export@LogoPosition", 0)];
             // The base header height is seven lines of the grid font. Room for the logo is added
