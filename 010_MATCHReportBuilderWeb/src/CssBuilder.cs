@@ -67,15 +67,15 @@ namespace MATCH.ReportBuilder.Web
                 if (StaticReportCSS == "Y")
                 {
 
-                    if (rpt.BorderStyle == ReportBorderStyleEnum.Both)
+                    if (rpt.BorderStyle == ReportBorderStyleEnum.AllBorders)
                     {
                         context.Response.Write("TABLE.gridData TD { border-bottom: 2px solid #FFFFFF; border-right: 2px solid #FFFFFF; padding: 1px 2px 1px 2px; }");
                     }
-                    else if (rpt.BorderStyle == ReportBorderStyleEnum.Horizontal)
+                    else if (rpt.BorderStyle == ReportBorderStyleEnum.HorizontalBorders)
                     {
                         context.Response.Write("TABLE.gridData TR.ORS TD,TR.ERS TD {border-bottom: solid 2px #FFFFFF; padding: 1px 2px 1px 2px;}");
                     }
-                    else if (rpt.BorderStyle == ReportBorderStyleEnum.Vertical)
+                    else if (rpt.BorderStyle == ReportBorderStyleEnum.VerticalBorders)
                     {
                         context.Response.Write("TABLE.gridData TR.ERS TD,TR.ORS TD {border-right: solid 2px #FFFFFF; padding: 1px 2px 1px 2px;}");
                     }
@@ -83,17 +83,17 @@ namespace MATCH.ReportBuilder.Web
                 else
                 {
 
-                    if (rpt.BorderStyle == ReportBorderStyleEnum.Both)
+                    if (rpt.BorderStyle == ReportBorderStyleEnum.AllBorders)
                     {
                         context.Response.Write(
                                                "TABLE.gridData TD { border-bottom: 1px solid #A9A9A9; border-right: 1px solid #A9A9A9; padding: 1px 2px 1px 2px;}");
                     }
-                    else if (rpt.BorderStyle == ReportBorderStyleEnum.Horizontal)
+                    else if (rpt.BorderStyle == ReportBorderStyleEnum.HorizontalBorders)
                     {
                         context.Response.Write(
                             "TABLE.gridData TR.ORS TD,TR.ERS TD {border-bottom: solid 1px #A9A9A9; padding: 1px 2px 1px 2px;}");
                     }
-                    else if (rpt.BorderStyle == ReportBorderStyleEnum.Vertical)
+                    else if (rpt.BorderStyle == ReportBorderStyleEnum.VerticalBorders)
                     {
                         context.Response.Write(
                             "TABLE.gridData TR.ERS TD,TR.ORS TD {border-right: solid 1px #A9A9A9; padding: 1px 2px 1px 2px;}");
@@ -153,13 +153,9 @@ namespace MATCH.ReportBuilder.Web
             {
                 return "left";
             }
-            else if (Align == StringAlignment.Justify)
-            {
-                return "justify";
-            }
             else
             {
-                // Any alignment outside the four handled values maps to inherit.
+                // Any alignment outside the three handled values maps to inherit.
                 return "inherit";
             }     
         }

@@ -10,8 +10,6 @@ using System.Web.SessionState;
 using System.Web.UI.WebControls;
 using MATCH.ReportBuilder.Web.UI.Pages;
 using MATCH.ReportBuilder.Engine;
-using MATCH.ReportBuilder.Engine.DB;
-using MATCH.ReportBuilder.Web.UI.UserControls;
 using MATCH.ReportBuilder.Engine.Export;
 
 namespace MATCH.ReportBuilder.Web
@@ -182,12 +180,12 @@ namespace MATCH.ReportBuilder.Web
 
                 for (int _i = 0; _i < _lstValues.Count; _i++)
                 {
-                    if (_col.DataType == ColumnDataTypes.DateTime || _col.DataType == ColumnDataTypes.Date
+                    if (_col.DataType == ColumnDataTypes.RangeDate || _col.DataType == ColumnDataTypes.SingleDate
                         || _col.DataType == ColumnDataTypes.Time)
                     {
                         _ddl.Items.Add(new ListItem(Convert.ToDateTime(_lstValues[_i]).ToString(_col.Format)));
                     }
-                    else if (_col.DataType == ColumnDataTypes.Float || _col.DataType == ColumnDataTypes.Numeric)
+                    else if (_col.DataType == ColumnDataTypes.Numeric || _col.DataType == ColumnDataTypes.Numeric)
                     {
                         _ddl.Items.Add(new ListItem(Convert.ToDecimal(_lstValues[_i]).ToString(_col.Format)));
                     }
@@ -316,9 +314,9 @@ namespace MATCH.ReportBuilder.Web
                 case "Average":
                     return AggregateTypes.Average;
                 case "Maximum":
-                    return AggregateTypes.Maximum;
+                    return AggregateTypes.Max;
                 case "Minimum":
-                    return AggregateTypes.Minimum;
+                    return AggregateTypes.Min;
                 case "Sum":
                     return AggregateTypes.Sum;
                 default:

@@ -323,7 +323,7 @@ namespace MATCH.ReportBuilder.Web
                 int borderWidth = 0;
                 // Only these two border styles add 5px per column to the computed widths. The
                 // other styles add nothing.
-                if (rpt.BorderStyle == ReportBorderStyleEnum.All_Border || rpt.BorderStyle == ReportBorderStyleEnum.Horizontal_Pipe)
+                if (rpt.BorderStyle == ReportBorderStyleEnum.AllBorders || rpt.BorderStyle == ReportBorderStyleEnum.VerticalBorders)
                     borderWidth = 5;
 
                 // Zero-based inclusive row range for the current page. Example: page 3 with size
@@ -340,7 +340,7 @@ namespace MATCH.ReportBuilder.Web
                 {
                     if (!col.IsHidden && !col.IsFilterOnly)
                     {
-                        if (col.GroupingType == GroupingTypes.NoGrouping || col.GroupingType == GroupingTypes.Simple)
+                        if (col.GroupingType == GroupingTypes.None || col.GroupingType == GroupingTypes.SqlGrouping)
                             totalWidth += (col.Width > 0 ? col.Width : 100) + borderWidth;
                     }
                 }
@@ -397,9 +397,9 @@ namespace MATCH.ReportBuilder.Web
                                             // with no sort still gets an IMG tag, but without a
                                             // src attribute.
                                             var st = rpt.Columns[s].SortType;
-                                            if (st == SortTypes.Ascending)
+                                            if (st == SortTypes.Asc)
                                                 writer.WriteAttribute("src", ascSortImgPath);
-                                            else if (st == SortTypes.Descending)
+                                            else if (st == SortTypes.Desc)
                                                 writer.WriteAttribute("src", descSortImgPath);
                                             writer.Write(" />");
                                         }
@@ -452,7 +452,7 @@ namespace MATCH.ReportBuilder.Web
                             Column col = rpt.Columns[i];
                             if (col.IsHidden || col.IsFilterOnly)
                                 continue;
-                            if (col.GroupingType != GroupingTypes.NoGrouping && col.GroupingType != GroupingTypes.Simple)
+                            if (col.GroupingType != GroupingTypes.None && col.GroupingType != GroupingTypes.SqlGrouping)
                                 continue;
                             writer.WriteBeginTag("TD");
                             // These attributes carry the enum values cast to single characters.
@@ -495,10 +495,10 @@ namespace MATCH.ReportBuilder.Web
 
                             writer.Write(HtmlTextWriter.TagRightChar);
                             writer.Write(HttpUtility.HtmlEncode(col.Caption));
-                            if (rpt.ShowSortDirection && col.SortType != SortTypes.NoSort)
+                            if (rpt.ShowSortDirection && col.SortType != SortTypes.None)
                             {
                                 writer.WriteBeginTag("IMG");
-                                writer.WriteAttribute("src", col.SortType == SortTypes.Ascending ? ascSortImgPath : descSortImgPath);
+                                writer.WriteAttribute("src", col.SortType == SortTypes.Asc ? ascSortImgPath : descSortImgPath);
                                 writer.Write(" />");
                             }
                             writer.WriteEndTag("TD");
@@ -516,7 +516,7 @@ namespace MATCH.ReportBuilder.Web
                                 Column col = rpt.Columns[i];
                                 if (col.IsHidden || col.IsFilterOnly)
                                     continue;
-                                if (col.GroupingType != GroupingTypes.NoGrouping && col.GroupingType != GroupingTypes.Simple)
+                                if (col.GroupingType != GroupingTypes.None && col.GroupingType != GroupingTypes.SqlGrouping)
                                     continue;
 
 
@@ -601,7 +601,7 @@ namespace MATCH.ReportBuilder.Web
                             Column col = rpt.Columns[i];
                             if (col.IsHidden || col.IsFilterOnly)
                                 continue;
-                            if (col.GroupingType != GroupingTypes.NoGrouping && col.GroupingType != GroupingTypes.Simple)
+                            if (col.GroupingType != GroupingTypes.None && col.GroupingType != GroupingTypes.SqlGrouping)
                                 continue;
 
                             writer.WriteBeginTag("TD");
@@ -613,7 +613,7 @@ namespace MATCH.ReportBuilder.Web
                             // = 255 after the border trim below.
                             if (firstAggColPos == -1)
                             {
-                                if (col.AggregateType != AggregateTypes.NoAggregate)
+                                if (col.AggregateType != AggregateTypes.None)
                                 {
                                     firstAggColPos = colspan;
                                 }
@@ -690,7 +690,7 @@ namespace MATCH.ReportBuilder.Web
                                                 Column col1 = rpt.Columns[row3];
                                                 if (!col1.IsHidden && !col1.IsFilterOnly)
                                                 {
-                                                    if (col1.GroupingType == GroupingTypes.NoGrouping || col1.GroupingType == GroupingTypes.Simple)
+                                                    if (col1.GroupingType == GroupingTypes.None || col1.GroupingType == GroupingTypes.SqlGrouping)
                                                         ccNo += 1;
                                                 }
 
@@ -698,11 +698,11 @@ namespace MATCH.ReportBuilder.Web
                                                 // written at the last visible column when no column
                                                 // is aggregated. This covers the case ccNo ==
                                                 // colspan.
-                                                if (!col1.IsHidden && !col1.IsFilterOnly && (col1.GroupingType == GroupingTypes.NoGrouping || col1.GroupingType == GroupingTypes.Simple) || (!found && ccNo == colspan))
+                                                if (!col1.IsHidden && !col1.IsFilterOnly && (col1.GroupingType == GroupingTypes.None || col1.GroupingType == GroupingTypes.SqlGrouping) || (!found && ccNo == colspan))
                                                 {
                                                     if (!found)
                                                     {
-                                                        if (col1.AggregateType != AggregateTypes.NoAggregate || ccNo == colspan)
+                                                        if (col1.AggregateType != AggregateTypes.None || ccNo == colspan)
                                                         {
                                                             if (firstAggColPos > 0)
                                                                 writer.WriteAttribute("colspan", firstAggColPos.ToString());
@@ -731,7 +731,7 @@ namespace MATCH.ReportBuilder.Web
                                                         writer.WriteBeginTag("TD");
                                                         writer.WriteAttribute("class", "c" + row3);
                                                         writer.Write(HtmlTextWriter.TagRightChar);
-                                                        if (col1.AggregateType == AggregateTypes.NoAggregate)
+                                                        if (col1.AggregateType == AggregateTypes.None)
                                                         {
                                                             writer.Write("&nbsp;");
                                                         }
@@ -771,7 +771,7 @@ namespace MATCH.ReportBuilder.Web
                                     Column col = rpt.Columns[j];
                                     if (col.IsHidden || col.IsFilterOnly)
                                         continue;
-                                    if (col.GroupingType != GroupingTypes.NoGrouping && col.GroupingType != GroupingTypes.Simple)
+                                    if (col.GroupingType != GroupingTypes.None && col.GroupingType != GroupingTypes.SqlGrouping)
                                         continue;
                                     writer.WriteBeginTag("TD");
                                     writer.WriteAttribute("class", "c" + j.ToString());
@@ -781,7 +781,7 @@ namespace MATCH.ReportBuilder.Web
                                     // type matches. A DBNull, or any other type in a number
                                     // column, leaves cellValue empty, and the cell is written as a
                                     // non-breaking space.
-                                    if ((col.DataType == ColumnDataTypes.Date || col.DataType == ColumnDataTypes.DateTime)
+                                    if ((col.DataType == ColumnDataTypes.SingleDate || col.DataType == ColumnDataTypes.RangeDate)
                                         && d1[r][col.Caption].GetType() == typeof(DateTime))
                                     {
                                         cellValue = ((DateTime)d1[r][col.Caption]).ToString(col.Format);
@@ -791,7 +791,7 @@ namespace MATCH.ReportBuilder.Web
                                     {
                                         cellValue = ((DateTime)d1[r][col.Caption]).ToString(col.Format);
                                     }
-                                    else if (col.DataType == ColumnDataTypes.Number || col.DataType == ColumnDataTypes.Integer)
+                                    else if (col.DataType == ColumnDataTypes.Numeric || col.DataType == ColumnDataTypes.Integer)
                                     {
                                         var valueType = d1[r][col.Caption].GetType();
                                         if (valueType == typeof(float) || valueType == typeof(double) || valueType == typeof(decimal))
@@ -851,7 +851,7 @@ namespace MATCH.ReportBuilder.Web
                             Column col = rpt.Columns[i];
                             if (col.IsHidden || col.IsFilterOnly)
                                 continue;
-                            if (col.GroupingType != GroupingTypes.NoGrouping && col.GroupingType != GroupingTypes.Simple)
+                            if (col.GroupingType != GroupingTypes.None && col.GroupingType != GroupingTypes.SqlGrouping)
                                 continue;
 
                             writer.WriteBeginTag("TD");
@@ -859,7 +859,7 @@ namespace MATCH.ReportBuilder.Web
                             writer.Write(HtmlTextWriter.TagRightChar);
                             // The footer text is written unencoded, so FooterText is emitted as
                             // HTML.
-                            writer.Write(col.FooterAggregate == AggregateTypes.NoAggregate ? "&nbsp" : col.FooterText);
+                            writer.Write(col.FooterAggregate == AggregateTypes.None ? "&nbsp" : col.FooterText);
                             writer.WriteEndTag("TD");
                         }
                         writer.WriteEndTag("TR");
@@ -939,11 +939,11 @@ namespace MATCH.ReportBuilder.Web
             {
                 return "Sum([" + col.Caption + "])";
             }
-            else if (col.AggregateType == AggregateTypes.Maximum)
+            else if (col.AggregateType == AggregateTypes.Max)
             {
                 return "Max([" + col.Caption + "])";
             }
-            else if (col.AggregateType == AggregateTypes.Minimum)
+            else if (col.AggregateType == AggregateTypes.Min)
             {
                 return "Min([" + col.Caption + "])";
             }
@@ -957,14 +957,14 @@ namespace MATCH.ReportBuilder.Web
         /// </summary>
         private string getColumnText(Column col, object value)
         {
-            if (col.DataType == ColumnDataTypes.Date || col.DataType == ColumnDataTypes.DateTime)
+            if (col.DataType == ColumnDataTypes.SingleDate || col.DataType == ColumnDataTypes.RangeDate)
             {
                 if (value.GetType() == typeof(DateTime))
                 {
                     return ((DateTime)value).ToString(col.Format);
                 }
             }
-            if (col.DataType == ColumnDataTypes.Number || col.DataType == ColumnDataTypes.Integer)
+            if (col.DataType == ColumnDataTypes.Numeric || col.DataType == ColumnDataTypes.Integer)
             {
                 if (value.GetType() == typeof(decimal))
                 {
@@ -1055,10 +1055,10 @@ namespace MATCH.ReportBuilder.Web
                     var col = rpt.Columns[par[0]];
                     // A Simple column becomes GroupedPatchesChildFirst, so that ungroup can
                     // restore it to Simple rather than NoGrouping.
-                    if (col.GroupingType == GroupingTypes.NoGrouping || col.GroupingType == GroupingTypes.GroupedSimple)
-                        col.GroupingType = GroupingTypes.GroupedSimple;
+                    if (col.GroupingType == GroupingTypes.None || col.GroupingType == GroupingTypes.GridGrouping)
+                        col.GroupingType = GroupingTypes.GridGrouping;
                     else
-                        col.GroupingType = GroupingTypes.GroupedPatchesChildFirst;
+                        col.GroupingType = GroupingTypes.Both;
 
                     int pos = Convert.ToInt32(par[1]);
                     string[] grpedColumns = rpt.Columns.GetGroupedColumnCaption();
@@ -1073,10 +1073,10 @@ namespace MATCH.ReportBuilder.Web
                 else if (cmd == "ungroup")
                 {
                     var col = rpt.Columns[par[0]];
-                    if (col.GroupingType == GroupingTypes.GroupedPatchesChildFirst || col.GroupingType == GroupingTypes.Simple)
-                        col.GroupingType = GroupingTypes.Simple;
+                    if (col.GroupingType == GroupingTypes.Both || col.GroupingType == GroupingTypes.SqlGrouping)
+                        col.GroupingType = GroupingTypes.SqlGrouping;
                     else
-                        col.GroupingType = GroupingTypes.NoGrouping;
+                        col.GroupingType = GroupingTypes.None;
                     int pos = Convert.ToInt32(par[1]);
                     string[] grpedColumns = rpt.Columns.GetGroupedColumnCaption();
                     for (int i1 = 0; i1 < grpedColumns.Length; i1++)
@@ -1104,7 +1104,7 @@ namespace MATCH.ReportBuilder.Web
                 {
                     for (int i1 = 0; i1 < rpt.Columns.Count; i1++)
                     {
-                        rpt.Columns[i1].SortType = SortTypes.NoSort;
+                        rpt.Columns[i1].SortType = SortTypes.None;
                         rpt.Columns[i1].SortOrder = 0;
                     }
 
@@ -1115,7 +1115,7 @@ namespace MATCH.ReportBuilder.Web
                         int colpos = Convert.ToInt32(info[0]);
                         var col = rpt.Columns[colpos];
                         col.SortType = (SortTypes)info[1][0];
-                        if (col.GroupingType != GroupingTypes.GroupedPatchesChildFirst && col.GroupingType != GroupingTypes.GroupedSimple)
+                        if (col.GroupingType != GroupingTypes.Both && col.GroupingType != GroupingTypes.GridGrouping)
                             col.SortOrder = ++pos;
 
                     }
@@ -1133,10 +1133,10 @@ namespace MATCH.ReportBuilder.Web
                 {
                     foreach (Column col in rpt.Columns)
                     {
-                        if (col.GroupingType == GroupingTypes.GroupedPatchesChildFirst)
-                            col.GroupingType = GroupingTypes.Simple;
-                        else if (col.GroupingType == GroupingTypes.GroupedSimple)
-                            col.GroupingType = GroupingTypes.NoGrouping;
+                        if (col.GroupingType == GroupingTypes.Both)
+                            col.GroupingType = GroupingTypes.SqlGrouping;
+                        else if (col.GroupingType == GroupingTypes.GridGrouping)
+                            col.GroupingType = GroupingTypes.None;
                         col.GroupingOrder = 0;
                     }
                     int pos = 1;
@@ -1153,10 +1153,10 @@ namespace MATCH.ReportBuilder.Web
                         if (col != null)
                         {
                             col.GroupingOrder = pos++;
-                            if (col.GroupingType == GroupingTypes.Simple)
-                                col.GroupingType = GroupingTypes.GroupedPatchesChildFirst;
-                            else if (col.GroupingType == GroupingTypes.NoGrouping)
-                                col.GroupingType = GroupingTypes.GroupedSimple;
+                            if (col.GroupingType == GroupingTypes.SqlGrouping)
+                                col.GroupingType = GroupingTypes.Both;
+                            else if (col.GroupingType == GroupingTypes.None)
+                                col.GroupingType = GroupingTypes.GridGrouping;
                         }
                     }
                     //Hide Wait Div

@@ -26,7 +26,7 @@ namespace MATCH.ReportBuilder.Web.Pages
             rptViewer.LoadReportDataSource(false, false);
 
             // The manager name and address are shown for every product except CustomReport.
-            if (ReportBuilder.Product != MATCH.ReportBuilder.Engine.Products.CustomReport)
+            if (ReportBuilder.Product != CustomReport)
             {
                 lblManagerName.Text = HttpUtility.HtmlEncode(ReportBuilder.Manager.Name) + "<Br />";
                 // Each address line is HTML-encoded and followed by a line break, so empty lines

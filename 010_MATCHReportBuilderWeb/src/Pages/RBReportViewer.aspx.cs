@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using Match.UI.UDF;
 using MATCH.ReportBuilder.Web.UI.Pages;
 using C1.C1Excel;
 using MATCH.ReportBuilder.Engine;
@@ -40,7 +39,7 @@ namespace MATCH.ReportBuilder.Web.Pages
 			this.rpt = GetReport();
 			rptViewer.ReportSource = rpt;
 			rptViewer.Width = Unit.Pixel(this.ClientResolution.Width - 20);
-			if (this.ReportBuilder.Product == Products.Uniview)
+			if (this.ReportBuilder.Product == Uniview)
 				rptViewer.Height = Unit.Pixel(this.ClientResolution.Height - 308);//variation for toolbar in uniview
 			else
 				rptViewer.Height = Unit.Pixel(this.ClientResolution.Height - 374);

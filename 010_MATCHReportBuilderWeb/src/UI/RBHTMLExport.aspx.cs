@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI.WebControls;
 using System.IO;
-using MATCH.ReportBuilder.Engine.DB;
 using MATCH.ReportBuilder.Engine;
 
 using MATCH.ReportBuilder.Engine.Export;
@@ -38,7 +37,7 @@ namespace MATCH.ReportBuilder.Web.UI
 
             ICSharpCode.SharpZipLib.Zip.ZipFile _zf = ICSharpCode.SharpZipLib.Zip.ZipFile.Create(_zipFile);
 
-            _report.Export(ExportFormats.HTML, _htmlPath, CompanyLogoPath);
+            _report.Export(ExportFormats.HTM, _htmlPath, CompanyLogoPath);
 
             _zf.BeginUpdate();
             if (File.Exists(_htmlPath))

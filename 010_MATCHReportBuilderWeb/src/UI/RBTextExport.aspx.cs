@@ -23,7 +23,7 @@ namespace MATCH.ReportBuilder.Web.UI
             Engine.Report rpt = GetReport();
             // The report is written to a new temporary file, which is then streamed to the client.
             string tempFileName = Path.GetTempFileName();
-            rpt.Export(Engine.Export.ExportFormats.Text, tempFileName, "D:\\MatchDerivatives\\Resources\\FTCompanyLogo.bmp");
+            rpt.Export(Engine.Export.ExportFormats.TXT, tempFileName, "D:\\MatchDerivatives\\Resources\\FTCompanyLogo.bmp");
 
             // Clearing content and headers keeps anything already buffered out of the download.
             Page.Response.ClearContent();

@@ -61,9 +61,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 			{
 				// NotDefined is both the unread state and a valid result, so when RBProduct is
 				// missing or empty the setting is read again on every access.
-				if(this.hostApplication == Products.NotDefined)
+				if(this.hostApplication == Products.Derivatives)
 				{
-					this.hostApplication = Products.NotDefined;
+					this.hostApplication = Products.Derivatives;
 					string product = System.Configuration.ConfigurationManager.AppSettings["RBProduct"];
 					if(!string.IsNullOrEmpty(product))
 						this.hostApplication = (Products)Enum.Parse(typeof(Products), product, true);
@@ -143,7 +143,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 					Application rbApp = new Application(2, registry);
                     
 					//check if the host application is MATCH
-					if(this.HostApplication == Products.NotDefined)
+					if(this.HostApplication == Products.Derivatives)
 					{
 						// These session values must be set before the first access; a missing
 						// entry throws a NullReferenceException here.
@@ -200,21 +200,21 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 							else
 							{
 								// login
-								rbApp.Login(ent_no, Session["s_UserName"].ToString(), ent_code);
+								rbApp.Login(ent_no, Session["s_UserName"].ToString(), ent_code, string.Empty);
 							}
 						}
 						else
 						{
 							// connect to the database
-							rbApp.Connect(connstringDetails.ServerName, connstringDetails.DatabaseName, connstringDetails.UserId, sPwd, Products.MatchINT);
+							rbApp.Connect(connstringDetails.ServerName, connstringDetails.DatabaseName, connstringDetails.UserId, sPwd, Products.INT);
 
 							// login
-							rbApp.Login((int)Session["n_EntityNo"], Session["s_UserName"].ToString(), Session["s_UserId"].ToString());
+							rbApp.Login((int)Session["n_EntityNo"], Session["s_UserName"].ToString(), Session["s_UserId"].ToString(), string.Empty);
 						}
 
 						sPwd = null;
 					}
-					else if (this.HostApplication == Products.Uniview)
+					else if (this.HostApplication == Uniview)
 					{
 						//Connect to database.
 						string uniview_DBServerName = string.Empty; ;
@@ -249,7 +249,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 							uniview_DBPassword = result.ToString();
 						}
 
-						rbApp.Connect(uniview_DBServerName, uniview_DBName, uniview_DBUserName, uniview_DBPassword, Products.Uniview);
+						rbApp.Connect(uniview_DBServerName, uniview_DBName, uniview_DBUserName, uniview_DBPassword, Uniview);
 
 						uniview_DBName = null;
 						uniview_DBServerName = null;
@@ -257,7 +257,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 						uniview_DBPassword = null;
 
 						// login
-						BaseProductUserTypes userType = BaseProductUserTypes.Uniview;
+						BaseProductUserTypes userType = UniviewUser;
 						rbApp.Login((int)Session["LoggedInEntityId"], Session["LoggedInEntityName"].ToString(), Session["LoggedInEntityCode"].ToString(), null, userType);
 					}
 					else
@@ -294,9 +294,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 			{
 				// This reads the field, not HostApplication, so it sees Uniview only after
 				// HostApplication has been read once on this page instance.
-				if (this.hostApplication == Products.Uniview)
+				if (this.hostApplication == Uniview)
 					return this.Page.MapPath(VirtualPathUtility.ToAbsolute("~/images/CompanyLogo.jpg"));
-				else if (this.hostApplication == Products.NotDefined && Session["MBC"] != null)
+				else if (this.hostApplication == Products.Derivatives && Session["MBC"] != null)
 				{
 					string filePath = System.Configuration.ConfigurationManager.AppSettings["WebDBConfigPath"];
 					CConfigSettingsHelper ConfigObj = new CConfigSettingsHelper(filePath);
@@ -389,7 +389,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 							rpt.Styles[ReportStyleTypes.ColumnFooter].Font = new Font("Arial", 9, FontStyle.Bold, GraphicsUnit.Point);
 							rpt.Styles[ReportStyleTypes.ColumnFooter].ForeColor = Color.Black;
 
-							rpt.BorderStyle = ReportBorderStyleEnum.All;
+							rpt.BorderStyle = ReportBorderStyleEnum.AllBorders;
 						}
 
 						Session.Add(key, rpt);
@@ -419,7 +419,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 		protected override void OnLoad(EventArgs e)
 		{
 			//Theme
-			if(this.HostApplication == Products.NotDefined)
+			if(this.HostApplication == Products.Derivatives)
 			{
 				HttpCookie current = this.Page.Request.Cookies["mysheet"];
 				string css = "~/DependentFiles/CSS/blue.css"; //default
@@ -451,14 +451,14 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 			{
 				// A missing n_EntityNo is treated as an expired session. Response.End stops the
 				// request, and the return keeps the steps below from running.
-				if(this.HostApplication == Products.NotDefined 
+				if(this.HostApplication == Products.Derivatives 
 					&& this.Session["n_EntityNo"] == null)
 				{
 					HttpContext.Current.Response.Redirect(VirtualPathUtility.ToAbsolute("~/Common/ASPX/SessionExpiry.aspx"));
 					HttpContext.Current.Response.End();
 					return;
 				}
-				if (this.HostApplication == Products.Uniview)
+				if (this.HostApplication == Uniview)
 				{
 					if(this.Session["LoggedInEntityId"] == null || this.Session["LoggedInEntityType"] == null)
 					{
@@ -505,6 +505,12 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 		private Products hostApplication;
 		
 		private string companyLogoPath;
+
+		// Host products, a report type and a user type the engine (009) has no number for: this
+		// engine is never connected as one of them, so the comparisons with them do not hold.
+		protected const Products Uniview = (Products)'V', PMS = (Products)'P', CustomReport = (Products)'R';
+		protected const ReportTypes PivotTable = (ReportTypes)'P';
+		protected const BaseProductUserTypes UniviewUser = (BaseProductUserTypes)'V';
 		#endregion
 		#region SetReport
 

@@ -31,7 +31,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             // is not used; the key comes from the dropdowns.
             if (forceFetch || Session["dsBaseViewRights"] == null)
             {
-                if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup)
+                if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group)
                 {
                     Session["dsBaseViewRights"] = ReportBuilder.GetMenuRightsTable(ddGroups.SelectedItem.Text, entityType);
                 }
@@ -62,7 +62,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             // Controls are built in Page_Init on every request, including postbacks, so their view
             // state and change events can be restored; building them later would lose the
             // selection.
-            if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup)
+            if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group)
             {
                 tbMain.Rows[0].Cells[0].Text = "Group Code";
                 tbMain.Rows[0].Cells[1].Controls.Add(ddGroups);
@@ -115,7 +115,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             {
 
                 //one time fetch is sufficient
-                ddGroups.DataSource = ReportBuilder.GetEntityList(MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup);
+                ddGroups.DataSource = ReportBuilder.GetEntityList(MATCH.ReportBuilder.Engine.EntityTypeEnum.Group);
                 ddGroups.DataBind();
                 ddGroups_SelectedIndexChanged(this, new EventArgs());
             }
@@ -123,7 +123,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 
         protected void btnSave_Click(object sender, EventArgs e)
         {
-            if ((entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup && ddGroups.SelectedItem != null) || (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.User && ddUserCode.SelectedItem != null))
+            if ((entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group && ddGroups.SelectedItem != null) || (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.User && ddUserCode.SelectedItem != null))
             {
                 // Reads the cached DataSet rather than refetching, so the row edits below apply to
                 // the same rows the tree was built from.
@@ -131,7 +131,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 DataTable dt = ds.Tables[1];
                 // A user without override saves an empty set, which the 1=2 filter produces; only
                 // groups and overriding users save the ticked nodes.
-                if ((entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.User && chkOverrideRights.Checked == true) || (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup))
+                if ((entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.User && chkOverrideRights.Checked == true) || (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group))
                 {
                     foreach (TreeNode node in tvBaseViewRights.Nodes[0].ChildNodes)
                     {
@@ -167,9 +167,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     ReportBuilder.SaveMenuRights(dt, ddUserCode.SelectedItem.Text, MATCH.ReportBuilder.Engine.EntityTypeEnum.User);
                     ShowMessageBox(string.Format("Base view rights for the user '{0}' saved successfully.", ddUserCode.SelectedItem.Text));
                 }
-                else if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup)
+                else if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group)
                 {
-                    ReportBuilder.SaveMenuRights(dt, ddGroups.SelectedItem.Text, MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup);
+                    ReportBuilder.SaveMenuRights(dt, ddGroups.SelectedItem.Text, MATCH.ReportBuilder.Engine.EntityTypeEnum.Group);
                     ShowMessageBox(string.Format("Base view rights for the group '{0}' saved successfully.", ddGroups.SelectedItem.Text));
                 }
             }
@@ -215,7 +215,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     }
                 }
             }
-            else if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup)
+            else if (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group)
             {
                 int groupId = -1;
                 tvBaseViewRights.Nodes.Clear();
@@ -223,7 +223,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 if (int.TryParse(ddGroups.SelectedValue, out groupId))
                 {
                     getBaseViewRightsDS(ddGroups.SelectedItem.Text, true);
-                    buildTreeView(ddGroups.SelectedItem.Text, MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup);
+                    buildTreeView(ddGroups.SelectedItem.Text, MATCH.ReportBuilder.Engine.EntityTypeEnum.Group);
                 }
             }
         }
@@ -284,7 +284,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 // the tree when the user does not override.
                 chkOverrideRights_CheckedChanged(chkOverrideRights, EventArgs.Empty);
             }
-            else if (this.entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.UserGroup)
+            else if (this.entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group)
             {
                 txtEntityName.Text = ds.Tables[0].Rows[0]["s_GroupName"].ToString();
             }

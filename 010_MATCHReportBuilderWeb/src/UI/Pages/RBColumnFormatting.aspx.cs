@@ -46,12 +46,12 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 this.cbColAlign.SelectedValue = this.col.Alignment.ToString();
                 this.txtColFormat.Text = this.col.Format;
                 this.cbColGroupingInterval.Items.Clear();
-                this.cbColGroupingInterval.Items.Add(GroupingIntervals.ActualValue.ToString());
+                this.cbColGroupingInterval.Items.Add(GroupingIntervals.None.ToString());
 
                 int itemPos = 0;
                 foreach (Column c in rpt.Columns)
                 {
-                    if (!c.IsHidden && !c.IsFilterOnly && c.GroupingType != GroupingTypes.Detailed)
+                    if (!c.IsHidden && !c.IsFilterOnly && c.GroupingType != GroupingTypes.GridGrouping)
                     {
                         itemPos++;
                         this.lbColPositionIndex.Items.Add(itemPos.ToString());
@@ -62,15 +62,15 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 
                 if (this.col.DataType == ColumnDataTypes.String)
                 {
-                    this.cbColGroupingInterval.Items.Add(GroupingIntervals.FirstChar.ToString());
+                    this.cbColGroupingInterval.Items.Add(GroupingIntervals.Alphabetical.ToString());
                 }
-                else if (this.col.DataType == ColumnDataTypes.Date || this.col.DataType == ColumnDataTypes.DateTime)
+                else if (this.col.DataType == ColumnDataTypes.SingleDate || this.col.DataType == ColumnDataTypes.RangeDate)
                 {
                     this.cbColGroupingInterval.Items.Add(GroupingIntervals.Year.ToString());
                     this.cbColGroupingInterval.Items.Add(GroupingIntervals.Month.ToString());
                 }
 
-                if (col.DataType == ColumnDataTypes.Decimal || col.DataType == ColumnDataTypes.Double)
+                if (col.DataType == ColumnDataTypes.Numeric || col.DataType == ColumnDataTypes.Numeric)
                 {
                     this.cbColRoundingType.Enabled = true;
                     this.lbRoundingUpto.Enabled = true;
@@ -79,9 +79,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 }
 
 
-                this.txtColFormat.Enabled = (col.DataType == ColumnDataTypes.Decimal || col.DataType == ColumnDataTypes.Double ||
-                    col.DataType == ColumnDataTypes.Date || col.DataType == ColumnDataTypes.DateTime ||
-                    col.DataType == ColumnDataTypes.DateOnly);
+                this.txtColFormat.Enabled = (col.DataType == ColumnDataTypes.Numeric || col.DataType == ColumnDataTypes.Numeric ||
+                    col.DataType == ColumnDataTypes.SingleDate || col.DataType == ColumnDataTypes.RangeDate ||
+                    col.DataType == ColumnDataTypes.SingleDate);
             }
         }
 
@@ -99,7 +99,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             this.col.GroupingInterval = (GroupingIntervals)System.Enum.Parse(typeof(GroupingIntervals), this.cbColGroupingInterval.SelectedValue);
             this.col.Alignment = (StringAlignment)System.Enum.Parse(typeof(StringAlignment), this.cbColAlign.Text);
             this.col.Format = this.txtColFormat.Text;
-            if(this.col.DataType== ColumnDataTypes.Decimal || this.col.DataType== ColumnDataTypes.Double)
+            if(this.col.DataType== ColumnDataTypes.Numeric || this.col.DataType== ColumnDataTypes.Numeric)
             {
                 this.col.RoundingType = (RoundingTypes)System.Enum.Parse(typeof(RoundingTypes), this.cbColRoundingType.Text);
                 if (this.col.RoundingType != RoundingTypes.None)

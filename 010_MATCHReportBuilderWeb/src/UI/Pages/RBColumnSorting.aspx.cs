@@ -44,11 +44,11 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 				row.Cells.Add(cell);
 
 				cell = new TableCell();
-				cell.Text = (col.SortType == SortTypes.Ascending ? "Ascending" : "Descending");
+				cell.Text = (col.SortType == SortTypes.Asc ? "Ascending" : "Descending");
 				cell.Attributes.Add("sortType",((char) col.SortType).ToString() );
 
 				// Columns grouped by Count or Summarize are flagged and greyed for client script.
-				if (col.GroupingType == GroupingTypes.Count || col.GroupingType == GroupingTypes.Summarize)
+				if (col.GroupingType == GroupingTypes.GridGrouping || col.GroupingType == GroupingTypes.Both)
 				{
 					row.Attributes.Add("isGroupedColumn", "true");
 					row.Attributes.CssStyle.Add(HtmlTextWriterStyle.BackgroundColor, "Gray");

@@ -36,7 +36,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
         {
             get
             {
-                Engine.ColumnDataTypes type = Engine.ColumnDataTypes.Undefined;
+                Engine.ColumnDataTypes type = Engine.ColumnDataTypes.Unknown;
                 if (ViewState["dataType"] != null)
                 {
                     type = (Engine.ColumnDataTypes)Enum.Parse(typeof(Engine.ColumnDataTypes),
@@ -385,7 +385,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             txtConstant.Text = "";
             txtColumnExpression.Text = "";
             txtRealExpression.Text = "";
-            dataType = Engine.ColumnDataTypes.Undefined;
+            dataType = Engine.ColumnDataTypes.Unknown;
             setControls();
         }
         /// <summary>
@@ -554,7 +554,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 {
                     setIfElseExpressionText(col.Caption);
                     txtRealExpression.Text += " " + col.GetExpression() + " ";
-                    if (dataType == Engine.ColumnDataTypes.Undefined)
+                    if (dataType == Engine.ColumnDataTypes.Unknown)
                         dataType = col.DataType; //take the data type of operand and set for the whole expression
                     operatorReq = true;
                     setControls();
@@ -563,7 +563,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             else
             {
                 //user can have the mix of column and constant in expression
-                if (dataType == Engine.ColumnDataTypes.Undefined)
+                if (dataType == Engine.ColumnDataTypes.Unknown)
                 {
                     // The first column decides the type of the whole expression. Integer is
                     // widened to Numeric so the two can be mixed.
@@ -669,13 +669,13 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     if (double.TryParse(txtConstant.Text, out result))
                     {
                         txtRealExpression.Text += " " + txtConstant.Text + " ";
-                        if (dataType == Engine.ColumnDataTypes.Undefined)
+                        if (dataType == Engine.ColumnDataTypes.Unknown)
                             dataType = Engine.ColumnDataTypes.Numeric;
                     }
                     else
                     {
                         txtRealExpression.Text += " " + sqlLiteral(txtConstant.Text) + " ";
-                        if (dataType == Engine.ColumnDataTypes.Undefined)
+                        if (dataType == Engine.ColumnDataTypes.Unknown)
                             dataType = Engine.ColumnDataTypes.String;
                     }
                     operatorReq = true;

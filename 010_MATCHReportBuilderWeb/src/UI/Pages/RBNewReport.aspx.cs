@@ -1,6 +1,5 @@
 using System;
 using System.Web.UI.WebControls;
-using MATCH.ReportBuilder.Engine.DB;
 using MATCH.ReportBuilder.Engine;
 using System.Web.UI;
 using ICSharpCode.SharpZipLib.Zip;
@@ -48,7 +47,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
         {
             try
             {
-                Report _report = ReportBuilder.NewReport(txtReportCaption.Text, radBtnReport.Checked ? ReportTypes.Native : ReportTypes.Custom, Convert.ToInt32(ddlReportCategory.SelectedValue));
+                Report _report = ReportBuilder.NewReport(txtReportCaption.Text, radBtnReport.Checked ? ReportTypes.UserReport : ReportTypes.UserBaseView, Convert.ToInt32(ddlReportCategory.SelectedValue));
                 string _strReportId = SetReport(_report, true);
                 Redirect("RBViewSelect.aspx?ReportId=" + _strReportId, true);
             }

@@ -6,7 +6,6 @@ using System.Drawing;
 
 using MATCH.ReportBuilder.Engine;
 using MATCH.ReportBuilder.Web;
-using MATCH.ReportBuilder.Web.UI.Controls;
 
 using Style = MATCH.ReportBuilder.Engine.Style;
 

@@ -14,7 +14,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (ReportBuilder.Product == Engine.Products.PMS)
+            if (ReportBuilder.Product == PMS)
             {
                 // The container height is the client screen height minus a fixed allowance, which
                 // differs by product. At 900 px this gives 520 px for PMS and 467 px for the
@@ -30,7 +30,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             // The report is loaded on every request, postbacks included, because btnNext_Click
             // works on this instance.
             rpt = GetReport();
-            if (ReportBuilder.Product == Engine.Products.PMS) btnBack.Visible = false;
+            if (ReportBuilder.Product == PMS) btnBack.Visible = false;
             // Filter rows are built only on the first load and are not recreated on postback.
             // btnNext_Click therefore reads the submitted values from Request.Form by control ID,
             // not from the controls.
@@ -140,12 +140,12 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     tCell3.Controls.Add(cbFilter);
 
                     // Filter Value
-                    if (c.HasFilterHelp == false && (c.DataType == Engine.ColumnDataTypes.DateRange || c.DataType == Engine.ColumnDataTypes.Date || c.DataType == Engine.ColumnDataTypes.Time
-                        || !c.IsParameter && (c.DataType == Engine.ColumnDataTypes.String || c.DataType == Engine.ColumnDataTypes.Decimal || c.DataType == Engine.ColumnDataTypes.Int)))
+                    if (c.HasFilterHelp == false && (c.DataType == Engine.ColumnDataTypes.RangeDate || c.DataType == Engine.ColumnDataTypes.SingleDate || c.DataType == Engine.ColumnDataTypes.Time
+                        || !c.IsParameter && (c.DataType == Engine.ColumnDataTypes.String || c.DataType == Engine.ColumnDataTypes.Numeric || c.DataType == Engine.ColumnDataTypes.Integer)))
                     {
                         // Each branch below must create exactly the control IDs that btnNext_Click
                         // reads back for the same data type.
-                        if (c.DataType == Engine.ColumnDataTypes.Date)
+                        if (c.DataType == Engine.ColumnDataTypes.SingleDate)
                         {
                             dtpicker = new Calendar();
                             dtpicker.ID = "dtpicker_" + strIndex;
@@ -160,7 +160,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                                 dtpicker.Text = c.FilterValue.Replace('-', '/');
                             }
                         }
-                        else if (c.DataType == Engine.ColumnDataTypes.DateRange)
+                        else if (c.DataType == Engine.ColumnDataTypes.RangeDate)
                         {
                             // A range is stored as "from|to". Both boxes are filled only when the
                             // split yields exactly two parts; otherwise they start empty.
@@ -188,7 +188,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                             cbFilter.InputAttributes.Add("dtpFromId", dtpFrom.ClientID);
                             cbFilter.InputAttributes.Add("dtpToId", dtpTo.ClientID);
                         }
-                        else if (c.DataType == Engine.ColumnDataTypes.Int || c.DataType == Engine.ColumnDataTypes.Decimal)
+                        else if (c.DataType == Engine.ColumnDataTypes.Integer || c.DataType == Engine.ColumnDataTypes.Numeric)
                         {
                             numericddOperator = new DropDownList();
                             numericddOperator.ID = "ddOperators_" + strIndex;
@@ -322,7 +322,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     // Visible by default unless the column was saved as filter-only.
                     cbShowInResults.Checked = !c.IsFilterOnly;
                     // Pivot tables always show every column, so the box is forced on and locked.
-                    if (rpt.Type == Engine.ReportTypes.PivotTable)
+                    if (rpt.Type == PivotTable)
                     {
                         cbShowInResults.Checked = true;
                         cbShowInResults.InputAttributes.Add("disabled", "true");
@@ -335,7 +335,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     cbGrouping.Text = "";
                     // The box is ticked when the column takes part in SQL grouping, alone or
                     // together with report grouping.
-                    cbGrouping.Checked = c.GroupingType == Engine.GroupingTypes.InternalGroup || c.GroupingType == Engine.GroupingTypes.Both;
+                    cbGrouping.Checked = c.GroupingType == Engine.GroupingTypes.SqlGrouping || c.GroupingType == Engine.GroupingTypes.Both;
                     // Grouping boxes are usable only while SQL grouping (cbInternal) is on.
                     if (!cbInternal.Checked)
                         cbGrouping.InputAttributes.Add("disabled", "true");
@@ -355,7 +355,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     tCell10.Controls.Add(ddAggregates);
                     cbGrouping.InputAttributes.Add("onclick", String.Format("cbGroup_Checked(this,'{0}')", ddAggregates.ClientID));
 
-                    if (c.DataType == Engine.ColumnDataTypes.Int || c.DataType == Engine.ColumnDataTypes.Decimal)
+                    if (c.DataType == Engine.ColumnDataTypes.Integer || c.DataType == Engine.ColumnDataTypes.Numeric)
                     {
                         ddAggregates.Attributes.Add("aggAllowed", "1");
                         ddAggregates.Enabled = cbInternal.Checked;
@@ -402,10 +402,10 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     {
                         // This condition must stay identical to the one in Page_Load so the same
                         // controls are expected.
-                        if (c.HasFilterHelp == false && (c.DataType == Engine.ColumnDataTypes.DateRange || c.DataType == Engine.ColumnDataTypes.Date || c.DataType == Engine.ColumnDataTypes.Time
-                            || !c.IsParameter && (c.DataType == Engine.ColumnDataTypes.String || c.DataType == Engine.ColumnDataTypes.Decimal || c.DataType == Engine.ColumnDataTypes.Int)))
+                        if (c.HasFilterHelp == false && (c.DataType == Engine.ColumnDataTypes.RangeDate || c.DataType == Engine.ColumnDataTypes.SingleDate || c.DataType == Engine.ColumnDataTypes.Time
+                            || !c.IsParameter && (c.DataType == Engine.ColumnDataTypes.String || c.DataType == Engine.ColumnDataTypes.Numeric || c.DataType == Engine.ColumnDataTypes.Integer)))
                         {
-                            if (c.DataType == Engine.ColumnDataTypes.Date)
+                            if (c.DataType == Engine.ColumnDataTypes.SingleDate)
                             {
                                 // The picker posts its text under its own naming container
                                 // ("$txtDate"). Slashes become dashes to match the exact format,
@@ -427,7 +427,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                                 // Page_Load expects.
                                 c.FilterValue = date.ToString("dd-MM-yyyy", System.Globalization.DateTimeFormatInfo.InvariantInfo);
                             }
-                            else if (c.DataType == Engine.ColumnDataTypes.DateRange)
+                            else if (c.DataType == Engine.ColumnDataTypes.RangeDate)
                             {
                                 string fromDateValue = Request.Form["dtpFrom_" + colIndex + "$txtDate"].Replace('/', '-');
                                 DateTime fromDate;
@@ -474,7 +474,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                                                 + "|"
                                                 + toDate.ToString("dd-MM-yyyy", System.Globalization.DateTimeFormatInfo.InvariantInfo);
                             }
-                            else if (c.DataType == Engine.ColumnDataTypes.Int || c.DataType == Engine.ColumnDataTypes.Decimal)
+                            else if (c.DataType == Engine.ColumnDataTypes.Integer || c.DataType == Engine.ColumnDataTypes.Numeric)
                             {
                                 double tmp = 0;
                                 // Parsing uses the server's current culture.
@@ -526,25 +526,25 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 // Grouping transitions: ReportGroup plus ticked becomes Both, InternalGroup
                 // unticked becomes NA, and NA ticked becomes InternalGroup. Both and any other
                 // type are left unchanged whatever the box says.
-                if (c.GroupingType == Engine.GroupingTypes.ReportGroup)
+                if (c.GroupingType == Engine.GroupingTypes.GridGrouping)
                 {
                     if (!string.IsNullOrEmpty(Request.Form["cbGroup_" + colIndex]))
                     {
                         c.GroupingType = Engine.GroupingTypes.Both;
                     }
                 }
-                else if (c.GroupingType == Engine.GroupingTypes.InternalGroup)
+                else if (c.GroupingType == Engine.GroupingTypes.SqlGrouping)
                 {
                     if (string.IsNullOrEmpty(Request.Form["cbGroup_" + colIndex]))
                     {
-                        c.GroupingType = Engine.GroupingTypes.NA;
+                        c.GroupingType = Engine.GroupingTypes.None;
                     }
                 }
-                else if (c.GroupingType == Engine.GroupingTypes.NA)
+                else if (c.GroupingType == Engine.GroupingTypes.None)
                 {
                     if (!string.IsNullOrEmpty(Request.Form["cbGroup_" + colIndex]))
                     {
-                        c.GroupingType = Engine.GroupingTypes.InternalGroup;
+                        c.GroupingType = Engine.GroupingTypes.SqlGrouping;
                     }
                 }
                 // A missing or unknown aggregate maps to NONE.
@@ -584,7 +584,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
         /// Must list types in the same order as the ddAggregates items, because the selected index
         /// is looked up by position here.
         /// </summary>
-        private Engine.AggregateTypes[] aggregatesList = new Engine.AggregateTypes[] { Engine.AggregateTypes.NONE, Engine.AggregateTypes.AVG, Engine.AggregateTypes.COUNT, Engine.AggregateTypes.MAX, Engine.AggregateTypes.MIN, Engine.AggregateTypes.SUM };
+        private Engine.AggregateTypes[] aggregatesList = new Engine.AggregateTypes[] { Engine.AggregateTypes.None, Engine.AggregateTypes.Average, Engine.AggregateTypes.Count, Engine.AggregateTypes.Max, Engine.AggregateTypes.Min, Engine.AggregateTypes.Sum };
         /// <summary>
         /// Maps posted aggregate text to the enum. Null or unrecognised text falls back to NONE.
         /// </summary>
@@ -593,19 +593,19 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             switch (aggregateText)
             {
                 case "NONE":
-                    return Engine.AggregateTypes.NONE;
+                    return Engine.AggregateTypes.None;
                 case "AVG":
-                    return Engine.AggregateTypes.AVG;
+                    return Engine.AggregateTypes.Average;
                 case "MAX":
-                    return Engine.AggregateTypes.MAX;
+                    return Engine.AggregateTypes.Max;
                 case "MIN":
-                    return Engine.AggregateTypes.MIN;
+                    return Engine.AggregateTypes.Min;
                 case "SUM":
-                    return Engine.AggregateTypes.SUM;
+                    return Engine.AggregateTypes.Sum;
                 case "COUNT":
-                    return Engine.AggregateTypes.COUNT;
+                    return Engine.AggregateTypes.Count;
                 default:
-                    return Engine.AggregateTypes.NONE;
+                    return Engine.AggregateTypes.None;
             }
         }
 

@@ -1,8 +1,6 @@
 using System;
 using MATCH.ReportBuilder.Engine;
-using MATCH.ReportBuilder.Engine.DB;
 using MATCH.ReportBuilder.Web.UI.Pages;
-using MATCH.ReportBuilder.Web.UI.UserControls;
 using System.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -69,7 +67,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 ddlOwner.SelectedValue = _reportInfo.Owner.Id.ToString();
 
                 ddlReportCategory.Enabled = true;
-                if (_reportInfo.ReportType == ReportTypes.Custom && dgDependentReports != null)
+                if (_reportInfo.ReportType == ReportTypes.UserBaseView && dgDependentReports != null)
                 {
                     dgDependentReports.DataSource = _reportInfo.GetDependentReports();
                     dgDependentReports.DataBind();
