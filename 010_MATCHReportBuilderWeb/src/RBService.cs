@@ -330,7 +330,7 @@ namespace MATCH.ReportBuilder.Web
         {
             string _strKey = BasePage.GetSessionKey(ReportId, Session.SessionID);
             string _tmpDir = Path.GetTempPath();
-            string _tmpRdf = _tmpDir.TrimEnd(new char[] { '\\', '/' }) + "\\" + _strKey;
+            string _tmpRdf = Path.Combine(_tmpDir, _strKey);
             try
             {
                 Report _report = getReport(ReportId);

@@ -253,7 +253,7 @@ namespace MATCH.ReportBuilder.Web
             // The timestamp query value makes every URL unique, so the browser refetches the
             // column CSS after columns are moved, resized or restyled. The "c<index>" classes
             // written below rely on it.
-            rptCss.Href = string.Format("{0}?ReportId={1}&t={2}", VirtualPathUtility.ToAbsolute("~/ReportBuilder/RBCssBuilder.ashx"), rpt.Id, DateTime.Now.ToBinary());
+            rptCss.Href = string.Format("{0}?ReportId={1}&t={2}", VirtualPathUtility.ToAbsolute("~/ReportBuilder/RBCssBuilder.ashx"), HttpUtility.UrlEncode(Page.Request.QueryString["ReportId"]), DateTime.Now.ToBinary());
             rptCss.ID = ID + IdSeparator + "RptColumnCss";
             rptCss.Attributes.Add("type", "text/css");
             rptCss.Attributes.Add("rel", "stylesheet");
@@ -988,11 +988,12 @@ namespace MATCH.ReportBuilder.Web
         public void LoadReportDataSource(bool ForceDBFetch, bool CallDependents)
         {
             string sessionKey, sessfilepath;
-            int reportId = rpt.Id;
-            sessionKey = BasePage.GetSessionKey(reportId.ToString(), Page.Session.SessionID);
+            // The page's ReportId is the report's session key (NewRpt_n for a report not saved yet).
+            string reportId = Page.Request.QueryString["ReportId"];
+            sessionKey = BasePage.GetSessionKey(reportId, Page.Session.SessionID);
             // The file name comes from the session key of this report, so each session and report
             // pair has its own cache file.
-            sessfilepath = Path.GetTempPath().TrimEnd('\\', '/') + '\\' + sessionKey;
+            sessfilepath = Path.Combine(Path.GetTempPath(), sessionKey);
 
             if (ForceDBFetch)
             {

@@ -579,7 +579,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 			string path = System.IO.Path.GetTempPath();
 			// The file name is the session key, so SetRptDataSource must have written it in the
 			// same session; a missing file throws here.
-			string sTempFile = path.TrimEnd(new char [] { '\\' }) + @"\" + GetSessionKey(ReportId, SessionId);
+			string sTempFile = System.IO.Path.Combine(path, GetSessionKey(ReportId, SessionId));
 			DataTable dtCashData = new DataTable();
 			dtCashData.ReadXml(sTempFile);
 			return dtCashData.DefaultView;
@@ -592,7 +592,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 				string key = GetSessionKey(reportId, HttpContext.Current.Session.SessionID);
 
 				string path = System.IO.Path.GetTempPath();
-				string filePath = path.TrimEnd(new char[] {'\\', '/'}) + @"\" + key;
+				string filePath = System.IO.Path.Combine(path, key);
 
 				// The schema is written with the data so that ReadXml can rebuild the column
 				// types.

@@ -28,7 +28,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 				if (string.Compare(_colCaption, _colNewCaption, true) != 0)
 				{
 					Report _report = GetReport();
-					string _reportId = _report.Id.ToString();
+					string _reportId = Request.QueryString["ReportId"];
 					Column _col = _report.Columns[_colCaption];
 					_col.Caption =_colNewCaption;
 					System.Data.DataTable _dt = BasePage.GetRptDataSource(_reportId, Session.SessionID).Table;

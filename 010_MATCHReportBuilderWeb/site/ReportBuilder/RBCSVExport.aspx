@@ -1,0 +1,13 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="MATCH.ReportBuilder.Web.UI.RBCSVExport" %>
+<html>
+<head runat="server"><title>Export to CSV</title>
+<link href="CSS/ReportBuilder.css" rel="stylesheet" type="text/css" />
+<script type="text/javascript" src="Scripts/ReportBuilder.js"></script>
+</head>
+<body><form id="form1" runat="server">
+<asp:ScriptManager ID="sm" runat="server" EnablePartialRendering="false" />
+Delimiter <asp:TextBox ID="txtDelimeter" runat="server" Text="," Width="30px" /><br />
+<asp:CheckBox ID="chkBoxColHeader" runat="server" Text="Column headers" Checked="true" /><br />
+<asp:Button ID="btnExport" runat="server" Text="Export" OnClick="btnExport_Click" />
+<button type="button" onclick="window.close()">Close</button>
+</form></body></html>

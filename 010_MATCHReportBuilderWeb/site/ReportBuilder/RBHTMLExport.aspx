@@ -1,0 +1,12 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="MATCH.ReportBuilder.Web.UI.RBHTMLExport" %>
+<html>
+<head runat="server"><title>Export to HTML</title>
+<link href="CSS/ReportBuilder.css" rel="stylesheet" type="text/css" />
+<script type="text/javascript" src="Scripts/ReportBuilder.js"></script>
+</head>
+<body><form id="form1" runat="server">
+<asp:ScriptManager ID="sm" runat="server" EnablePartialRendering="false" />
+<p>Export the report to HTML.</p>
+<asp:Button ID="btnExport" runat="server" Text="Export" OnClick="btnExport_Click" />
+<button type="button" onclick="window.close()">Close</button>
+</form></body></html>
