@@ -1128,7 +1128,7 @@ namespace MATCH.ReportBuilder.Web
                 {
                     rpt.Columns.Remove(rpt.Columns[par[0]]);
                     //Hide Wait Div
-                    ScriptManager.RegisterStartupScript(this, GetType(), "colRemove", "reloadReportStyleSheet();showHideWaitDiv(false)", true);
+                    ScriptManager.RegisterStartupScript(this, GetType(), "colRemove", "reloadReportStyleSheet();showHideWaitDiv(false);", true);
                 }
                 else if (cmd == "colGrouping" || cmd == "colGroupingByCaption")
                 {

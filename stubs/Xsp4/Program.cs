@@ -69,7 +69,6 @@ namespace Xsp4StandIn
                 {
                     Verb = request.HttpMethod,
                     RawUrl = request.RawUrl,
-                    Version = "HTTP/" + request.ProtocolVersion,
                     Local = request.LocalEndPoint.Address.ToString(),
                     LocalPort = request.LocalEndPoint.Port,
                     Remote = request.RemoteEndPoint.Address.ToString(),
@@ -106,7 +105,7 @@ namespace Xsp4StandIn
     [Serializable]
     public class SiteRequest
     {
-        public string Verb, RawUrl, Version, Local, Remote;
+        public string Verb, RawUrl, Local, Remote;
         public int LocalPort, RemotePort;
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public byte[] Body;
@@ -161,7 +160,8 @@ namespace Xsp4StandIn
         }
 
         public override string GetHttpVerbName() { return request.Verb; }
-        public override string GetHttpVersion() { return request.Version; }
+        // HTTP/1.0 to ASP.NET, so that it writes the body whole (HttpListener frames the reply).
+        public override string GetHttpVersion() { return "HTTP/1.0"; }
         public override string GetRawUrl() { return request.RawUrl; }
         public override string GetUriPath() { return path; }
         public override string GetFilePath() { return path; }

@@ -87,7 +87,7 @@ namespace MATCH.ReportBuilder.Web.Pages
 
 		private void setNavigator()
 		{
-			ScriptManager.RegisterStartupScript(this, this.GetType(), "setNavigator", string.Format("setReportNavigator({0},{1},{2})", rptViewer.PageNo, rptViewer.TotalPages, rptViewer.PageSize), true);
+			ScriptManager.RegisterStartupScript(this, this.GetType(), "setNavigator", string.Format("setReportNavigator({0},{1},{2});", rptViewer.PageNo, rptViewer.TotalPages, rptViewer.PageSize), true);
 		}
 
 		#endregion

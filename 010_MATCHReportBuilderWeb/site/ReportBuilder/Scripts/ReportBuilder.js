@@ -208,15 +208,15 @@ function viewerPostBack(command) {
 
 function initGrid(id) {
     gridId = id;
-    var data = document.getElementById(id + '_divGridData');
-    var dummy = document.getElementById(id + '_divDummy');
-    var scroll = document.getElementById(id + '_divDummyScroll');
-    var table = document.getElementById(id + '_grid_data');
+    var data = document.getElementById(id + '$divGridData');
+    var dummy = document.getElementById(id + '$divDummy');
+    var scroll = document.getElementById(id + '$divDummyScroll');
+    var table = document.getElementById(id + '$grid$data');
     if (dummy && data && table) {
         scroll.style.height = table.offsetHeight + 'px';
         dummy.onscroll = function () { data.scrollTop = dummy.scrollTop; };
     }
-    var cells = document.querySelectorAll('#' + id + '_grid_header tr:first-child td');
+    var cells = headerCells();
     for (var i = 0; i < cells.length; i++) {
         cells[i].onclick = function () {
             if (selectedHeader) selectedHeader.classList.remove('selected');
@@ -236,16 +236,16 @@ function selectedColumn() {
 }
 
 function headerCells() {
-    return document.querySelectorAll('#' + gridId + '_grid_header tr:first-child td');
+    return document.getElementById(gridId + '$grid$header').rows[0].cells;
 }
 
 function groupColumn() {
     var col = selectedColumn();
-    if (col) viewerPostBack('group[' + col.caption + ',' + (document.querySelectorAll('#' + gridId + '_groupBar td').length + 1) + ']');
+    if (col) viewerPostBack('group[' + col.caption + ',' + (document.getElementById(gridId + '$groupBar').querySelectorAll('td').length + 1) + ']');
 }
 
 function ungroupColumn() {
-    var groups = document.querySelectorAll('#' + gridId + '_groupBar td');
+    var groups = document.getElementById(gridId + '$groupBar').querySelectorAll('td');
     if (groups.length == 0) return;
     var last = groups[groups.length - 1];
     viewerPostBack('ungroup[' + last.textContent + ',' + groups.length + ',0]');
@@ -279,7 +279,7 @@ function setFooterAggregate(list) {
     var col = selectedColumn();
     if (!col) return;
     var text = rbCall('getColFooterAggregate', [queryValue('ReportId'), col.caption, list.value]);
-    var footer = document.querySelector('#' + gridId + '_grid_footer td.c' + col.index);
+    var footer = document.getElementById(gridId + '$grid$footer').querySelector('td.c' + col.index);
     if (footer) footer.innerHTML = text || '&nbsp;';
 }
 

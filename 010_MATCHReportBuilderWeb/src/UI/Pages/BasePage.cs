@@ -651,11 +651,11 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 
 				// From here on the string is JavaScript, so the timestamp and screen size are
 				// worked out in the browser; they supply the w and h that OnLoad reads.
-				sc += "'+(new Date()).getTime()+'&w='+screen.width+'&h='+screen.height";
+				sc += "'+(new Date()).getTime()+'&w='+screen.width+'&h='+screen.height;";
 			}
 			else
 			{
-				sc += "'";
+				sc += "';";
 			}
 
 			ScriptManager.RegisterStartupScript(this, this.GetType(), "redirect", sc, true);

@@ -91,8 +91,17 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             if (int.TryParse(this.txtColWidth.Text, out result))
                 this.col.Width = result;
 
+            // The position is counted among the listed columns; Move takes the index in the full
+            // list, so the column goes where the listed column at that position stands.
             if (int.TryParse(this.lbColPositionIndex.Text, out result) && result > 0)
-                this.rpt.Columns.Move(col, result - 1);
+            {
+                foreach (Column c in rpt.Columns)
+                    if (!c.IsHidden && !c.IsFilterOnly && c.GroupingType != GroupingTypes.GridGrouping && --result == 0)
+                    {
+                        this.rpt.Columns.Move(col, rpt.Columns.IndexOf(c));
+                        break;
+                    }
+            }
 
             
            
