@@ -144,7 +144,7 @@ namespace SqlServerStandIn
                 bulkTable = ObjectName(m.Groups[1].Value);
                 return -1;
             }
-            if (Regex.IsMatch(sql, @"^\s*create\s+table\s", RegexOptions.IgnoreCase))
+            if (Regex.IsMatch(sql, @"^\s*(?:if\s+object_id\s*\([^)]*\)\s+is\s+not\s+null\s+drop\s+table\s+\S+\s+)?create\s+table\s", RegexOptions.IgnoreCase))
             {
                 // Every CREATE TABLE of the batch, each with its balanced column list.
                 foreach (Match table in Regex.Matches(sql, @"create\s+table\s+([^\s(]+)\s*\(((?>[^()]+|\((?<d>)|\)(?<-d>))*(?(d)(?!)))\)", RegexOptions.IgnoreCase))
