@@ -34,6 +34,25 @@ namespace MATCH.Tests.ReportBuilderWeb
         }
 
         [Fact]
+        public void WithMessengerTheManagerAndPropertiesShowItsSettings()
+        {
+            string page;
+            site.Answer("sp_CRWorker.POSTLOGIN_INIT", "Messenger|ParamValue|Y", "Schema|SchemaName|dbo", "Notes|GlobalHeadNote,GlobalFootNote|Daily trades,End of report");
+            try
+            {
+                Browser browser = Browser.SignedOn(out page);
+                Assert.Contains("<td align=\"left\" style=\"width:150px;\">Allow In Messenger</td>", page);
+                page = browser.Get("/ReportBuilder/ReportProperties.aspx?reportId=41");
+            }
+            finally
+            {
+                site.Answer("sp_CRWorker.POSTLOGIN_INIT", "Messenger|ParamValue|N", "Schema|SchemaName|dbo", "Notes|GlobalHeadNote,GlobalFootNote|Daily trades,End of report");
+            }
+            Assert.Contains("<td style=\"display:inline-block;\">Client</td><td>Client Name</td>", page);
+            Assert.Contains("<option value=\"Amount\">Amount</option>", page);
+        }
+
+        [Fact]
         public void BaseViewRightsOfAGroupSaveTheTickedViews()
         {
             string page;
