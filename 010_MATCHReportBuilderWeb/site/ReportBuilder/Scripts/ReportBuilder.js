@@ -179,18 +179,23 @@ var helpBox = null;
 function showHideColHelpButton(box, show) {
     helpBox = box;
     var list = rbCall('getHelpDataSource', [queryValue('ReportId'), box.getAttribute('caption'), '', box.getAttribute('lastCode') || '', box.value, true]);
-    var holder = document.getElementById('divColHelp');
+    showUnder(box, 'divColHelp', show ? list : null);
+}
+
+// Shows the HTML (a list from RBService) in a box under the element, or hides the box.
+function showUnder(element, id, html) {
+    var holder = document.getElementById(id);
     if (!holder) {
         holder = document.createElement('div');
-        holder.id = 'divColHelp';
+        holder.id = id;
         holder.style.position = 'absolute';
         document.body.appendChild(holder);
     }
-    var r = box.getBoundingClientRect();
+    var r = element.getBoundingClientRect();
     holder.style.left = (r.left + window.scrollX) + 'px';
     holder.style.top = (r.bottom + window.scrollY) + 'px';
-    holder.innerHTML = list || '';
-    holder.style.display = show && list ? 'block' : 'none';
+    holder.innerHTML = html || '';
+    holder.style.display = html ? 'block' : 'none';
 }
 
 function selectColHelp(list) {
@@ -330,19 +335,7 @@ var filterBox = null;
 // The list of a column's values under its filter box.
 function showhideFilterButton(box, show) {
     filterBox = box;
-    var holder = document.getElementById('divFilterList');
-    if (!holder) {
-        holder = document.createElement('div');
-        holder.id = 'divFilterList';
-        holder.style.position = 'absolute';
-        document.body.appendChild(holder);
-    }
-    var list = show ? rbCall('getFilterColumn', [queryValue('ReportId'), box.getAttribute('columnName')]) : null;
-    var r = box.getBoundingClientRect();
-    holder.style.left = (r.left + window.scrollX) + 'px';
-    holder.style.top = (r.bottom + window.scrollY) + 'px';
-    holder.innerHTML = list || '';
-    holder.style.display = list ? 'block' : 'none';
+    showUnder(box, 'divFilterList', show ? rbCall('getFilterColumn', [queryValue('ReportId'), box.getAttribute('columnName')]) : null);
 }
 
 function ddlFilter_SelectedIndexChanged(list) {
