@@ -59,7 +59,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 		{
 			get
 			{
-				// NotDefined is both the unread state and a valid result, so when RBProduct is
+				// Derivatives (0, the MATCH host) is both the unread state and a valid result, so when RBProduct is
 				// missing or empty the setting is read again on every access.
 				if(this.hostApplication == Products.Derivatives)
 				{
