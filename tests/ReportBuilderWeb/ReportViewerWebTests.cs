@@ -11,7 +11,7 @@ namespace MATCH.Tests.ReportBuilderWeb
     [Collection("WinForms")]
     public class ReportViewerWebTests
     {
-        private const string Viewer = "/ReportBuilder/RBReportViewer.aspx?ReportId=41&w=1200&h=800";
+        private const string Viewer = "/ReportBuilder/RBReportViewer.aspx?ReportId=41&cmd=open&w=1200&h=800";
         private readonly WebSite site = WebSite.Instance;
 
         private static string Text(string html, string pattern)

@@ -332,8 +332,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 					string key = GetSessionKey(reportId.ToString(), Session.SessionID);
 
 					//if there is a different report saved with the same Id "if user created new report after open some saved report"
-					//we need to check the "CMD" parameter to show the correct report
-					if(string.Compare(Request.QueryString["cmd"], "open", true) == 0 || Session[key] == null)
+					//we need to check the "CMD" parameter to show the correct report; a postback
+					//posts to the same URL, so only the first request opens it again
+					if((string.Compare(Request.QueryString["cmd"], "open", true) == 0 && !IsPostBack) || Session[key] == null)
 					{
 						if (Session[key] != null)
 						{
