@@ -150,7 +150,7 @@ namespace MATCH.Tests.ReportBuilder
         }
 
         [Fact]
-        public void PropertiesSaveOwnerCategoryRightsAndMessengerSetting()
+        public void ManagersPropertiesSaveOwnerCategoryRightsAndMessengerSettingThenRefresh()
         {
             fixture.Answer("sp_CRWorker.GET_ALLUSER", "Users|EntityId:int,EntityCode,EntityName,GroupCode|7,admin,Administrator,|9,dealer,Dealer,");
             fixture.Answer("sp_CRWorker.GET_REPORT_RIGHTS",
@@ -168,10 +168,14 @@ namespace MATCH.Tests.ReportBuilder
             {
                 fixture.Answer("sp_CRWorker.POSTLOGIN_INIT", "Messenger|ParamValue|N", "Schema|SchemaName|dbo", "Notes|GlobalHeadNote,GlobalFootNote|Daily trades,End of report");
             }
+            FrmMDIMain window = new FrmMDIMain(messenger);
+            window.Show();
+            Dialogs.Field<ToolStripMenuItem>(window, "mnuTools").DropDownItems[0].PerformClick();
+            FrmManageReports manager = window.MdiChildren.OfType<FrmManageReports>().Single();
+            Dialogs.Field<ListView>(manager, "lvReports").Items["CUA000_Trades by client"].Selected = true;
             var log = fixture.LogFromNow();
             string[] shown = null;
-            DialogResult result = DialogResult.None;
-            List<string> said = Dialogs.Run(() => result = new FrmProperties(messenger.GetReports()[0], messenger).ShowDialog(), form =>
+            List<string> said = Dialogs.Run(() => Dialogs.Call(manager, "propertiesToolStripMenuItem_Click", null, EventArgs.Empty), form =>
             {
                 if (!(form is FrmProperties) || shown != null) return false;
                 shown = new[] { Dialogs.Field<ComboBox>(form, "cboOwner").Text, Dialogs.Field<ComboBox>(form, "cboCategory").Text };
@@ -184,13 +188,15 @@ namespace MATCH.Tests.ReportBuilder
             });
             Assert.True(said.Count == 1, string.Join("|", said));
             Assert.Equal(new[] { "admin", "Exchange Reports" }, shown);
-            Assert.Equal(DialogResult.OK, result);
+            window.Dispose();
             string calls = log();
             Assert.Contains("@Ps_Cmd='UPDATE_OWNER'", calls);
             Assert.Contains("@Pn_UserId=9", calls);
             Assert.Contains("@Ps_Cmd='UPDATE_REPORTCATEGORY'", calls);
             Assert.Contains("BULK #tmp_ReportRights (EntityId, EntityCode, EntityName, n_AllowView, n_AllowModify, n_AllowDelete, EntityType) 9, 'dealer', 'Dealer', True, True, False, 'U'", calls);
             Assert.Contains("@Ps_Cmd='UPDATE_ALLOWINMESSENGER', @Pn_ReportId=41, @Pn_AllowInMessenger=1", calls);
+            // OK refreshes the manager and the main window's list.
+            Assert.Contains("@Ps_Cmd='GET_REPORTS'", calls.Substring(calls.IndexOf("UPDATE_ALLOWINMESSENGER")));
         }
 
         [Fact]
