@@ -62,7 +62,13 @@ namespace MATCH.Tests.NewProtector
         /// <summary>The stand-in's log from this point on, read by the returned function.</summary>
         public Func<string> LogFromNow()
         {
-            string path = Path.Combine(Data, "calls.log");
+            return LogFromNowIn(Data);
+        }
+
+        /// <summary>Reads what a stand-in with this data folder logs from now on.</summary>
+        public static Func<string> LogFromNowIn(string folder)
+        {
+            string path = Path.Combine(folder, "calls.log");
             long start = File.Exists(path) ? new FileInfo(path).Length : 0;
             return () => File.ReadAllText(path).Substring((int)start);
         }

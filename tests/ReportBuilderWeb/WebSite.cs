@@ -79,9 +79,7 @@ namespace MATCH.Tests.ReportBuilderWeb
 
         public Func<string> LogFromNow()
         {
-            string path = Path.Combine(Data, "calls.log");
-            long start = File.Exists(path) ? new FileInfo(path).Length : 0;
-            return () => File.ReadAllText(path).Substring((int)start);
+            return ProtectorFixture.LogFromNowIn(Data);
         }
 
         public void Answer(string file, params string[] tables)
