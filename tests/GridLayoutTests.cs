@@ -9,22 +9,25 @@ namespace MATCH.Tests
     public class GridLayoutTests
     {
         [Fact]
-        public void ExportToExcelWritesGroupHeadersRowsAndSubtotalsReadBackWithNpoi()
+        public void ExportToExcelWritesGroupHeadersRowsAndSubtotalsOfEachLevelReadBackWithNpoi()
         {
             GridLayout.GridLayout layout = new GridLayout.GridLayout(
                 "<GridLayout><GroupedColumns>" +
+                "<GroupColumn name='Branch' caption='Branch' footerText='Total {0}' position='Footer'/>" +
                 "<GroupColumn name='Client' caption='Client' headerText='{1}: {0}' footerText='Total {0}' position='HeaderAndFooter'/>" +
                 "</GroupedColumns><Columns>" +
                 "<Column name='Symbol' caption='Symbol' width='120px'/>" +
                 "<Column name='Qty' caption='Quantity' align='right' width='80px' aggregate='Sum'/>" +
                 "</Columns></GridLayout>");
             DataTable trades = new DataTable();
+            trades.Columns.Add("Branch", typeof(string));
             trades.Columns.Add("Client", typeof(string));
             trades.Columns.Add("Symbol", typeof(string));
             trades.Columns.Add("Qty", typeof(int));
-            trades.Rows.Add("C1", "NIFTY", 50);
-            trades.Rows.Add("C1", "INFY", 25);
-            trades.Rows.Add("C2", "TCS", 10);
+            trades.Rows.Add("Mumbai", "C1", "NIFTY", 50);
+            trades.Rows.Add("Mumbai", "C1", "INFY", 25);
+            trades.Rows.Add("Mumbai", "C2", "TCS", 10);
+            trades.Rows.Add("Pune", "C3", "SBIN", 5);
             string path = Path.Combine(TestFiles.NewFolder(), "trades.xls");
 
             layout.ExportToExcel(path, trades);
@@ -42,6 +45,11 @@ namespace MATCH.Tests
                     new[] { "Client: C2", "" },
                     new[] { "TCS", "10" },
                     new[] { "Total C2", "10" },
+                    new[] { "Total Mumbai", "85" },
+                    new[] { "Client: C3", "" },
+                    new[] { "SBIN", "5" },
+                    new[] { "Total C3", "5" },
+                    new[] { "Total Pune", "5" },
                 };
                 for (int r = 0; r < expected.Length; r++)
                 {

@@ -101,6 +101,26 @@ namespace MATCH.Tests.ReportBuilder
         }
 
         [Fact]
+        public void TextExportOfTwoGroupLevelsWiderThanTheirColumnsWritesEveryGroupAndRow()
+        {
+            Report report = fixture.LoggedIn().OpenReport(41);
+            report.Columns["Trade Date"].GroupingOrder = 2;
+            report.Columns["Trade Date"].GroupingType = GroupingTypes.GridGrouping;
+            string txt = Path.Combine(TestFiles.NewFolder(), "trades.txt");
+            ReportViewer viewer = fixture.Show(report);
+            using (viewer.FindForm())
+            {
+                viewer.ExpandAll();
+                report.Export(ExportFormats.TXT, txt, viewer);
+            }
+            string[] lines = File.ReadAllLines(txt).Select(l => l.Trim('\x1b', 'C', '0', '\x0f', '\x12', '\r', '\f')).ToArray();
+            Assert.Equal("Acme Broking Ltd", lines[0]);
+            Assert.Equal(new[] { "|Qty|  Amount|", "--------------", "|Client Name: ACME|", "|    Trade Date: 20-01-2026|", "| 40|  250.25|",
+                "|    Trade Date: 12-01-2026|", "| 20|  300.00|", "|    Trade Date: 05-01-2026|", "| 10|1,000.50|",
+                "|Client Name: BETA|", "|    Trade Date: 10-01-2026|", "|  5|  500.00|" }, lines.Skip(7).Take(12));
+        }
+
+        [Fact]
         public void SaveWritesTheViewAndTheReportXmlInOneTransactionOrRollsBack()
         {
             Report report = fixture.LoggedIn().OpenReport(41);

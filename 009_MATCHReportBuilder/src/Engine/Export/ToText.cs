@@ -265,7 +265,8 @@ namespace MATCH.ReportBuilder.Engine.Export
                     // rowLength long.
                     gra.Text = gra.Text.Substring(0, gra.Text.Length - 1) + cDivider; //Last Divider; removed the last blank space char
                     groupedRowText.Add(gra);
-                    if (showAggregateValueIn == ShowAggregateValueInEnum.BothHeaderAndFooterRow || showAggregateValueIn == ShowAggregateValueInEnum.HeaderRowOnly)
+                    if ((showAggregateValueIn == ShowAggregateValueInEnum.BothHeaderAndFooterRow || showAggregateValueIn == ShowAggregateValueInEnum.HeaderRowOnly)
+                        && dataLine.Length < gra.Text.Length)
                     {
                         // The group label overwrites the start of the total line; the totals keep
                         // their columns only while the label is shorter than the cells it covers.
@@ -273,8 +274,8 @@ namespace MATCH.ReportBuilder.Engine.Export
                     }
                     else
                     {
-                        // Without header totals the label is padded to the row width and closed
-                        // with a divider.
+                        // Without header totals, or with a label that reaches past them, the label
+                        // is padded to the row width and closed with a divider.
                         dataLine = dataLine.PadRight(this.rowLength ) + cDivider;
                     }
                     tw.Write(this.StartCondensedMode + dataLine + this.EndCondensedMode + "\r\n");
@@ -448,10 +449,11 @@ namespace MATCH.ReportBuilder.Engine.Export
                 // Centering puts the extra space on the left when the gap is odd; e.g. width 10
                 // and text 7 gives 2 left and 1 right.
                 int div = (length - Text.Length);
-                int pl = ( div % 2 == 0 ? div / 2 : (div + 1) / 2);
-                Text = " ".PadLeft(pl) + Text;
                 // A text longer than the width gets a negative gap and is returned unpadded,
                 // breaking column alignment.
+                if (div < 0) return Text;
+                int pl = ( div % 2 == 0 ? div / 2 : (div + 1) / 2);
+                Text = " ".PadLeft(pl) + Text;
                 if (div > 1)
                 {
                     int pr = (div % 2 == 0 ? div / 2 : (div - 1) / 2);

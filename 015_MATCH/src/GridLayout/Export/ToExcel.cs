@@ -106,9 +106,9 @@ namespace MATCH.GridLayout.Export
                     nextRow = dtSource.Rows[i + 1];
                 }
 
-                // Footers are checked from the innermost level outward, so the first level that
+                // Footers are checked from the outermost level inward, so the first level that
                 // changes closes that level and all levels inside it, innermost first.
-                for (int j = layout.GroupedColumns.Count - 1; j >= 0; j--)
+                for (int j = 0; j < layout.GroupedColumns.Count; j++)
                 {
                     if (nextRow == null || !row[layout.GroupedColumns[j].Name].Equals(nextRow[layout.GroupedColumns[j].Name]))
                     {
