@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 using MATCH.ReportBuilder.Engine;
+using MATCH.ReportBuilder.Engine.Export;
 using MATCH.ReportBuilder.Win.UI.Forms;
 
 namespace MATCH.ReportBuilder.Win.UI
@@ -11,8 +12,8 @@ namespace MATCH.ReportBuilder.Win.UI
     /// <summary>
     /// The report builder's main window: an MDI container whose Reports menu lists the reports by
     /// category and opens each in a report viewer as a child window; Report holds the active
-    /// report's new custom column and preferences; Tools opens the reports manager and the global
-    /// preferences. The status bar shows the state, the last query's time and its row count.
+    /// report's new custom column and preferences, and saves, exports and prints it; Tools opens
+    /// the reports manager and the global preferences. The status bar shows the state, the last query's time and its row count.
     /// </summary>
     public class FrmMDIMain : Form, IFrmMDIMain
     {
@@ -38,6 +39,9 @@ namespace MATCH.ReportBuilder.Win.UI
             this.lblRowCount = new ToolStripStatusLabel();
             this.mnuReport.DropDownItems.Add("New &Column...", null, new EventHandler(this.newColumn_Click));
             this.mnuReport.DropDownItems.Add("&Preferences...", null, new EventHandler(this.reportPreferences_Click));
+            this.mnuReport.DropDownItems.Add("&Save", null, new EventHandler(this.save_Click));
+            this.mnuReport.DropDownItems.Add("&Export...", null, new EventHandler(this.export_Click));
+            this.mnuReport.DropDownItems.Add("P&rint...", null, new EventHandler(this.print_Click));
             this.mnuTools.DropDownItems.Add("&Manage Reports", null, new EventHandler(this.manageReports_Click));
             this.mnuTools.DropDownItems.Add("&Preferences...", null, new EventHandler(this.preferences_Click));
             this.menuStrip.Items.AddRange(new ToolStripItem[] { mnuReports, mnuReport, mnuTools });
@@ -198,6 +202,49 @@ namespace MATCH.ReportBuilder.Win.UI
             using (FrmPrefrences dlg = new FrmPrefrences(viewer.ReportSource))
                 dlg.ShowDialog(this);
             viewer.ReloadStyles();
+        }
+
+        private void save_Click(object sender, EventArgs e)
+        {
+            ReportViewer viewer = activeViewer;
+            if (viewer == null) return;
+            try
+            {
+                viewer.ReportSource.Save();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Unable to save report.\r\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+        }
+
+        /// <summary>The export formats in the order of the export dialog's filter.</summary>
+        private static readonly ExportFormats[] exportFormats = { ExportFormats.CSV, ExportFormats.HTM, ExportFormats.TXT, ExportFormats.XLS, ExportFormats.PDF };
+
+        private void export_Click(object sender, EventArgs e)
+        {
+            ReportViewer viewer = activeViewer;
+            if (viewer == null) return;
+            using (SaveFileDialog dlg = new SaveFileDialog())
+            {
+                dlg.Filter = "CSV file (*.csv)|*.csv|HTML file (*.htm)|*.htm|Text file (*.txt)|*.txt|Excel file (*.xls)|*.xls|PDF file (*.pdf)|*.pdf";
+                dlg.FileName = viewer.ReportSource.Caption;
+                if (dlg.ShowDialog(this) != DialogResult.OK) return;
+                try
+                {
+                    viewer.ReportSource.Export(exportFormats[dlg.FilterIndex - 1], dlg.FileName, viewer);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Unable to export report.\r\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
+            }
+        }
+
+        private void print_Click(object sender, EventArgs e)
+        {
+            ReportViewer viewer = activeViewer;
+            if (viewer != null) viewer.Print();
         }
 
         private void manageReports_Click(object sender, EventArgs e)

@@ -292,6 +292,44 @@ namespace MATCH.Tests.ReportBuilder
         }
 
         [Fact]
+        public void ReportMenuSavesAndExportsTheActiveReportAndShowsTheEnginesRefusal()
+        {
+            ReportViewer viewer = OpenTradesByClient();
+            var log = fixture.LogFromNow();
+            Assert.Empty(Dialogs.Run(() => Menu("mnuReport", "&Save").PerformClick()));
+            string calls = log();
+            Assert.Contains("@Ps_Cmd='INIT_SAVE_RPT', @Ps_ReportName='CUA000_Trades by client', @Pn_ReportId=41", calls);
+            Assert.Contains("@Ps_Cmd='SAVE_RPTXML', @Ps_RptXml='<Report version=\"2.0\"><columns><column name=\"SOYOAN_Client Name\"", calls);
+            Assert.Contains("COMMIT TRANSACTION", calls);
+
+            List<string> said;
+            fixture.Answer("sp_CRWorker.SAVE_RPTXML", "Error|Number:int,Message,State:int|50002,You may not change this report.,30");
+            try
+            {
+                said = Dialogs.Run(() => Menu("mnuReport", "&Save").PerformClick());
+            }
+            finally
+            {
+                fixture.Answer("sp_CRWorker.SAVE_RPTXML", "Saved|ReportId:int|44");
+            }
+            Assert.Contains(said, s => s.StartsWith("Unable to save report.\r\nYou may not change this report."));
+
+            string txt = Path.Combine(TestFiles.NewFolder(), "trades.txt");
+            said = Dialogs.Run(() => Menu("mnuReport", "&Export...").PerformClick(), form =>
+            {
+                if (form.Text != "Save As") return false;
+                Descendants(form).OfType<ComboBox>().First(c => c.Items.Cast<object>().Any(i => i.ToString().StartsWith("Text file"))).SelectedIndex = 2;
+                Descendants(form).OfType<ComboBox>().First(c => c.Visible && c.DropDownStyle == ComboBoxStyle.DropDown).Text = txt;
+                form.BeginInvoke(new Action(Descendants(form).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick));
+                return true;
+            });
+            Assert.Equal(new[] { "Save As" }, said);
+            string text = File.ReadAllText(txt);
+            Assert.Contains("|Trade Date|Qty|  Amount|", text);
+            Assert.Contains("|Client Name: BETA", text);
+        }
+
+        [Fact]
         public void ColumnsMissingFromTheBaseViewAreRemovedThroughColumnRebindAndTheReportOpens()
         {
             // With no column in error the screen opens on an empty list.
