@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Messaging;
 using System.Windows.Forms;
 using NewProtector;
 using NewProtector.Services;
@@ -87,6 +88,39 @@ namespace MATCH.Tests.NewProtector
                 }
                 Assert.Equal(CurrentStateEnum.Stopped, ((ProtectorService)angel.Tag).CurrentState);
             }
+        }
+
+        [Fact]
+        public void ClientLimitUpdateQueuesThePendingPacketsAndStoresAReply()
+        {
+            Environment.SetEnvironmentVariable("MESSAGE_QUEUE_ROOT", TestFiles.NewFolder());
+            fixture.Answer("sp_ClientLimitUpdateMaster.AS", "Pending|Message,MessageId:int,s_MarketSegment|LIMIT C1 500000,77,NSE|LIMIT C2 250000,78,NSE");
+            fixture.Answer("sp_ClientLimitUpdateMaster", "Done|n:int");
+            Func<string> log = fixture.LogFromNow();
+            using (FrmMain main = new FrmMain(3))
+            {
+                main.Show();
+                Dialogs.Field<ListView>(main, "lvServices").Items.Cast<ListViewItem>().Single(i => i.Text == "Client Limit Update").Selected = true;
+                Assert.Empty(Dialogs.Run(() => Dialogs.Call(main, "btnStart_Click", this, EventArgs.Empty)));
+                ServiceTests.WaitFor(() => log().Contains("@Pn_CollateralNo=78"));
+
+                MessageQueue requests = new MessageQueue(@"FormatName:DIRECT=TCP:127.0.0.1\ClientLimitRequest");
+                foreach (int id in new[] { 77, 78 })
+                {
+                    Stream body = requests.Receive(TimeSpan.Zero).BodyStream;
+                    byte[] packet = new byte[body.Length];
+                    body.Read(packet, 0, packet.Length);
+                    Assert.Equal(2080, packet.Length);
+                    Assert.Equal(id, ((AdhocDepositUploadRequest)Methods.BytesToStruct(packet, typeof(AdhocDepositUploadRequest))).MessageIdentifier);
+                    Assert.Contains("RPC sp_ClientLimitUpdateMaster @Ps_Query='AU', @Ps_MarketSegment='NSE', @Pn_CollateralNo=" + id, log());
+                }
+
+                AdhocDepositUploadResponse reply = new AdhocDepositUploadResponse { MessageIdentifier = 77, SuccessOrFailure = true, ResponseString = "Limit set" };
+                new MessageQueue(@"FormatName:DIRECT=TCP:127.0.0.1\ClientLimitReply").Send(new System.Messaging.Message { BodyStream = new MemoryStream(Methods.StructToBytes(reply)) });
+                ServiceTests.WaitFor(() => log().Contains("@Ps_Query='OR'"));
+                Dialogs.Call(main, "btnStop_Click", this, EventArgs.Empty);
+            }
+            Assert.Contains("RPC sp_ClientLimitUpdateMaster @Ps_Query='OR', @Pn_MessageId=77, @Ps_OdinFlag='S', @Ps_ODINError='Limit set'", log());
         }
     }
 }

@@ -42,7 +42,7 @@ namespace MATCH.Tests.NewProtector
             service.GetType().GetMethod("Worker", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
         }
 
-        private static void WaitFor(Func<bool> done)
+        internal static void WaitFor(Func<bool> done)
         {
             // The services report through the owner form, so its messages are pumped meanwhile.
             for (int i = 0; i < 200 && !done(); i++)
@@ -191,6 +191,36 @@ namespace MATCH.Tests.NewProtector
         }
 
         [Fact]
+        public void AutoSmsWritesEBuzzMessagesToTheQueueThroughWrite2Q()
+        {
+            Environment.SetEnvironmentVariable("MESSAGE_QUEUE_ROOT", TestFiles.NewFolder());
+            fixture.Answer("sp_SendSMS.I", "Settings|s_SMSGatewayClassName,s_SMSGatewayClassAssembly,s_SMSGatewayUser,s_SMSGatewayPwd,s_SMSSenderName,s_SMSProvider,s_UrlEncoding|URL,,risk,pw,MATCH,,Y");
+            fixture.Answer("sp_SMSTemplate.R", "Templates|n_TemplateId:int|3");
+            fixture.Answer("sp_GetInlineQueryData.GetSMSHistory", "Count|count:int|0");
+            fixture.Answer("sp_SendSMS.3", "Messages|Mobile Number,Message,Client Code,s_Exchange|9800000002,Margin call 7000,C2,NSE", "eBuzz|Label|MATCH");
+            fixture.Answer("sp_QueueConfigDetail", "Queues|QWpath,QWname,QType,IsEncrypted,EncryptionKey|queuehost,ebuzz,PRIVATE,N,");
+            fixture.Answer("sp_SMSHistory", "Done|n:int");
+            string smsLog = Path.Combine(Application.StartupPath, "SMSLog", "NewProtectorSMS" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+            File.Delete(smsLog);
+            GlobalVariables.SystemParam[SystemParameters.SendSMSByeBuzz] = true;
+            try
+            {
+                Pass(new AutoSMS(key, owner, GlobalVariables.logger, 100, 3));
+            }
+            finally
+            {
+                GlobalVariables.SystemParam.Remove(SystemParameters.SendSMSByeBuzz);
+            }
+
+            System.Messaging.MessageQueue queue = new System.Messaging.MessageQueue(@"FormatName:DIRECT=OS:queuehost\private$\ebuzz");
+            queue.Formatter = new System.Messaging.XmlMessageFormatter(new[] { typeof(string) });
+            var sms = queue.Receive(TimeSpan.Zero);
+            Assert.Equal("MATCH", sms.Label);
+            Assert.Equal("Margin call 7000", sms.Body);
+            Assert.Contains("eBuzz | Mobile : 9800000002 | SMS Queued Successfully", File.ReadAllText(smsLog));
+        }
+
+        [Fact]
         public void ComputationServiceDownloadsUnzipsAndImportsTheSpanFile()
         {
             using (LoopbackHttp exchange = new LoopbackHttp(new Dictionary<string, string>()))
@@ -265,26 +295,6 @@ namespace MATCH.Tests.NewProtector
                 Assert.Contains("BULK tmp_CircuitLimit (n_Token, n_LowPrice, n_HighPrice) 101, 90.5000, 110.5000", log());
                 Assert.Contains("RPC stp_CircuitLimit @nConnectionId=0, @sMode='D'", log());
             }
-        }
-
-        [Fact]
-        public void ClientLimitUpdateBuildsPacketsAndKeepsRowsPendingWhenTheQueueCannotSend()
-        {
-            fixture.Answer("sp_ClientLimitUpdateMaster.AS", "Pending|Message,MessageId:int,s_MarketSegment|LIMIT C1 500000,77,NSE");
-            Func<string> log = fixture.LogFromNow();
-
-            AdhocDepositUploadRequest request = new AdhocDepositUploadRequest { UploadData = "LIMIT C1 500000", MessageIdentifier = 77 };
-            byte[] packet = Methods.StructToBytes(request);
-            Assert.Equal(2080, packet.Length);
-            AdhocDepositUploadRequest back = (AdhocDepositUploadRequest)Methods.BytesToStruct(packet, typeof(AdhocDepositUploadRequest));
-            Assert.Equal(77, back.MessageIdentifier);
-            Assert.Equal("LIMIT C1 500000", back.UploadData);
-
-            ProtectorService service = new ClientLimitUpdate(key, owner, GlobalVariables.logger, 100, "127.0.0.1", "requests", "replies");
-            Pass(service);
-
-            Assert.Contains("RPC sp_ClientLimitUpdateMaster @Ps_Query='AS'", log());
-            Assert.DoesNotContain("@Ps_Query='AU'", log());
         }
     }
 }
