@@ -118,6 +118,25 @@ namespace MATCH.Tests.NewProtector
         }
 
         [Fact]
+        public void PositionComputationSavesTheOpeningPositionsOfEachClient()
+        {
+            fixture.Answer("sp_GetOpeningPositions", "Positions|n_ExNo:int,n_Token:int,n_AssetToken:int,n_ClientNo:int,n_ClientExNo:int,n_LongCurrentQty:decimal,n_ShortCurrentQty:decimal,d_LastTradeDateTime:datetime,n_LastTradeNumber:decimal"
+                + "|1,101,11,7,70,10,0,2026-12-12 15:00:00,4001|1,102,12,7,70,0,4,2026-12-12 15:20:00,4009|1,101,11,8,80,0,6,2026-12-12 14:00:00,3001");
+            fixture.Answer("sp_GetTrades.INITPP", "Trades|n_No:int");
+            fixture.Answer("sp_UpdatePeakPostion", "Done|n:int");
+            Func<string> log = fixture.LogFromNow();
+
+            PositionComputaion.ConnectionKeyName = key;
+            Pass(new PositionComputaion(key, owner, GlobalVariables.logger, 100, 3));
+
+            string calls = log();
+            Assert.Contains("BULK #tb_PeakPosition (n_ExNo, n_Token, n_AssetToken, n_ClientNo, n_ClientExNo, n_LongHighQty, n_LongCurrentQty, n_LongLowQty, n_ShortHighQty, n_ShortCurrentQty, n_ShortLowQty, d_LastTradeDateTime, n_LastTradeNumber) 1, 102, 12, 7, 70, 0.00, 0.00, 0.00, 4.00, 4.00, 4.00, 2026-12-12 15:20:00.000, 4009", calls);
+            Assert.Contains("BULK #tb_PeakPositionConsolidated (n_ExNo, n_Token, n_AssetToken, n_ClientNo, n_ClientExNo, n_LongHighQty, n_LongCurrentQty, n_LongLowQty, n_ShortHighQty, n_ShortCurrentQty, n_ShortLowQty, d_LastTradeDateTime, n_LastTradeNumber) 0, 0, 0, 7, 0, 10.00, 10.00, 10.00, 4.00, 4.00, 4.00, 2026-12-12 15:20:00.000, 4009", calls);
+            Assert.Contains("BULK #tb_PeakPositionConsolidated (n_ExNo, n_Token, n_AssetToken, n_ClientNo, n_ClientExNo, n_LongHighQty, n_LongCurrentQty, n_LongLowQty, n_ShortHighQty, n_ShortCurrentQty, n_ShortLowQty, d_LastTradeDateTime, n_LastTradeNumber) 0, 0, 0, 8, 0, 0.00, 0.00, 0.00, 6.00, 6.00, 6.00, 2026-12-12 14:00:00.000, 3001", calls);
+            Assert.Contains("RPC sp_UpdatePeakPostion @Pn_UserNo=0", calls);
+        }
+
+        [Fact]
         public void AutoRmsExportsItsBatchAndUpdatesInOneTransaction()
         {
             string export = TestFiles.NewFolder();

@@ -143,11 +143,20 @@ namespace ProtectorEntities.ClientPosition
             }
         }
 
-        /// <summary>The consolidated position is the sum of the contract positions' current quantities.</summary>
+        /// <summary>
+        /// The consolidated position is the sum of the contract positions' current quantities; it
+        /// carries the last trade (date and number) of the contract position traded last.
+        /// </summary>
         private void Consolidate()
         {
             consolidated.n_ClientNo = ClientNo;
             consolidated.SetCurrent(positions.Values.Sum(p => p.n_LongCurrentQty), positions.Values.Sum(p => p.n_ShortCurrentQty));
+            ClientScripPosition latest = positions.Values.OrderBy(p => p.d_LastTradeDateTime).ThenBy(p => p.n_LastTradeNumber).LastOrDefault();
+            if (latest != null)
+            {
+                consolidated.d_LastTradeDateTime = latest.d_LastTradeDateTime;
+                consolidated.n_LastTradeNumber = latest.n_LastTradeNumber;
+            }
         }
     }
 
