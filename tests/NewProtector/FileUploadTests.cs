@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using NewProtector;
 using RENBEMEX.Match.Common;
 using RENBEMEX.Match.Common.Interfaces;
@@ -97,6 +99,30 @@ namespace MATCH.Tests.NewProtector
             Assert.True(File.Exists(moved));
             Assert.Empty(Directory.GetFiles(watched));
             Assert.Contains("RPC sp_ImportTrades @Ps_Mode='T'", log());
+        }
+
+        [Fact]
+        public void FileWatcherHandsOnEachFileDroppedWhileItWatchesOnce()
+        {
+            string watched = TestFiles.NewFolder(), success = TestFiles.NewFolder();
+            FTFileWatcher watcher = new FTFileWatcher(watched, success, "") { Filter = "*.txt", MoveFilesAfterSpecifiedAttempts = true, MaintainDatewiseSuccesFailFiles = false };
+            ConcurrentDictionary<string, int> handed = new ConcurrentDictionary<string, int>();
+            watcher.FileStatusChanged += (sender, e) =>
+            {
+                if (!File.Exists(e.FullPath)) return;
+                handed.AddOrUpdate(Path.GetFileName(e.FullPath), 1, (name, n) => n + 1);
+                Thread.Sleep(20);
+                watcher.ProcessSuccessFile(e.FullPath);
+            };
+            watcher.StartWatchingFolder();
+
+            // The files arrive together, as from several senders.
+            Parallel.For(0, 10, i => TradeFile(watched, "T" + i + ".txt"));
+            for (int i = 0; i < 50 && Directory.GetFiles(success).Length < 10; i++)
+                Thread.Sleep(100);
+            Assert.Equal(10, handed.Count);
+            Assert.All(handed.Values, n => Assert.Equal(1, n));
+            Assert.Empty(Directory.GetFiles(watched));
         }
     }
 }

@@ -469,13 +469,17 @@ namespace TelriVo
         {
             try
             {
-                MyQueue.Enqueue(WF);
                 // Only one Dequeue worker is started; it clears the flag when the queue is empty
-                // and the next enqueue starts a new one.
-                if (!blDQProcRunning)
+                // and the next enqueue starts a new one. The queue and the flag are shared with
+                // the worker and the watcher's event threads, so both are used under the lock.
+                lock (myobject)
                 {
-                    blDQProcRunning = true;
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(Dequeue));
+                    MyQueue.Enqueue(WF);
+                    if (!blDQProcRunning)
+                    {
+                        blDQProcRunning = true;
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(Dequeue));
+                    }
                 }
             }
             catch (Exception ex)
@@ -488,28 +492,34 @@ namespace TelriVo
             try
             {                
                 // Files are handed to subscribers one at a time, with an Interval pause after
-                // each.
-                while (MyQueue.Count > 0)
+                // each. Only the take (or, on an empty queue, the end of the worker) is under the
+                // lock, so a subscriber's work does not hold up the watcher's event threads.
+                while (true)
                 {
+                    WatchedFile WF;
                     lock (myobject)
                     {
-                        WatchedFile WF = MyQueue.Dequeue();
-                        string sFullName = WF.FullName;
-                        // This name is recomputed from the full path, so subdirectory parts of the
-                        // watcher's relative name are dropped.
-                        string sFileName = @"\" + Path.GetFileName(sFullName);
-
-                        if(FileStatusChanged != null)
+                        if (MyQueue.Count == 0)
                         {
-                            FTFileWatcherEventArgs FSWE = new FTFileWatcherEventArgs(WF.ChangeType, sFullName, sFileName);
-                            FileStatusChanged(this, FSWE);
+                            blDQProcRunning = false;
+                            return;
                         }
+                        WF = MyQueue.Dequeue();
+                    }
+                    string sFullName = WF.FullName;
+                    // This name is recomputed from the full path, so subdirectory parts of the
+                    // watcher's relative name are dropped.
+                    string sFileName = @"\" + Path.GetFileName(sFullName);
+
+                    if(FileStatusChanged != null)
+                    {
+                        FTFileWatcherEventArgs FSWE = new FTFileWatcherEventArgs(WF.ChangeType, sFullName, sFileName);
+                        FileStatusChanged(this, FSWE);
                     }
                     // The pause is outside the lock; iInterval is in milliseconds, e.g. Interval 5
                     // gives 5000.
                     Thread.Sleep(iInterval);
                 }
-                blDQProcRunning = false;
             }
             catch (ThreadAbortException)
             {                
