@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using NewProtector;
 using NewProtector.Services;
@@ -86,6 +88,48 @@ namespace MATCH.Tests.NewProtector
                     File.Delete(Path.Combine(fixture.Data, "sp_AdminServiceController.S.xml"));
                 }
                 Assert.Equal(CurrentStateEnum.Stopped, ((ProtectorService)angel.Tag).CurrentState);
+            }
+        }
+
+        [Fact]
+        public void TheSavedSettingSwitchesTheAdminServiceMonitorOnAndExitStopsIt()
+        {
+            fixture.Answer("sp_AdminServiceController.N", "Last|d_LastStatusAt:datetime|2026-12-13 10:00:00");
+            try
+            {
+                using (FrmMain main = new FrmMain(3))
+                {
+                    main.Show();
+                    Dialogs.Field<CheckBox>(main, "chkNotification").Checked = true;
+                    main.Close();
+                }
+                using (FrmMain main = new FrmMain(3))
+                {
+                    main.Show();
+                    Assert.True(Dialogs.Field<CheckBox>(main, "chkNotification").Checked);
+                    ToolStripStatusLabel status = Dialogs.Field<ToolStripStatusLabel>(main, "lblStatus");
+                    // The monitor asks for the last status time once a minute.
+                    for (int i = 0; i < 700 && status.Text == ""; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
+                    Assert.StartsWith("A service's status has changed at ", status.Text);
+
+                    BackgroundWorker worker = Dialogs.Field<BackgroundWorker>(Dialogs.Field<AdminServiceMonitor>(main, "monitor"), "worker");
+                    main.Close();
+                    for (int i = 0; i < 30 && worker.IsBusy; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
+                    Assert.False(worker.IsBusy);
+                }
+            }
+            finally
+            {
+                new AdminServiceMonitor().NotificationOn = false;
+                File.Delete(Path.Combine(fixture.Data, "sp_AdminServiceController.N.xml"));
             }
         }
     }

@@ -106,7 +106,8 @@ namespace NewProtector
             worker.RunWorkerAsync();
         }
 
-        private void stopMonitoring()
+        /// <summary>Stops the monitor, leaving the saved setting as it is (as on exit).</summary>
+        internal void stopMonitoring()
         {
             if (worker.IsBusy)
                 worker.CancelAsync();

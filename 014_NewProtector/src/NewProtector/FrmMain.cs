@@ -21,6 +21,7 @@ namespace NewProtector
         private readonly Button btnStart = new Button { Text = "&Start" };
         private readonly Button btnStop = new Button { Text = "S&top" };
         private readonly Button btnSettings = new Button { Text = "S&ettings" };
+        private readonly CheckBox chkNotification = new CheckBox { Text = "Service &notifications", AutoSize = true };
         private readonly StatusStrip statusStrip = new StatusStrip();
         private readonly ToolStripStatusLabel lblStatus = new ToolStripStatusLabel();
         private readonly List<ProtectorService> services = new List<ProtectorService>();
@@ -53,6 +54,9 @@ namespace NewProtector
             btnStop.Click += btnStop_Click;
             btnSettings.Click += btnSettings_Click;
             btnSettings.Enabled = false;
+            chkNotification.Location = new Point(left, 360);
+            chkNotification.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            Controls.Add(chkNotification);
             statusStrip.Items.Add(lblStatus);
             Controls.Add(lvServices);
             Controls.Add(statusStrip);
@@ -63,6 +67,11 @@ namespace NewProtector
             CreateServices(userNo);
             monitor = new AdminServiceMonitor();
             monitor.Notify += (s, e) => BeginInvoke(new Action(() => lblStatus.Text = "A service's status has changed at " + DateTime.Now.ToLongTimeString()));
+            // The saved setting switches the monitor on; the check box switches it as the user
+            // chooses.
+            monitor.NotificationMonitoringChanged += (s, e) => chkNotification.Checked = monitor.NotificationOn;
+            chkNotification.Checked = monitor.NotificationOn;
+            chkNotification.CheckedChanged += (s, e) => monitor.NotificationOn = chkNotification.Checked;
         }
 
         private ProtectorService Selected
@@ -186,6 +195,7 @@ namespace NewProtector
         {
             foreach (ProtectorService service in services.Where(s => s.CurrentState == CurrentStateEnum.Running))
                 service.Stop();
+            monitor.stopMonitoring();
         }
     }
 }
