@@ -2,7 +2,9 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using NewProtector;
 using NewProtector.GenericForms;
 using NewProtector.Masters;
@@ -109,6 +111,36 @@ namespace MATCH.Tests.NewProtector
                 Assert.Equal(DialogResult.OK, form.DialogResult);
                 Assert.Contains("RPC sp_UserMaster @Ps_Query='C', @Ps_Code='admin', @Ps_Password='" + MATCH.ELVALIX.Cryptography.Encrypt("Better#2")
                     + "', @Ps_OldPassword='" + MATCH.ELVALIX.Cryptography.Encrypt("Secret#1") + "'", log());
+            }
+        }
+
+        [Fact]
+        public void FiveArgumentStartReadsTheLongCipherPasswordAndStopsAtTheLicence()
+        {
+            RegistryKey sso = Registry.LocalMachine.CreateSubKey(@"Software\RENBEMEX\Protector\COMPONENTDATABASE\SSO");
+            sso.SetValue("APPLICATIONPATH", fixture.AppPath);
+            sso.SetValue("SERVERNAME", GlobalVariables.Connection.DataSource);
+            sso.SetValue("USERID", "sa");
+            sso.SetValue("PASSWORD", Cryptography.Encrypt("pw", true));
+            sso.SetValue("DATABASENAME", "PROTECTOR");
+            ProtectorConnection connection = GlobalVariables.Connection;
+            ILogger logger = GlobalVariables.logger;
+            Func<string> log = fixture.LogFromNow();
+            try
+            {
+                MethodInfo main = typeof(Login).Assembly.GetType("NewProtector.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+                var said = Dialogs.Run(() => main.Invoke(null, new object[] { new[] { "UID:admin", "CKY:SSO", "ECP:secret", "LRN:1", "STI:1" } }));
+
+                Assert.Equal(new[] { "License Path not found" }, said);
+                Assert.Equal("SSO", GlobalVariables.Connection.ConnectionKey);
+                Assert.Contains(";Password=pw;", GlobalVariables.Connection.ConnectionString);
+                Assert.Equal("", log());
+            }
+            finally
+            {
+                GlobalVariables.Connection = connection;
+                GlobalVariables.logger = logger;
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\RENBEMEX\Protector\COMPONENTDATABASE\SSO");
             }
         }
     }
