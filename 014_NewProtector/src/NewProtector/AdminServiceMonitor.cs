@@ -44,8 +44,10 @@ namespace NewProtector
                 // and assigning it through the setter also starts or stops monitoring.
                 if (notificationOn == null)
                 {
-                    //get Monitoring mode from registry
-                    Microsoft.Win32.RegistryKey rk = GlobalVariables.RegKey.OpenSubKey("COMPONENTDATABASE\\" + GlobalVariables.Connection.ConnectionKey + "\\", true);
+                    //get Monitoring mode from registry (the key is named without a trailing
+                    //backslash: Mono's file registry keeps a key opened both ways as two copies,
+                    //and the later save of one drops the other's values)
+                    Microsoft.Win32.RegistryKey rk = GlobalVariables.RegKey.OpenSubKey("COMPONENTDATABASE\\" + GlobalVariables.Connection.ConnectionKey, true);
                     this.NotificationOn = System.Convert.ToBoolean(rk.GetValue("AdminServiceNotification", false));
                     rk.Close();
                 }
@@ -63,7 +65,7 @@ namespace NewProtector
                     OnNotficationMonitoringChanged();
 
                     //set monitoring mode to registry
-                    Microsoft.Win32.RegistryKey rk = GlobalVariables.RegKey.OpenSubKey("COMPONENTDATABASE\\" + GlobalVariables.Connection.ConnectionKey + "\\", true);
+                    Microsoft.Win32.RegistryKey rk = GlobalVariables.RegKey.OpenSubKey("COMPONENTDATABASE\\" + GlobalVariables.Connection.ConnectionKey, true);
                     rk.SetValue("AdminServiceNotification", notificationOn);
                     rk.Close();
 
