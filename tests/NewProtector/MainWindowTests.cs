@@ -131,12 +131,16 @@ namespace MATCH.Tests.NewProtector
             fixture.Answer("sp_AdminServiceController.N", "Last|d_LastStatusAt:datetime|2026-12-13 10:00:00");
             try
             {
+                // Login saves its preference under the connection's key just before the main
+                // window opens; the registry saves a changed key a few seconds later.
+                GlobalVariables.RegKey.CreateSubKey(@"COMPONENTDATABASE\" + GlobalVariables.Connection.ConnectionKey).SetValue("Remember Me", false);
                 using (FrmMain main = new FrmMain(3))
                 {
                     main.Show();
                     Dialogs.Field<CheckBox>(main, "chkNotification").Checked = true;
                     main.Close();
                 }
+                Thread.Sleep(3500);
                 using (FrmMain main = new FrmMain(3))
                 {
                     main.Show();
