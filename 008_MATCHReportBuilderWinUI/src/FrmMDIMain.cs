@@ -13,7 +13,8 @@ namespace MATCH.ReportBuilder.Win.UI
     /// The report builder's main window: an MDI container whose Reports menu lists the reports by
     /// category and opens each in a report viewer as a child window; Report holds the active
     /// report's new custom column and preferences, and saves, exports and prints it; Tools opens
-    /// the reports manager and the global preferences. The status bar shows the state, the last query's time and its row count.
+    /// the reports manager and the global preferences. The status bar shows the state, the last
+    /// query's time and its row count.
     /// </summary>
     public class FrmMDIMain : Form, IFrmMDIMain
     {

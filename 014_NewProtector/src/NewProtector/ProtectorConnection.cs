@@ -18,7 +18,6 @@ namespace NewProtector
         private readonly bool pooling;
         private readonly ILogger logger;
         private readonly SqlConnection sqlConnection;
-        private readonly string rc2Password;
         private SqlTransaction transaction;
 
         public ProtectorConnection(string connectionKey)
@@ -30,12 +29,6 @@ namespace NewProtector
         {
             settings = new NewProtectorConnectionSettings();
             settings.Load(connectionKey);
-            // A stored password longer than 100 characters is in the longer cipher (Cryptography
-            // with useRC2), which SingleSignOn requires and RegConnection cannot read; shorter ones
-            // are read by RegConnection.
-            string stored = Convert.ToString(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\RENBEMEX\Protector\COMPONENTDATABASE\" + connectionKey).GetValue("PASSWORD", ""));
-            if (stored.Length > 100)
-                rc2Password = Cryptography.Decrypt(stored, true);
             this.persistent = persistent;
             this.pooling = pooling;
             this.logger = logger;
@@ -54,8 +47,7 @@ namespace NewProtector
 
         public string ConnectionString
         {
-            get { return (rc2Password == null ? settings.ConnectionString : "Data Source=" + settings.SqlServer + ";Initial Catalog=" + settings.SqlDatabase + ";User Id=" + settings.SqlUserId + ";Password=" + rc2Password + ";")
-                    + "Application Name=" + System.Windows.Forms.Application.ProductName + ";Pooling=" + pooling + ";"; }
+            get { return settings.ConnectionString + "Application Name=" + System.Windows.Forms.Application.ProductName + ";Pooling=" + pooling + ";"; }
         }
 
         public string Database

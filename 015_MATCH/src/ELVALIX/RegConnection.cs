@@ -101,7 +101,7 @@ namespace MATCH.ELVALIX
                 this.sqlUserId = value;
             }
         }
-        public string SqlPassword
+        public virtual string SqlPassword
         {
             get
             {
