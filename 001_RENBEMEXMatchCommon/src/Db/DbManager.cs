@@ -136,6 +136,7 @@ namespace RENBEMEX.Match.Common.Db
         public void ExecuteDbTask(DbWorkItem workItem)
         {
             string connString = string.Empty;
+            bool uploadStarted = false;
             try
             {
                 if (!dtDbConnParams.ContainsKey(workItem.DbConnStrCode))
@@ -197,6 +198,7 @@ namespace RENBEMEX.Match.Common.Db
                     // uploaded.
                     if (workItem.InputData != null)
                     {
+                        uploadStarted = true;
                         if (workItem.InputDataStream != null)
                         {
                             UploadDataFile(sqlCon, workItem);
@@ -259,10 +261,10 @@ namespace RENBEMEX.Match.Common.Db
                                 for (int i = 0; i < workItem.parameters.Count; i++)
                                 {
                                     // The clones were added in the same order as the originals, so
-                                    // index i matches on both lists. Only Output-direction values
-                                    // are copied back; InputOutput and ReturnValue parameters keep
+                                    // index i matches on both lists. Output, InputOutput and
+                                    // ReturnValue values are copied back; Input parameters keep
                                     // their original values.
-                                    if (workItem.parameters[i].Direction == ParameterDirection.Output)
+                                    if (workItem.parameters[i].Direction != ParameterDirection.Input)
                                     {
                                         workItem.parameters[i].Value = sqlCom.Parameters[i].Value;
                                     }
@@ -281,15 +283,14 @@ namespace RENBEMEX.Match.Common.Db
                 // recorded as a failure on the work item.
                 if (se.Message.ToString().ToUpper().Contains("TRANSPORT") && se.Number == 233)
                 {
-                    if (WaitForDbConnection)
+                    if (WaitForDbConnection && !uploadStarted)
                     {
                         //Code to hadle the case when the database connection is lost
                         if (WaitForDatabaseConnectivity(connString))
                         {
-                            // This re-runs the entire work item, including any bulk upload and
-                            // table creation that had already run before the drop. Those steps are
-                            // not undone first, so a rerun can fail on a table that already exists
-                            // or load rows a second time.
+                            // This re-runs the entire work item. It is done only when no bulk
+                            // upload or table creation has started, because those steps are not
+                            // undone and a rerun could fail on an existing table or load rows twice.
                             ExecuteDbTask(workItem);
                             return;
                         }
