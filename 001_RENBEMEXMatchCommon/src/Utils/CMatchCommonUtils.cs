@@ -110,16 +110,22 @@ namespace RENBEMEX.Match.Common.Utils
                 CmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                 CmdProcess.Start();
-                // Standard output and standard error are read only after exit and only on failure,
-                // so the detailed message carries both streams.
+                // Standard output and standard error are drained while the process runs and are
+                // used only on failure, so the detailed message carries both streams.
+                string l_StdErr = "";
+                Thread l_ErrReader = new Thread(() => { try { l_StdErr = CmdProcess.StandardError.ReadToEnd(); } catch (Exception ex) { l_StdErr = "Error: " + ex.Message; } });
+                l_ErrReader.IsBackground = true;
+                l_ErrReader.Start();
+                string l_StdOut = CmdProcess.StandardOutput.ReadToEnd();
                 CmdProcess.WaitForExit();
+                l_ErrReader.Join();
                 if (CmdProcess.ExitCode != 0)
                 {
                     ErrorMessage = "Process completed with error. View log for more details.";
                     string BCPOutput = "";
                     try
                     {
-                        BCPOutput = CmdProcess.StandardOutput.ReadToEnd();
+                        BCPOutput = l_StdOut;
                     }
                     catch (Exception ex)
                     {
@@ -127,7 +133,7 @@ namespace RENBEMEX.Match.Common.Utils
                     }
                     try
                     {
-                        BCPOutput = BCPOutput + Environment.NewLine + CmdProcess.StandardError.ReadToEnd();
+                        BCPOutput = BCPOutput + Environment.NewLine + l_StdErr;
                     }
                     catch (Exception ex)
                     {
