@@ -152,7 +152,7 @@ namespace GreekCalcWrapper {
 		/// MarshalAs to stay in step.
 		/// </summary>
 		[DllImport("GreekValues.dll", EntryPoint="?CalculateGreekValuesLastIV@@YGXNNNNNNHAAN0000HHH@Z", CharSet=CharSet.Ansi)]
-		public static extern bool fnCalculateGreekValuesLastIV(
+		public static extern void fnCalculateGreekValuesLastIV(
 			double m_nIndexPrice, 
 			double m_nStrikePrice, 
 			double m_nInterestRate, 
@@ -317,7 +317,8 @@ namespace GreekCalcWrapper {
 		}
 		
 		public override bool CalculateGreekValuesLastIV(double m_nIndexPrice, double m_nStrikePrice, double m_nInterestRate, double m_nDaysUntilExpiration, double m_nVolatility, double m_nDividentYield, int m_nOption, ref double m_nDelta, ref double m_nGamma, ref double m_nVega, ref double m_nTheta, ref double m_nRho, bool m_bAmerican, int m_nMethod, int m_nBinomialSteps) {
-			return fnCalculateGreekValuesLastIV(m_nIndexPrice, m_nStrikePrice, m_nInterestRate, m_nDaysUntilExpiration, m_nVolatility, m_nDividentYield, m_nOption, ref m_nDelta, ref m_nGamma, ref m_nVega, ref m_nTheta, ref m_nRho, m_bAmerican, m_nMethod, m_nBinomialSteps);
+			fnCalculateGreekValuesLastIV(m_nIndexPrice, m_nStrikePrice, m_nInterestRate, m_nDaysUntilExpiration, m_nVolatility, m_nDividentYield, m_nOption, ref m_nDelta, ref m_nGamma, ref m_nVega, ref m_nTheta, ref m_nRho, m_bAmerican, m_nMethod, m_nBinomialSteps);
+			return true;
 		}
 		
 		public override double CallOptionValue(double nIndexPrice, double nStrikePrice, double nInterestRate, double nHighSigma, double nExpiryDays) {
@@ -412,7 +413,7 @@ namespace GreekCalcWrapper {
 			double n);          // [in] number of steps 
 
 		[DllImport("GreekValues.dll", EntryPoint="?CalculateGreekValuesLastIV@@YGXNNNNNNHAAN0000HHH@Z", CharSet=CharSet.Ansi)]
-		public static extern bool fnCalculateGreekValuesLastIV(
+		public static extern void fnCalculateGreekValuesLastIV(
 			double m_nIndexPrice, 
 			double m_nStrikePrice, 
 			double m_nInterestRate, 
@@ -564,11 +565,12 @@ namespace GreekCalcWrapper {
 		}
 		
 		/// <summary>
-		/// The ref outputs are filled by the native code, and the bool result is marshalled as a
-		/// 4-byte BOOL, exactly as in the 32-bit binding.
+		/// The ref outputs are filled by the native code. The native export returns nothing, so the
+		/// result is always true, exactly as in the 32-bit binding.
 		/// </summary>
 		public override bool CalculateGreekValuesLastIV(double m_nIndexPrice, double m_nStrikePrice, double m_nInterestRate, double m_nDaysUntilExpiration, double m_nVolatility, double m_nDividentYield, int m_nOption, ref double m_nDelta, ref double m_nGamma, ref double m_nVega, ref double m_nTheta, ref double m_nRho, bool m_bAmerican, int m_nMethod, int m_nBinomialSteps) {
-			return fnCalculateGreekValuesLastIV(m_nIndexPrice, m_nStrikePrice, m_nInterestRate, m_nDaysUntilExpiration, m_nVolatility, m_nDividentYield, m_nOption, ref m_nDelta, ref m_nGamma, ref m_nVega, ref m_nTheta, ref m_nRho, m_bAmerican, m_nMethod, m_nBinomialSteps);
+			fnCalculateGreekValuesLastIV(m_nIndexPrice, m_nStrikePrice, m_nInterestRate, m_nDaysUntilExpiration, m_nVolatility, m_nDividentYield, m_nOption, ref m_nDelta, ref m_nGamma, ref m_nVega, ref m_nTheta, ref m_nRho, m_bAmerican, m_nMethod, m_nBinomialSteps);
+			return true;
 		}
 		
 		public override double CallOptionValue(double nIndexPrice, double nStrikePrice, double nInterestRate, double nHighSigma, double nExpiryDays) {
