@@ -448,7 +448,7 @@ namespace MATCH.ReportBuilder.Engine
                 return false;
             Table.DefaultView.RowStateFilter = DataViewRowState.ModifiedCurrent;
             bool Modified = Table.DefaultView.Count > 0;
-            Table.DefaultView.RowStateFilter = DataViewRowState.None;
+            Table.DefaultView.RowStateFilter = DataViewRowState.CurrentRows;
             return Modified;
         }
 
@@ -562,7 +562,9 @@ namespace MATCH.ReportBuilder.Engine
                 Cmd.CommandText = "Select n_UserNo from tb_User where s_Code = @UserCode";
                 Cmd.Parameters.AddWithValue("@UserCode", s_UserID ?? string.Empty);
                 Cmd.CommandType = CommandType.Text;
-                userNo = Cmd.ExecuteScalar().ToString();
+                object result = Cmd.ExecuteScalar();
+                if (result != null && result != DBNull.Value)
+                    userNo = result.ToString();
                 Conn.Close();
                 Conn.Dispose();
             }
@@ -866,7 +868,7 @@ namespace MATCH.ReportBuilder.Engine
                             DBEncrytedPassword = autoLoginEncPwd;
                             DBEncryptedPasswordKey = autoLoginPwdKey;
                         }
-                        else if ((int)product == 0 || product == Products.Protector || product == Products.Cash)
+                        else if ((int)product == 0 || product == Products.Protector)
                         {
                             if (product == Products.Protector)
                                 DBEncrytedPassword = MATCH.ELVALIX.Cryptography.Encrypt(Password);
@@ -1085,19 +1087,19 @@ namespace MATCH.ReportBuilder.Engine
 
             string strReportViewName = ds.Tables[0].Rows[0]["s_viewName"].ToString();
 
-            sw.WriteLine(string.Format("IF NOT EXISTS (SELECT 1 FROM sysobjects WHERE name='{0}' and type='V')", strReportViewName));
+            sw.WriteLine(string.Format("IF NOT EXISTS (SELECT 1 FROM sysobjects WHERE name='{0}' and type='V')", strReportViewName.Replace("'", "''")));
             sw.WriteLine("BEGIN");
-            sw.WriteLine(string.Format("DELETE FROM tb_CustomReportsUserViews where s_viewName='{0}'", strReportViewName));
+            sw.WriteLine(string.Format("DELETE FROM tb_CustomReportsUserViews where s_viewName='{0}'", strReportViewName.Replace("'", "''")));
             sw.WriteLine(string.Format("INSERT INTO tb_CustomReportsUserViews (n_userNum,s_viewName,s_reportXML,s_GroupingLevels,s_Type,n_CategoryId,n_AllowInMessenger) VALUES (0,'{0}','{1}','{2}','{3}',{4},{5})",
-                ds.Tables[0].Rows[0]["s_viewName"], ds.Tables[0].Rows[0]["s_reportXML"], ds.Tables[0].Rows[0]["s_GroupingLevels"],
-                ds.Tables[0].Rows[0]["s_Type"], ds.Tables[0].Rows[0]["n_CategoryId"], Convert.ToBoolean(ds.Tables[0].Rows[0]["n_AllowInMessenger"]) ? 1 : 0));
+                ds.Tables[0].Rows[0]["s_viewName"].ToString().Replace("'", "''"), ds.Tables[0].Rows[0]["s_reportXML"].ToString().Replace("'", "''"), ds.Tables[0].Rows[0]["s_GroupingLevels"].ToString().Replace("'", "''"),
+                ds.Tables[0].Rows[0]["s_Type"].ToString().Replace("'", "''"), ds.Tables[0].Rows[0]["n_CategoryId"], Convert.ToBoolean(ds.Tables[0].Rows[0]["n_AllowInMessenger"]) ? 1 : 0));
 
             string columnListSql = string.Empty;
             int i;
 
             if (ds.Tables.Count >= 4 && ds.Tables[3].Rows.Count > 0)
                 columnListSql = string.Format("INSERT INTO tb_CRViewProcLink (s_viewName,s_DependentExec,n_BaseViewId) " +
-                        "VALUES ('{0}','{1}',@reportId)", ds.Tables[3].Rows[0]["s_viewName"],
+                        "VALUES ('{0}','{1}',@reportId)", ds.Tables[3].Rows[0]["s_viewName"].ToString().Replace("'", "''"),
                         ds.Tables[3].Rows[0]["s_DependentExec"].ToString().Trim().Replace("'", "''"));
 
             for (i = 0; i < ds.Tables[1].Rows.Count; i++)
@@ -1106,7 +1108,7 @@ namespace MATCH.ReportBuilder.Engine
                     columnListSql += "INSERT INTO tb_CRMSGFilterColumnMapping(n_ReportId,n_TypeId,s_ColumnCaption)";
 
                 columnListSql += string.Format("SELECT @reportId,{0},'{1}' ", ds.Tables[1].Rows[i]["n_TypeId"],
-                    ds.Tables[1].Rows[i]["s_ColumnCaption"]);
+                    ds.Tables[1].Rows[i]["s_ColumnCaption"].ToString().Replace("'", "''"));
 
                 if (i + 1 < ds.Tables[1].Rows.Count)
                     columnListSql += "UNION ALL\r\n";
