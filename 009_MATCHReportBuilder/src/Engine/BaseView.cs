@@ -119,14 +119,26 @@ namespace MATCH.ReportBuilder.Engine
                 startSelQuery = q.IndexOf("SELECT", StringComparison.CurrentCultureIgnoreCase) + 6;
                 {
                     //Added to fix Two From(s) both being from query - Bugid 643
-                    int count = 0;
-                    // Keeps the position of the last FROM, so a FROM inside a subquery in the
+                    int count = 0, depth = 0, scanned = startSelQuery;
+                    // Keeps the position of the first whole-word FROM after SELECT that is outside
+                    // any parentheses or square brackets, so a FROM inside a subquery in the
                     // column list does not cut it short. For example, in "SELECT a,(SELECT x FROM
                     // t) b FROM v" the text taken is "a,(SELECT x FROM t) b ".
                     while ((searchPosition = q.IndexOf("FROM", searchPosition,
                         StringComparison.CurrentCultureIgnoreCase)) != -1)
                     {
-                        count = searchPosition;
+                        for (; scanned < searchPosition; scanned++)
+                        {
+                            if (q[scanned] == '(' || q[scanned] == '[') depth++;
+                            else if (q[scanned] == ')' || q[scanned] == ']') depth--;
+                        }
+                        bool wordStart = searchPosition == 0 || !(char.IsLetterOrDigit(q[searchPosition - 1]) || q[searchPosition - 1] == '_');
+                        bool wordEnd = searchPosition + 4 >= q.Length || !(char.IsLetterOrDigit(q[searchPosition + 4]) || q[searchPosition + 4] == '_');
+                        if (searchPosition >= startSelQuery && depth == 0 && wordStart && wordEnd)
+                        {
+                            count = searchPosition;
+                            break;
+                        }
                         searchPosition = searchPosition + 4;
                     }
                     startFromQuery = count;
