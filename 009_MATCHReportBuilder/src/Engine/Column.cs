@@ -258,7 +258,7 @@ namespace MATCH.ReportBuilder.Engine
                     else if (SqlAggregateType == AggregateTypes.Count)
                         colCode = 'P';
                     else if (SqlAggregateType == AggregateTypes.Max)
-                        colCode = 'X';
+                        colCode = 'T';
                     else if (SqlAggregateType == AggregateTypes.Min)
                         colCode = '4';
                     else if (SqlAggregateType == AggregateTypes.Sum)
@@ -407,7 +407,7 @@ namespace MATCH.ReportBuilder.Engine
                     else if (AggregateType == AggregateTypes.Min)
                         colCode = 'W';
                     else if (AggregateType == AggregateTypes.Sum)
-                        colCode = 'X';
+                        colCode = 'T';
 
                     this.alias = this.alias.Remove(3, 1).Insert(3, colCode.ToString());
                 }
@@ -516,14 +516,13 @@ namespace MATCH.ReportBuilder.Engine
                         throw new ValidationException("A column with same caption already exists.", "Caption");
                     }
 
-                    // The flag is overwritten, not OR-ed. A set that keeps the same caption
-                    // (ignoring case) leaves isModified false, and the constructor's
-                    // self-assignment relies on this.
+                    // A set that keeps the same caption (ignoring case) leaves isModified as it
+                    // was, so the constructor's self-assignment does not mark the report.
                     bool captionChanged = string.Compare(Caption, value, true) != 0;
                     // Keeps the code prefix up to and including the first '_' and replaces only
                     // the caption part.
                     alias = alias.Substring(0, alias.IndexOf('_') + 1) + value;
-                    ((Report)this.parent.Parent).isModified = captionChanged;
+                    ((Report)this.parent.Parent).isModified |= captionChanged;
                 }
                 else if (parent.Parent is BaseView)
                 {
@@ -912,13 +911,13 @@ namespace MATCH.ReportBuilder.Engine
                         // Either way the first part is checked again below.
                         if (timearr.Length == 2)
                         {
-                            if (!DateTime.TryParseExact(timearr[0], "hh:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out time) || !DateTime.TryParseExact(timearr[1], "hh:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out time))
+                            if (!DateTime.TryParseExact(timearr[0], "HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out time) || !DateTime.TryParseExact(timearr[1], "HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out time))
                             {
                                 throw new ValidationException(string.Format("Incorrect time or time format in '{0}' filter value. Time format must be hh:mm:ss.", this.Caption), this.Name);
                             }
                         }
 
-                        if (!DateTime.TryParseExact(timearr[0], "hh:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out time))
+                        if (!DateTime.TryParseExact(timearr[0], "HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None, out time))
                         {
                             throw new ValidationException(string.Format("Incorrect time or time format in '{0}' filter value. Time format must be hh:mm:ss.", this.Caption), this.Name);
                         }
@@ -1155,9 +1154,9 @@ namespace MATCH.ReportBuilder.Engine
             XmlNode colXml = null;
             if (ReportXmlDoc != null)
             {
-                // Finds the saved settings by caption. A caption containing '"' would break this
-                // XPath, and the caption rules above do not forbid that character.
-                colXml = ReportXmlDoc.SelectSingleNode("/Report/columns/column[@caption=\"" + this.Caption + "\"]");
+                // Finds the saved settings by caption, quoted so that any permitted character
+                // matches.
+                colXml = ReportXmlDoc.SelectSingleNode("/Report/columns/column[@caption=" + toXPathLiteral(this.Caption) + "]");
             }
 
             // Base views and version 1 reports store rounding inside the SQL text, so it is parsed
@@ -1186,7 +1185,7 @@ namespace MATCH.ReportBuilder.Engine
                     this.roundingType = RoundingTypes.Truncate;
                     lastpos = expression.LastIndexOf(')');
                     this.roundingOrTruncateUpto = 2;
-                    int.TryParse(expression[pos + "dbo.TruncateNumber(".Length].ToString(), out this.roundingOrTruncateUpto);
+                    int.TryParse(expression[lastpos - 1].ToString(), out this.roundingOrTruncateUpto);
                     // Keeps the text between "dbo.TruncateNumber(" and the trailing ",n)". This
                     // assumes n is a single digit, so "dbo.TruncateNumber(V.c,2)" gives "V.c".
                     expression = expression.Substring(pos + "dbo.TruncateNumber(".Length, lastpos - pos - "dbo.TruncateNumber(".Length - ",2)".Length + 1);
@@ -1530,6 +1529,15 @@ namespace MATCH.ReportBuilder.Engine
             return Caption;
         }
 
+        private static string toXPathLiteral(string value)
+        {
+            if (value.IndexOf('"') < 0)
+                return "\"" + value + "\"";
+            if (value.IndexOf('\'') < 0)
+                return "'" + value + "'";
+            return "concat(\"" + value.Replace("\"", "\",'\"',\"") + "\")";
+        }
+
         private string getColumnNumberFormat()
         {
             string format = Column.DefaultIntegerFormat;
@@ -1640,7 +1648,7 @@ namespace MATCH.ReportBuilder.Engine
                                 // A match with no '_' far enough to its left is not replaced, so
                                 // the loop depends on every match being replaceable. Otherwise
                                 // IndexOf keeps finding it.
-                                if (strtPos > 6)
+                                if (strtPos >= 6)
                                 {
                                     strtPos = strtPos - 6;
                                     string newexpr = this.expression.Remove(strtPos, pos - strtPos + errorColNames[i].errorColName.Length);
