@@ -59,8 +59,8 @@ namespace MATCH.ReportBuilder.Engine
         Expression = "";
 
         strClauses[i] = strClauses[i].Trim();
-        // A trailing piece without any bracket runs the index past the end and throws.
-        while (!strClauses[i].Contains("["))
+        // A trailing piece without any bracket is taken whole as the expression.
+        while (i < strClauses.GetUpperBound(0) && !strClauses[i].Contains("["))
         {
           Expression = Expression + strClauses[i++] + ",";
         }
@@ -72,9 +72,8 @@ namespace MATCH.ReportBuilder.Engine
           Expression += strClauses[i].Substring(0, strClauses[i].LastIndexOf('[') - 1).Trim();
         Caption = strClauses[i].Substring(strClauses[i].LastIndexOf("[") + 1).Trim();
         Caption = Caption.TrimEnd(']');
-        // Captions whose second character is 'U' are skipped; a caption of one character throws
-        // here.
-        if (Caption[1] != 'U')
+        // Captions whose second character is 'U' are skipped; a caption of one character is kept.
+        if (Caption.Length < 2 || Caption[1] != 'U')
         {
           Add(new Column(Expression, Caption, ReportXMLDoc, this));
         }
@@ -100,7 +99,7 @@ namespace MATCH.ReportBuilder.Engine
         Expression = "";
 
         strClauses[i] = strClauses[i].Trim();
-        while (!strClauses[i].Contains("["))
+        while (i < strClauses.GetUpperBound(0) && !strClauses[i].Contains("["))
         {
           Expression = Expression + strClauses[i++] + ",";
         }
@@ -109,7 +108,7 @@ namespace MATCH.ReportBuilder.Engine
           Expression += strClauses[i];//Example cast (AmendmentStatus as varchar)
         }
         else
-          Expression += strClauses[i].Substring(0, strClauses[i].LastIndexOf('[') - 1).Trim();
+          Expression += strClauses[i].Substring(0, Math.Max(0, strClauses[i].LastIndexOf('[') - 1)).Trim();
         Caption = strClauses[i].Substring(strClauses[i].LastIndexOf("[") + 1).Trim();
         Caption = Caption.TrimEnd(']');
         Add(new Column(Caption, Parent.Name, this));
