@@ -126,10 +126,14 @@ namespace MATCH.ReportBuilder.Engine
         /// </summary>
         public SqlConnection CreateSqlConnection()
         {   
-            string connectionPath = "Application Name=MATCH.ReportBuilder;Data Source={0};Initial Catalog={1};User Id={2};Password={3}";            
-             // Values are placed in the string unescaped, so a ';' in a value changes the
-             // connection string.
-             SqlConnection conn = new SqlConnection(string.Format(connectionPath,dbServer,dbName,dbUserId,dbPwd));
+             // Values are quoted by the builder, so a ';' in a value stays part of that value.
+             SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder();
+             csb.ApplicationName = "MATCH.ReportBuilder";
+             csb.DataSource = dbServer ?? string.Empty;
+             csb.InitialCatalog = dbName ?? string.Empty;
+             csb.UserID = dbUserId ?? string.Empty;
+             csb.Password = dbPwd ?? string.Empty;
+             SqlConnection conn = new SqlConnection(csb.ConnectionString);
             
             conn.Open();
             return conn;
@@ -267,7 +271,11 @@ namespace MATCH.ReportBuilder.Engine
                 }
             }
             // An unknown id falls back to the Other Reports category; if that is also absent this
-            // calls itself without end and overflows the stack.
+            // returns null.
+            if (categoryId == ReportCategory.OtherReportsId)
+            {
+                return null;
+            }
             return GetReportCategory(categories, ReportCategory.OtherReportsId);
         }
         
