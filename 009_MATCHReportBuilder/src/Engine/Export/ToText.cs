@@ -279,6 +279,7 @@ namespace MATCH.ReportBuilder.Engine.Export
                         dataLine = dataLine.PadRight(this.rowLength ) + cDivider;
                     }
                     tw.Write(this.StartCondensedMode + dataLine + this.EndCondensedMode + "\r\n");
+                    currentLine++;
 
                 }
                 else if (row.RowType == RowTypeEnum.DataRow && Utility.bExpand)//For those rows whose rowType is other than GroupHeaderRow Only
@@ -318,20 +319,20 @@ namespace MATCH.ReportBuilder.Engine.Export
                             {
                                 tw.Write(this.StartCondensedMode + lrGRAT.Text + this.EndCondensedMode + "\r\n");
                                 groupedRowText.Remove(lrGRAT);
+                                currentLine++;
                             }
                         }
                         while (lrGRAT.Text != "" );
                     } 
                     rowIndex++;
-                    // Only data rows advance currentLine; group and total lines are not counted
-                    // towards the page length.
+                    // Every written line advances currentLine, including group and total lines.
                     currentLine++;
                 }
 
 
                 // Two lines are kept for the bottom divider and the filter text before the page
                 // break.
-                if (currentLine == linesPerPage -2)
+                if (currentLine >= linesPerPage -2)
                 {
                     tw.Write(this.StartCondensedMode + rDivider.ToString().PadLeft(this.rowLength, rDivider) + this.EndCondensedMode + "\r\n");
                     tw.Write(this.StartCondensedMode + this.grid.ReportSource.FilterText + this.EndCondensedMode + "\r\n");
@@ -371,9 +372,8 @@ namespace MATCH.ReportBuilder.Engine.Export
         {
             if (dc.DataColumn.Aggregate == AggregateEnum.Count)
             {
-                // Count is end minus start, one less than the number of rows from start to end
-                // inclusive; e.g. rows 3 to 7 give 4.
-                double items = (endIndex - startIndex);                
+                // Count is the number of rows from start to end inclusive; e.g. rows 3 to 7 give 5.
+                double items = (endIndex - startIndex + 1);                
                 return AlignText(items.ToString(dc.DataColumn.NumberFormat), ColCharWidth[dc.DataColumn.Caption], dc.Style.HorizontalAlignment);
             }
             else if (dc.DataColumn.Aggregate == AggregateEnum.Sum)
@@ -381,18 +381,20 @@ namespace MATCH.ReportBuilder.Engine.Export
                 double items = 0;
                 for (int i = startIndex; i <= endIndex; i++)
                 {
-                    items = items + Convert.ToDouble(dc.DataColumn.CellValue(i));
+                    if (!Convert.IsDBNull(dc.DataColumn.CellValue(i)))
+                    {
+                        items = items + Convert.ToDouble(dc.DataColumn.CellValue(i));
+                    }
                 }                
                 return AlignText(items.ToString(dc.DataColumn.NumberFormat), ColCharWidth[dc.DataColumn.Caption], dc.Style.HorizontalAlignment);
             }
             else if (dc.DataColumn.Aggregate == AggregateEnum.Average)
             {
                 double items = 0;
-                // A single-row group returns "0", unpadded, instead of its value, which shifts the
-                // columns after it on that line.
+                // A single-row group returns its own value, padded to the column width.
                 if (endIndex == startIndex)
                 {
-                    return "0";
+                    return AlignText(Convert.ToDouble(grid[startIndex, dc.DataColumn.Caption]).ToString(dc.DataColumn.NumberFormat), ColCharWidth[dc.DataColumn.Caption], dc.Style.HorizontalAlignment);
                 }
                 for (int i = startIndex; i <= endIndex; i++)
                 {
@@ -453,7 +455,7 @@ namespace MATCH.ReportBuilder.Engine.Export
                 // breaking column alignment.
                 if (div < 0) return Text;
                 int pl = ( div % 2 == 0 ? div / 2 : (div + 1) / 2);
-                Text = " ".PadLeft(pl) + Text;
+                Text = "".PadLeft(pl) + Text;
                 if (div > 1)
                 {
                     int pr = (div % 2 == 0 ? div / 2 : (div - 1) / 2);
