@@ -227,12 +227,12 @@ namespace MATCH.ReportBuilder.Engine
                     DateTime parsed = DateTime.Now;
                     if (String.Compare(c.FilterOperator, "between", true) == 0)
                     {
-                        // "hh" is a 12-hour format, so only hours 01 to 12 parse. A value like
-                        // 13:00:00 is rejected.
+                        // "HH" is a 24-hour format, so hours 00 to 23 parse. A value like
+                        // 13:00:00 is accepted.
                         if (vals.Length != 2 ||
-                            !DateTime.TryParseExact(vals[0], "hh:mm:ss",
+                            !DateTime.TryParseExact(vals[0], "HH:mm:ss",
                                     DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out parsed) ||
-                            !DateTime.TryParseExact(vals[1], "hh:mm:ss",
+                            !DateTime.TryParseExact(vals[1], "HH:mm:ss",
                                     DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out parsed))
                             throw new ValidationException(String.Format(
                                 "Incorrect time format in '{0}' filter value. Time format must be hh:mm:ss.", c.Caption),
@@ -244,7 +244,7 @@ namespace MATCH.ReportBuilder.Engine
                     }
                     else
                     {
-                        if (!DateTime.TryParseExact(vals[0], "hh:mm:ss",
+                        if (!DateTime.TryParseExact(vals[0], "HH:mm:ss",
                                 DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out parsed))
                             throw new ValidationException(String.Format(
                                         "Incorrect time format in '{0}' filter value. Time format must be hh:mm:ss.", c.Caption),
