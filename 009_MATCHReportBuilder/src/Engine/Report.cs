@@ -344,7 +344,7 @@ this.Type));
             }
             foreach (string paramName in spParams.Keys)
             {
-                Statements = Statements.Replace("<" + paramName + ">", spParams[paramName]);
+                Statements = Statements.Replace("<" + paramName + ">", spParams[paramName].Replace("'", "''"));
             }
             Statements = Statements.Replace("'NULL'", "NULL");
 
@@ -580,7 +580,7 @@ this.Type));
             get { return useGlobalHeaderFooter; }
             set
             {
-                isModified = useGlobalHeaderFooter == value ? false : true;
+                isModified = useGlobalHeaderFooter == value ? isModified : true;
                 useGlobalHeaderFooter = value;
             }
         }
@@ -592,7 +592,7 @@ this.Type));
             }
             set
             {
-                isModified = string.Compare(headNote, value, false) == 0 ? false : true;
+                isModified = string.Compare(headNote, value, false) == 0 ? isModified : true;
                 headNote = value;
             }
         }
@@ -604,7 +604,7 @@ this.Type));
             }
             set
             {
-                isModified = string.Compare(footNote, value, false) == 0 ? false : true;
+                isModified = string.Compare(footNote, value, false) == 0 ? isModified : true;
                 footNote = value;
             }
         }
@@ -688,7 +688,7 @@ this.Type));
                         }
                         else if (this.Columns[i].DataType == ColumnDataTypes.String)
                         {
-                            autoFilterText += "[" + this.Columns[i].Caption + "] like '" + this.Columns[i].AutoFilterValue + "%' AND ";
+                            autoFilterText += "[" + this.Columns[i].Caption + "] like '" + this.Columns[i].AutoFilterValue.Replace("'", "''") + "%' AND ";
                         }
                         else if (this.Columns[i].DataType == ColumnDataTypes.RangeDate || this.Columns[i].DataType == ColumnDataTypes.SingleDate || this.Columns[i].DataType == ColumnDataTypes.Time)
                         {
@@ -1722,7 +1722,7 @@ this.Type));
                 {
                     joinStr = "NULL";
                 }
-                statement = statement.Replace("<" + kyJoinStr + ">", joinStr);
+                statement = statement.Replace("<" + kyJoinStr + ">", joinStr.Replace("'", "''"));
                 strtIdx = statement.IndexOf('<');
             }
             return statement.Replace("'NULL'", "NULL");
