@@ -3,6 +3,7 @@ using System.Drawing;
 using MATCH.ReportBuilder.Engine;
 using System.Xml;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 
 namespace MATCH.ReportBuilder.Engine
 {
@@ -125,9 +126,11 @@ namespace MATCH.ReportBuilder.Engine
             String Fonttext = FontText;
             String[] fa = Fonttext.Split(new Char[] { ';' });
             float size = 8.5f;
-            // SizeInPoints is written with the current culture's decimal separator and read back
-            // the same way. If parsing fails, TryParse sets size to 0, not 8.5.
-            float.TryParse(fa[1], out size);
+            float parsed;
+            // SizeInPoints is written with the current culture's decimal separator; a period or
+            // a comma is read as one, whichever culture wrote it. If parsing fails, size stays 8.5.
+            if (float.TryParse(fa[1].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
+                size = parsed;
             FontStyle fstyle = FontStyle.Regular;
             // The style text must be a FontStyle name or a comma-separated list of names, as
             // produced by Enum.ToString. Any other text throws.
