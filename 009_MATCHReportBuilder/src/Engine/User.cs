@@ -65,13 +65,13 @@ namespace MATCH.ReportBuilder.Engine
       #region Equality Overriders
 
       /// <summary>
-      /// A null on either side, including both null, gives false, so null == null is false and null
-      /// != null is true.
+      /// A null on one side only gives false; two nulls compare equal, so null == null is true and null
+      /// != null is false.
       /// </summary>
       public static bool operator ==(User a, User b)
       {
         if((object)a == null || (object)b == null)
-          return false;
+          return (object)a == (object)b;
 
         if (a.id == b.id)
           return true;
