@@ -300,7 +300,15 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
             }
             col.Width = w;
 
-            col.Alignment = aligns[cboAlignment.SelectedIndex];
+            if (cboAlignment.SelectedIndex >= 0)
+            {
+                col.Alignment = aligns[cboAlignment.SelectedIndex];
+            }
+
+            if (cboGroupingInterval.SelectedItem != null)
+            {
+                col.GroupingInterval = (GroupingIntervals)cboGroupingInterval.SelectedItem;
+            }
 
             // -1 means the text was typed rather than picked, so it is stored as the format
             // exactly as written.
