@@ -426,8 +426,9 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                 {
                     if (MessageBox.Show("You have selected a text field and brackets are not required for non numeric expression. Do you want to remove brackets from the expression?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == DialogResult.Yes)
                     {
-                        txtBoxColumnName.Text = "";
+                        txtBoxExpression.Text = "";
                         txtBoxRealExpression.Text = "";
+                        OpenBrackets = 0;
                     }
                     else
                     {
@@ -1096,7 +1097,7 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
         private void btnOp4_Click(object sender, EventArgs e)
         {
             // / pressed
-            this.txtBoxExpression.Text = "/";
+            this.txtBoxExpression.Text += "/";
             this.txtBoxRealExpression.Text = this.txtBoxRealExpression.Text + "/";
             this.OpRequired = false;
             SetControls();
@@ -1193,6 +1194,15 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                     OpRequired = false;
                     SubStringOn = false;
                     SubStringSetParameter = false;
+                    SetControls();
+                }
+                else if (exp.Substring(0, exp.LastIndexOf("(")).EndsWith("ToText"))
+                {
+                    exp = exp.Substring(0, exp.LastIndexOf("ToText("));
+                    if (!ToText)
+                        realexp = realexp.Substring(0, Math.Max(realexp.LastIndexOf("Convert(varchar(255),"), realexp.LastIndexOf("dbo.RemoveTrailingZeros(")));
+                    ToText = false;
+                    OpRequired = false;
                     SetControls();
                 }
                 else
