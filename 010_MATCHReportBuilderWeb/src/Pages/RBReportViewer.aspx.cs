@@ -46,8 +46,8 @@ namespace MATCH.ReportBuilder.Web.Pages
 			this.Title = rpt.Caption;
 			
 
-			this.lblReportCaption.Text = rpt.Caption;
-			this.lblFilterCriteria.Text = rpt.FilterText;
+			this.lblReportCaption.Text = HttpUtility.HtmlEncode(rpt.Caption);
+			this.lblFilterCriteria.Text = HttpUtility.HtmlEncode(rpt.FilterText);
 
 			//display print preview data
 			try
