@@ -171,7 +171,7 @@ namespace MATCH.ReportBuilder.Web
                 _ddl.Attributes.Add("ColumnCaption", ColumnCaption);
                 for (int _i = 0; _i < _tblSource.DefaultView.Count; _i++)
                 {
-                    if (_lstValues.IndexOf(_tblSource.DefaultView[_i][ColumnCaption]) < 0)
+                    if (_tblSource.DefaultView[_i][ColumnCaption] != DBNull.Value && _lstValues.IndexOf(_tblSource.DefaultView[_i][ColumnCaption]) < 0)
                         _lstValues.Add(_tblSource.DefaultView[_i][ColumnCaption]);
                 }
 
@@ -275,7 +275,7 @@ namespace MATCH.ReportBuilder.Web
 
                 _strFilter = string.Empty;
                 if (!string.IsNullOrEmpty(FitlerText))
-                    _strFilter = string.Format("[{0}] like '{1}%' {2} ", _strCol, FitlerText, string.IsNullOrEmpty(FirstCode) ? "" : "AND");
+                    _strFilter = string.Format("[{0}] like '{1}%' AND ", _strCol, FitlerText);
 
                 _tblSource.DefaultView.RowFilter = _strFilter + string.Format("[{0}]<'{1}'", _strCol, FirstCode);
                 _hasBack = _tblSource.DefaultView.Count > 0;
