@@ -121,7 +121,14 @@ namespace MATCH.ReportBuilder.Web
         }
         public IRegistry OpenKey(string KeyPath)
         {
-            return new Registry(rootNode.SelectSingleNode(KeyPath.Replace('\\', '/')));
+            // A missing key is created, as the WinForms Registry's OpenKey does, so reads of it
+            // give their defaults.
+            XmlNode keyNode = rootNode;
+            foreach (string n in KeyPath.Replace('\\', '/').Split('/'))
+            {
+                keyNode = keyNode.SelectSingleNode(n) ?? keyNode.AppendChild(keyNode.OwnerDocument.CreateNode(XmlNodeType.Element, n, null));
+            }
+            return new Registry(keyNode);
         }
         public string[] GetSubkeyNames()
         {
