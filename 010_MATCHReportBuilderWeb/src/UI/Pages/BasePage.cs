@@ -192,10 +192,12 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 							ent_no = rbApp.GetCashUserId(ent_code);
 
 							// With no matching cash user the engine stays connected but not logged
-							// in, and it is still stored in session below.
+							// in, and it is returned without being stored in session.
 							if (ent_no == -1)
 							{
 								ShowMessageBox(string.Format("Create an user with '{0}' in MATCH Cash to access Report Builder.", ent_code), "msgMissingCashUserCode");
+								sPwd = null;
+								return rbApp;
 							}
 							else
 							{
