@@ -27,7 +27,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
         private DataSet getBaseViewRightsDS(string EntityCode, bool forceFetch)
         {
             // The DataSet is cached in session and shared by every view-rights page in that
-            // session; callers pass forceFetch only when the selected entity changes. EntityCode
+            // session; callers pass forceFetch when the selected entity changes or on save. EntityCode
             // is not used; the key comes from the dropdowns.
             if (forceFetch || Session["dsBaseViewRights"] == null)
             {
@@ -125,9 +125,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
         {
             if ((entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.Group && ddGroups.SelectedItem != null) || (entityType == MATCH.ReportBuilder.Engine.EntityTypeEnum.User && ddUserCode.SelectedItem != null))
             {
-                // Reads the cached DataSet rather than refetching, so the row edits below apply to
-                // the same rows the tree was built from.
-                DataSet ds = getBaseViewRightsDS("", false);
+                // Refetches for the entity selected on this page, since the session cache may hold
+                // rows loaded by another page in the same session.
+                DataSet ds = getBaseViewRightsDS("", true);
                 DataTable dt = ds.Tables[1];
                 // A user without override saves an empty set, which the 1=2 filter produces; only
                 // groups and overriding users save the ticked nodes.
