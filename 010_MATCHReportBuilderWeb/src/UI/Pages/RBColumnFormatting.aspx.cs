@@ -70,6 +70,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     this.cbColGroupingInterval.Items.Add(GroupingIntervals.Month.ToString());
                 }
 
+                if (this.cbColGroupingInterval.Items.FindByValue(this.col.GroupingInterval.ToString()) != null)
+                    this.cbColGroupingInterval.SelectedValue = this.col.GroupingInterval.ToString();
+
                 if (col.DataType == ColumnDataTypes.Numeric || col.DataType == ColumnDataTypes.Numeric)
                 {
                     this.cbColRoundingType.Enabled = true;
