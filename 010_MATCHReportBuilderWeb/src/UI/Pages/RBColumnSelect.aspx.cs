@@ -131,6 +131,8 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 
         protected void btnRemove_Click(object sender, EventArgs e)
         {
+            if (this.lstSelectedColumns.SelectedItem == null)
+                return;
             Column col = rpt.Columns[this.lstSelectedColumns.SelectedItem.Text];
             if (col != null)
             {
