@@ -63,6 +63,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 
 			// List values are positions in the full column list, so hidden and filter-only columns
 			// are left out but still count toward the index.
+			if (!IsPostBack)
 			for (int i=0;i<rpt.Columns.Count;i++)
 			{
 				Column col = rpt.Columns[i];
