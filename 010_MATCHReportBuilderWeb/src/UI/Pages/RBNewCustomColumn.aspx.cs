@@ -181,6 +181,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     txtColumnExpression.Text = getDisplayExpression(editColumn.GetExpression());
                     txtRealExpression.Text = editColumn.GetExpression();
                     txtColumnCaption.ReadOnly = false;
+                    operatorReq = true;
                 }
 
                 //populate the available columns
@@ -382,6 +383,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             logicalOpReq = false;
             ifExpressionReq = false;
             elseExpressionReq = false;
+            openBrackets = 0;
             txtConstant.Text = "";
             txtColumnExpression.Text = "";
             txtRealExpression.Text = "";
@@ -457,7 +459,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             {
                 // Otherwise the last token is a column name or a number. The text is cut back to
                 // just after the most recent +, -, * or / that appears. With no operator, the
-                // index is -1 and the whole text is removed.
+                // index is -1 and the whole text is removed. A column caption that itself contains
+                // an operator is removed as a whole.
+                string fullExpr = expr, fullRealExpr = realexpr;
                 int index = 0;
                 if (expr.LastIndexOf("+") > expr.LastIndexOf("-") &&
                     expr.LastIndexOf("+") > expr.LastIndexOf("*") &&
@@ -492,6 +496,15 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     index = realexpr.LastIndexOf("/");
 
                 realexpr = realexpr.Substring(0, index + 1);
+                foreach (Engine.Column col in rpt.Columns)
+                {
+                    if (fullExpr.EndsWith(col.Caption) && fullRealExpr.EndsWith(col.GetExpression()) &&
+                        fullExpr.Length - col.Caption.Length < expr.Length)
+                    {
+                        expr = fullExpr.Substring(0, fullExpr.Length - col.Caption.Length);
+                        realexpr = fullRealExpr.Substring(0, fullRealExpr.Length - col.GetExpression().Length);
+                    }
+                }
                 operatorReq = false;
                 setControls();
             }
@@ -651,6 +664,8 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                         txtRealExpression.Text += " CASE WHEN " + sqlLiteral(txtConstant.Text) + " ";
                         logicalOpReq = true;
                         operatorReq = false;
+                        ifOperandReq = false;
+                        setControls();
                     }
                     else if (txtColumnExpression.Text.Contains("[Operand2]"))
                     {
@@ -723,9 +738,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 ifExpressionReq = false;
                 elseExpressionReq = false;
                 operatorReq = false;
-                // The whole display text is replaced by the template, and the executable text is
+                // The template is appended to the display text, and the executable text is
                 // left as it is.
-                txtColumnExpression.Text = "[IF] [Operand1] [LogicalOperator] [Operand2] [THEN] [Column or Constant] [ELSE] [Column or Constant] [ENDIF]";
+                txtColumnExpression.Text += "[IF] [Operand1] [LogicalOperator] [Operand2] [THEN] [Column or Constant] [ELSE] [Column or Constant] [ENDIF]";
                 setControls();
             }
             else if (ifExpressionReq)
