@@ -160,13 +160,20 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             //Create temp file     
             string filepath = Path.GetTempFileName();
 
-            int reportId = Convert.ToInt32(hdnReportId.Value);
-            ReportInfo reportInfo = this.ReportBuilder.GetReports(reportId)[0];
+            try
+            {
+                int reportId = Convert.ToInt32(hdnReportId.Value);
+                ReportInfo reportInfo = this.ReportBuilder.GetReports(reportId)[0];
 
-            this.ReportBuilder.SaveOnDisk(reportId, filepath);
+                this.ReportBuilder.SaveOnDisk(reportId, filepath);
 
-            Response.AppendHeader("Content-Disposition", "attachment; filename=" + reportInfo.Caption + ".dat");
-            Response.TransmitFile(filepath);
+                Response.AppendHeader("Content-Disposition", "attachment; filename=" + reportInfo.Caption + ".dat");
+                Response.BinaryWrite(File.ReadAllBytes(filepath));
+            }
+            finally
+            {
+                File.Delete(filepath);
+            }
             Response.End();
         }
         #endregion
