@@ -49,8 +49,9 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
 
             if (!IsPostBack)
             {
+                dsReportRights = null;
                 ReportInfo _reportInfo = ReportBuilder.GetReports(reportId)[0];
-                lblReportCaption.Text = _reportInfo.Caption;
+                lblReportCaption.Text = Server.HtmlEncode(_reportInfo.Caption);
                 lblReportType.Text = _reportInfo.ReportType.ToString();
                 ddlReportCategory.DataSource = this.ReportBuilder.ReportCategories;
                 ddlReportCategory.DataValueField = "Id";
@@ -116,8 +117,8 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                         _row.Height = 240;
                         TableCell _filterName = new TableCell();
                         TableCell _columnCaption = new TableCell();
-                        _filterName.Text = _dr["s_FilterName"].ToString();
-                        _columnCaption.Text = _dr["s_ColumnCaption"].ToString();
+                        _filterName.Text = Server.HtmlEncode(_dr["s_FilterName"].ToString());
+                        _columnCaption.Text = Server.HtmlEncode(_dr["s_ColumnCaption"].ToString());
                         _filterName.Style.Add(HtmlTextWriterStyle.Display, "inline-block");
 
                         _row.Cells.Add(_filterName);
