@@ -45,19 +45,27 @@ namespace MATCH.ReportBuilder.Web.UI
             rpt.CSVExportOption.ExportColumnHeader = chkBoxColHeader.Checked;
             string OutputFile = System.IO.Path.GetTempFileName();
 
-            rpt.Export(ExportFormats.CSV, OutputFile, CompanyLogoPath);
+            try
+            {
+                rpt.Export(ExportFormats.CSV, OutputFile, CompanyLogoPath);
 
-            // Clears any buffered output so the download holds only the CSV file.
-            Page.Response.ClearContent();
-            Page.Response.ClearHeaders();
+                // Clears any buffered output so the download holds only the CSV file.
+                Page.Response.ClearContent();
+                Page.Response.ClearHeaders();
 
-            string name = rpt.Caption + ".csv";
-            this.Page.Response.ContentType = "application/octet-stream";
-            this.Page.Response.AppendHeader("Content-Disposition", "attachment; filename=" + name);
+                string name = rpt.Caption + ".csv";
+                this.Page.Response.ContentType = "application/octet-stream";
+                this.Page.Response.AppendHeader("Content-Disposition", "attachment; filename=" + name);
 
-            Response.TransmitFile(OutputFile);
-            // Ends the response so no page markup is appended to the file.
-            Response.End();
+                Response.TransmitFile(OutputFile);
+                Response.Flush();
+                // Ends the response so no page markup is appended to the file.
+                Response.End();
+            }
+            finally
+            {
+                System.IO.File.Delete(OutputFile);
+            }
 
         }
         #endregion
