@@ -25,7 +25,8 @@ namespace MATCH.ReportBuilder.Web.UI
         {
             Report _report = GetReport();
 
-            string _tmpDir = Path.GetTempPath();
+            string _tmpDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_tmpDir);
 
             string _htmlFilename = _report.Caption + ".html";
             string _htmlPath = Path.Combine(_tmpDir, _htmlFilename);
@@ -58,11 +59,12 @@ namespace MATCH.ReportBuilder.Web.UI
             Page.Response.ContentType = "application/octet-stream";
             Page.Response.AppendHeader("Content-Disposition", "attachment; filename=" + _report.Caption + ".zip");
             Response.TransmitFile(_zipFile);
-            Response.End();
+            Response.Flush();
 
             File.Delete(_htmlPath);
-            Directory.Delete(_filesFolderPath);
+            Directory.Delete(_tmpDir, true);
             File.Delete(_zipFile);
+            Response.End();
         }
         #endregion
     }
