@@ -26,7 +26,16 @@ namespace MATCH.ReportBuilder.Web.UI
             // GetTempFileName creates a new empty file on each call; Export then writes the PDF to
             // that path.
             string tempPath = System.IO.Path.GetTempFileName();
-            rpt.Export(Engine.Export.ExportFormats.PDF, tempPath, CompanyLogoPath);
+            byte[] fileBytes;
+            try
+            {
+                rpt.Export(Engine.Export.ExportFormats.PDF, tempPath, CompanyLogoPath);
+                fileBytes = File.ReadAllBytes(tempPath);
+            }
+            finally
+            {
+                File.Delete(tempPath);
+            }
             Page.Response.ClearContent();
             Page.Response.ClearHeaders();
             string fileName = rpt.Caption + ".pdf";
@@ -34,7 +43,7 @@ namespace MATCH.ReportBuilder.Web.UI
             // The caption is used unquoted, so spaces or commas in it can shorten the file name
             // the browser shows.
             Page.Response.AppendHeader("Content-Disposition", "attachment; filename=" + fileName);
-            Response.TransmitFile(tempPath);
+            Response.BinaryWrite(fileBytes);
 
             // End stops the page so no page markup is added after the file.
             Response.End();
