@@ -37,6 +37,8 @@ namespace MATCH.ReportBuilder.Web.UI
 
             // TransmitFile writes the file to the response without loading it into memory.
             Response.TransmitFile(tempFileName);
+            Response.Flush();
+            File.Delete(tempFileName);
 
             // Ending the response stops page rendering, so no page markup is appended to the file.
             Response.End();
