@@ -66,6 +66,8 @@ namespace MATCH.ReportBuilder.Web.UI
             this.Page.Response.AppendHeader("Content-Disposition", "attachment; filename=" + name);
 
             Response.TransmitFile(OutputFile);
+            Response.Flush();
+            File.Delete(OutputFile);
             // Stops the page from rendering after the file is sent. Response.End raises
             // ThreadAbortException to do this.
             Response.End();
