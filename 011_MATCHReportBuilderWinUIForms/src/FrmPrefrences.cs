@@ -372,9 +372,8 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
             txtBoxSMTPServer.Text = emailSettingsKey.GetValue("SMTPServer", "SMTPServer");
             txtBoxPortNo.Text = emailSettingsKey.GetValue("SMTPServerPort", 25).ToString();
             txtBoxSMTPUser.Text = emailSettingsKey.GetValue("SMTPUser", "SMTPUser");
-            // The stored password is never loaded into the form. The box always gets this fixed
-            // text instead, whatever the account holds.
-            txtBoxSMTPPassword.Text = "badpassword";
+            // The stored password is loaded into the box, so saving keeps it unless it is edited.
+            txtBoxSMTPPassword.Text = emailSettingsKey.GetValue("SMTPPassword", "");
             chkBoxSSL.Checked = Convert.ToBoolean(emailSettingsKey.GetValue("EnableSSL", false));
         }
 
