@@ -28,18 +28,29 @@ namespace MATCH.Compression
                     //read file name from HEADER
                     //http://www.gzip.org/zlib/rfc-gzip.html
                     #region This part is fo rfinding out file name from header. 
+                    sourceFile.Position = 3;
+                    int flags = sourceFile.ReadByte();
                     sourceFile.Position = 10;
-                    // Reads bytes from offset 10 up to a zero byte and uses them as the name. This
-                    // is the gzip header's original-file-name field when the FNAME flag is set.
-                    while (true)
+                    if (flags >= 0 && (flags & 0x04) != 0)
                     {
-                        byte b = (byte)sourceFile.ReadByte();
-                        if (b == 0)
+                        int xlen = sourceFile.ReadByte() | (sourceFile.ReadByte() << 8);
+                        sourceFile.Position += xlen;
+                    }
+                    // Reads bytes after any extra field up to a zero byte and uses them as the name. This
+                    // is the gzip header's original-file-name field when the FNAME flag is set.
+                    while (flags >= 0 && (flags & 0x08) != 0)
+                    {
+                        int b = sourceFile.ReadByte();
+                        if (b <= 0)
                         {
                             // End of filename!
                             break;
                         }
                         filename = filename + ((char)b).ToString();
+                    }
+                    if (filename == "")
+                    {
+                        filename = Path.ChangeExtension(FilePath, "").TrimEnd(new char[] { '.' });
                     }
                     #endregion
                 }
