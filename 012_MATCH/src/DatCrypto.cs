@@ -79,19 +79,19 @@ namespace MATCH
                         {
                             if (j == 0)
                             {
-                                NumDatHeader = Encoding.ASCII.GetString(decryptedBytes);
+                                NumDatHeader = Encoding.GetEncoding(28591).GetString(decryptedBytes);
                                 // Skips line 1, so the line after the header never reaches the
                                 // output.
                                 j++;
                             }
                             else if (j >= 3 && j <= lines.GetUpperBound(0)-3)
-                                sb.AppendLine(Encoding.ASCII.GetString(decryptedBytes));
+                                sb.AppendLine(Encoding.GetEncoding(28591).GetString(decryptedBytes));
                             else if (j == lines.GetUpperBound(0))
-                                NumDatFooter = Encoding.ASCII.GetString(decryptedBytes);
+                                NumDatFooter = Encoding.GetEncoding(28591).GetString(decryptedBytes);
                         }
                         else
                         {
-                            sb.AppendLine(Encoding.ASCII.GetString(decryptedBytes));
+                            sb.AppendLine(Encoding.GetEncoding(28591).GetString(decryptedBytes));
                         }
                     }
 
