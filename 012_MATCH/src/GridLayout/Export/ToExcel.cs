@@ -118,10 +118,10 @@ namespace MATCH.GridLayout.Export
                 if (r < dtSource.Rows.Count - 1)
                     nextRow = dtSource.Rows[r + 1];
 
-                // Scans from the innermost level outward for the outermost level that changes at
+                // Scans from the outermost level inward for the outermost level that changes at
                 // the next row. It then emits footers from the innermost level down to that level
                 // and breaks. On the last row, i is forced to 0, so every level gets its footer.
-                for (int i = layout.GroupedColumns.Count - 1; i >= 0; --i)
+                for (int i = 0; i < layout.GroupedColumns.Count; ++i)
                 {
                     if (nextRow == null || !dr[layout.GroupedColumns[i].Name].Equals(nextRow[layout.GroupedColumns[i].Name]))
                     {
