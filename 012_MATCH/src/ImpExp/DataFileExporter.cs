@@ -32,9 +32,9 @@ namespace MATCH.ImpExp
                 {
                     for (int i = 0; i < exportFileSchema.FieldCount; i++)
                     {
-                        // PadRight only pads, so a name longer than the field length widens the
-                        // record.
-                        tw.Write(Schema.Fields[i].Name.PadRight(Schema.Fields[i].Length));
+                        // Names are padded and then cut to the field length, so the record keeps
+                        // its width.
+                        tw.Write(Schema.Fields[i].Name.PadRight(Schema.Fields[i].Length).Substring(0, Schema.Fields[i].Length));
                     }
                 }
                 for (int i = 0; i < dtExport.Rows.Count; i++)
@@ -48,16 +48,16 @@ namespace MATCH.ImpExp
                         if (df.FieldType == FieldTypeEnum.FileField)
                         {
                             if (!string.IsNullOrEmpty(df.OutPutFormat))
-                                tw.Write(string.Format(df.OutPutFormat, dtExport.Rows[i][df.Name]).PadRight(df.Length));
+                                tw.Write(string.Format(df.OutPutFormat, dtExport.Rows[i][df.Name]).PadRight(df.Length).Substring(0, df.Length));
                             else
-                                tw.Write(dtExport.Rows[i][df.Name].ToString().PadRight(df.Length));
+                                tw.Write(dtExport.Rows[i][df.Name].ToString().PadRight(df.Length).Substring(0, df.Length));
                         }
                         else if (df.FieldType == FieldTypeEnum.ConstantField)
                         {
                             if (!string.IsNullOrEmpty(df.OutPutFormat))
-                                tw.Write(string.Format(df.OutPutFormat, df.NullOrConstantValue).PadRight(df.Length));
+                                tw.Write(string.Format(df.OutPutFormat, df.NullOrConstantValue).PadRight(df.Length).Substring(0, df.Length));
                             else
-                                tw.Write(df.NullOrConstantValue.ToString().PadRight(df.Length));
+                                tw.Write(df.NullOrConstantValue.ToString().PadRight(df.Length).Substring(0, df.Length));
                         }
                     } 
                     recordCount++;
@@ -85,14 +85,14 @@ namespace MATCH.ImpExp
                         {
                             fieldValue = dtExport.Rows[i][df.Name].ToString();
                             if (!string.IsNullOrEmpty(df.OutPutFormat))
-                                tw.Write(df.OutPutFormat, fieldValue);
+                                tw.Write(df.OutPutFormat, dtExport.Rows[i][df.Name]);
                             else
                                 tw.Write(fieldValue);
                         }
                         else if (df.FieldType == FieldTypeEnum.ConstantField)
                         {
                             if (!string.IsNullOrEmpty(df.OutPutFormat))
-                                tw.Write(df.OutPutFormat, df.NullOrConstantValue.ToString());
+                                tw.Write(df.OutPutFormat, df.NullOrConstantValue);
                             else
                                 tw.Write(df.NullOrConstantValue.ToString());
                         }
