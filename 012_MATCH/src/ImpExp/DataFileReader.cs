@@ -241,7 +241,7 @@ namespace MATCH.ImpExp
                                 {
                                     linesReaded++;
                                     tmp = dataFileReader.ReadByte();
-                                    if (tmp != '\n')
+                                    if (tmp != '\n' && tmp != -1)
                                     {
                                         dataFileReader.Position = dataFileReader.Position - 1;
                                     }
@@ -257,6 +257,8 @@ namespace MATCH.ImpExp
                             // reports no record.
                             if (dataFileSchema.StartLineNumber > linesReaded)
                                 return false;
+
+                            lastPosition = dataFileReader.Position;
                         }
                     }
 
@@ -306,10 +308,10 @@ namespace MATCH.ImpExp
 
                             s_ErrorData = dataBuffer;
 
-                            // In fixed-length files the field width is used even if fewer
-                            // characters are buffered. Substring then throws, and the exception is
-                            // wrapped as an invalid data file.
-                            int l = this.Schema.IsFixedLength ? f.Length : dataBuffer.IndexOf(f.Seprator);
+                            // In fixed-length files the field width is used only when that many
+                            // characters are buffered. Otherwise the record is treated as
+                            // incomplete.
+                            int l = this.Schema.IsFixedLength ? (dataBuffer.Length >= f.Length ? f.Length : -1) : dataBuffer.IndexOf(f.Seprator);
 
                             if (l >= 0)
                             {
@@ -468,7 +470,7 @@ namespace MATCH.ImpExp
 
                             s_ErrorData = dataBuffer;
 
-                            int l = this.Schema.IsFixedLength ? f.Length : dataBuffer.IndexOf(f.Seprator);
+                            int l = this.Schema.IsFixedLength ? (dataBuffer.Length >= f.Length ? f.Length : -1) : dataBuffer.IndexOf(f.Seprator);
 
                             if (l >= 0)
                             {
@@ -479,6 +481,10 @@ namespace MATCH.ImpExp
                                 if (dataBuffer.Length >= l + f.Seprator.Length)
                                 {
                                     dataBuffer = dataBuffer.Substring(l + f.Seprator.Length);
+                                }
+                                else if (!this.isOnlineFile && dataBufferReader.EndOfStream)
+                                {
+                                    dataBuffer = string.Empty;
                                 }
 
                                 if (string.IsNullOrEmpty(d))
