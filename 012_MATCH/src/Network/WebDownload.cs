@@ -124,11 +124,12 @@ namespace MATCH.Network
                     // Non-success statuses such as 404 throw here and end up as false in the outer
                     // catch.
                     var response = (HttpWebResponse)request.GetResponse();
+                    var statusCode = response.StatusCode;
 
                     response.Close();
 
                     // Only 200 counts as present; other success codes return false.
-                    if (response.StatusCode == HttpStatusCode.OK)
+                    if (statusCode == HttpStatusCode.OK)
                         return true;
                 }
                 else
