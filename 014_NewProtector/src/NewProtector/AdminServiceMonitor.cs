@@ -98,14 +98,10 @@ namespace NewProtector
         private void startMonitoring()
         {
             keepMonitoring = true;
-            // RunWorkerAsync throws while the worker is busy, so this waits for any run in
-            // progress to end, requesting cancellation every half second.
-            while (worker.IsBusy)
-            {
-                System.Threading.Thread.Sleep(500);
-                worker.CancelAsync();
-            }
-            worker.RunWorkerAsync();
+            // RunWorkerAsync throws while the worker is busy; a run in progress is re-armed by
+            // the completed handler since keepMonitoring is now set.
+            if (!worker.IsBusy)
+                worker.RunWorkerAsync();
         }
 
         /// <summary>Stops the monitor, leaving the saved setting as it is (as on exit).</summary>
