@@ -152,9 +152,9 @@ namespace NewProtector
                         }
                     }
 
-                    // When no template row matched, fu is still null here and the
-                    // NullReferenceException falls into the catch below.
-                    if (fu.ErrorRecords != null && fu.ErrorRecords.Rows.Count > 0)
+                    // When no template row matched, fu is still null here and the file is
+                    // reported as failed.
+                    if (fu == null || (fu.ErrorRecords != null && fu.ErrorRecords.Rows.Count > 0))
                     {
                         if (FileUploadFailed != null)
                         {
@@ -173,9 +173,9 @@ namespace NewProtector
                         FileUploadFailed(this, new EventArgs());
                     }
 
-                    // Reports Success as the method result with "FAIL" text and the exception
+                    // Reports Fail as the method result with "FAIL" text and the exception
                     // attached.
-                    return new MethodExecResult(MethodResult.Success, "FAIL", "", Exp);
+                    return new MethodExecResult(MethodResult.Fail, "FAIL", "", Exp);
                 }
 #endregion
         }
