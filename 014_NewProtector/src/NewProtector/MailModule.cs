@@ -20,8 +20,7 @@ namespace NewProtector
 
         /// <summary>
         /// One message instance is shared by every send, which is why its To, CC and Bcc lists are
-        /// cleared before each use. Attachments are never cleared, so a file added by one send is
-        /// also carried on later sends.
+        /// cleared before each use. Its attachments are also released and cleared before each send.
         /// </summary>
         readonly MailMessage msg = new MailMessage();
 
@@ -501,6 +500,8 @@ namespace NewProtector
                             msg.Bcc.Add(bcc[i].ToString());
                         }
 
+                        foreach (Attachment oldAttachment in msg.Attachments) oldAttachment.Dispose();
+                        msg.Attachments.Clear();
                         msg.Subject = Subject;
                         msg.IsBodyHtml = htmlBody;
 
@@ -572,6 +573,8 @@ namespace NewProtector
                         msg.Subject = Subject;
                         msg.IsBodyHtml = htmlBody;
                         msg.Body = Body;
+                        foreach (Attachment oldAttachment in msg.Attachments) oldAttachment.Dispose();
+                        msg.Attachments.Clear();
                         // A missing or empty attachment path is ignored and the mail is sent
                         // without a file.
                         if (System.IO.File.Exists(fileAttachment))
