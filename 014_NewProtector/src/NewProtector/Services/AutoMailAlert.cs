@@ -210,23 +210,26 @@ namespace NewProtector.Services
             {
                 int alertNo = Convert.ToInt16(AlertNo);
 
-                // Several alert threads run MailWorker at once and share this one DataTable, so
-                // each thread resets the RowFilter on the same DefaultView. The filter one thread
-                // sets can be replaced by another thread's filter before the Count and row reads
-                // below happen.
-                dtExchangeWiseAlert.DefaultView.RowFilter = string.Format("AlertNo = {0}", alertNo);
+                // Several alert threads run MailWorker at once on this one DataTable, so each
+                // thread selects its own rows while holding a lock on the table.
+                DataTable dtExchangeWise = dtExchangeWiseAlert;
+                DataRow[] drExchangeWiseAlert;
+                lock (dtExchangeWise)
+                {
+                    drExchangeWiseAlert = dtExchangeWise.Select(string.Format("AlertNo = {0}", alertNo));
+                }
 
                 DataTable dtAlertsClients = new DataTable();
                 ProtectorConnection connection = new ProtectorConnection(connectionKeyName, false, true, l);
-                if (dtExchangeWiseAlert.DefaultView.Count > 0)
+                if (drExchangeWiseAlert.Length > 0)
                 {
                     // One entry per row in the filtered view. An exchange listed twice for the
                     // same alert is queried and mailed twice.
-                    int[] Exchanges = new int[dtExchangeWiseAlert.DefaultView.Count];
+                    int[] Exchanges = new int[drExchangeWiseAlert.Length];
 
                     for (int i = 0; i < Exchanges.Length; i++)
                     {
-                        Exchanges[i] = Convert.ToInt16(dtExchangeWiseAlert.DefaultView[i]["Exchange"]);
+                        Exchanges[i] = Convert.ToInt16(drExchangeWiseAlert[i]["Exchange"]);
                     }
 
                     StoredProcedure storedProcedure = new StoredProcedure("sp_Alerts");
@@ -316,7 +319,7 @@ namespace NewProtector.Services
                     //Margin Breached email alert
                     string[] filterColumns = { "Client No", "ClientName", "Email ID", "Email IDCC", "Email IDBCC" };
                     DataTable dtAllClientsFiltered = new DataTable();
-                    if (dtAllClients != null && dtAllClients.Rows.Count > 0)
+                    if (alertNo == 21 && dtAllClients != null && dtAllClients.Rows.Count > 0)
                     {
                         // ToTable with distinct set to true keeps one row for each unique
                         // combination of the five columns. A client who shows up on three
