@@ -170,10 +170,9 @@ namespace NewProtector.Services
                             if (Convert.ToDateTime(dtPref.Rows[0]["CurrentTime"]) < last_history_time)
                             {
                                 l.Write(MessageType.Information, "System|Time|System current time is less than SMS History Wait time. Hence SMS will not be sent. Current Time " + Convert.ToDateTime(dtPref.Rows[0]["CurrentTime"]).ToString("dd-MM-yyyy HH:mm:ss") + " and SMS History Wait Time " + last_history_time);
-                                // This returns from the whole run, not just this template, so any
-                                // templates after 9 in the list are skipped until the wait has
-                                // passed.
-                                return;
+                                // Only this template is skipped until the wait has passed; the
+                                // remaining templates in the list are still processed.
+                                continue;
                             }
                         }
 
