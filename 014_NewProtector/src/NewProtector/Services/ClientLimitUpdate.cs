@@ -65,9 +65,8 @@ namespace NewProtector.Services
                 spClientLimitUpdate.AddParameter("@Ps_Query", SqlDbType.VarChar, "AS");
                 dtClientLimitUpdate = con.GetDataTable(spClientLimitUpdate);
                 con.Close();
-                // Cleared at the start of every run, so every run that finds pending rows starts
-                // another receive thread.
-                blReceiveThreadRunning = false;
+                // Stays set while a receive chain is active, so a run starts a receive thread
+                // only when no chain is running.
                 if (dtClientLimitUpdate != null && dtClientLimitUpdate.Rows.Count > 0)
                 {
 
@@ -119,9 +118,11 @@ namespace NewProtector.Services
             finally
             {
                 // If the connection fails inside the try, spClientLimitUpdate may still be null
-                // here, and the exception raised in finally would replace the logged one.
-                spClientLimitUpdate.SPCmd.Dispose();
-                con.Dispose();
+                // here, so both are checked before they are disposed.
+                if (spClientLimitUpdate != null)
+                    spClientLimitUpdate.SPCmd.Dispose();
+                if (con != null)
+                    con.Dispose();
             }
         }
 
@@ -226,6 +227,7 @@ namespace NewProtector.Services
             }
             catch (Exception ex)
             {
+                blReceiveThreadRunning = false;
                 l.Write(ex);
             }
 
@@ -258,11 +260,13 @@ namespace NewProtector.Services
             }
             catch (MessageQueueException)
             {
+                blReceiveThreadRunning = false;
                 if (conResponse != null)
                     conResponse.Close();
             }
             catch (Exception ex)
             {
+                blReceiveThreadRunning = false;
                 if (conResponse != null)
                     conResponse.Close();
                 l.Write(ex);
@@ -290,6 +294,7 @@ namespace NewProtector.Services
             {
                 objMSMQResponseInfo.Dispose();
             }
+            blReceiveThreadRunning = false;
 
             l.Write(MessageType.Information, "Client Limit Update Service Stopped");
             base.Stop();
