@@ -85,6 +85,9 @@ namespace NewProtector.Services
                 GenericMethods.Gfn_WriteLog("Error Message --> : " + ex.Message.ToString() + " Stack Trace --> " + ex.StackTrace.ToString());
             }
 
+            double nSettingsInterestRate = nInterestRate;
+            double nSettingsDividentYield = nDividentYield;
+
             for (int i = 0; i < dtExchangeList.Rows.Count; i++)
             {
                 // Mode S selects the contracts of this exchange; mode U below reuses the same
@@ -177,11 +180,15 @@ namespace NewProtector.Services
                         //Instrument Type : IDX = Spot Page
                         if (sInstrumentType.Substring(sInstrumentType.Length - 3) == "IDX")
                         {
-                            // These overwrite the settings values for the rest of this run, so
-                            // every later contract of every exchange is also priced with zero rate
-                            // and yield.
+                            // Index contracts are priced with zero rate and yield; every other
+                            // contract uses the settings values.
                             nInterestRate = 0;
                             nDividentYield = 0;
+                        }
+                        else
+                        {
+                            nInterestRate = nSettingsInterestRate;
+                            nDividentYield = nSettingsDividentYield;
                         }
                         GenericMethods.Gfn_WriteLog("Greek Service - 8");
 
