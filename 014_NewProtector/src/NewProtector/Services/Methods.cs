@@ -34,9 +34,8 @@ namespace NewProtector.Services
       int iSize = Marshal.SizeOf(structure);
       byte[] bufferBytes = new byte[iSize];
       IntPtr structurePtr = Marshal.AllocCoTaskMem(iSize);
-      // The unmanaged buffer is uninitialised, yet the third argument asks for the old contents to
-      // be destroyed first.
-      Marshal.StructureToPtr(structure, structurePtr, true);
+      // The unmanaged buffer is uninitialised, so the third argument leaves the old contents alone.
+      Marshal.StructureToPtr(structure, structurePtr, false);
       Marshal.Copy(structurePtr, bufferBytes, 0, iSize);
       Marshal.FreeCoTaskMem(structurePtr);
       return bufferBytes;
@@ -50,9 +49,11 @@ namespace NewProtector.Services
     /// <returns></returns>
     public static object BytesToStruct(byte[] byteArray, Type structType)
     {
-      // The array length is taken as the structure size; a shorter array leaves PtrToStructure
-      // reading past the copied bytes.
-      IntPtr ptrData = Marshal.AllocCoTaskMem(byteArray.Length);
+      // The buffer is at least the marshalled structure size and zero-filled, so a shorter array
+      // leaves the missing fields zero.
+      int iSize = Math.Max(byteArray.Length, Marshal.SizeOf(structType));
+      IntPtr ptrData = Marshal.AllocCoTaskMem(iSize);
+      Marshal.Copy(new byte[iSize], 0, ptrData, iSize);
       Marshal.Copy(byteArray, 0, ptrData, byteArray.Length);
       object objStruct = Activator.CreateInstance(structType);
       objStruct = Marshal.PtrToStructure(ptrData, structType);
