@@ -146,6 +146,7 @@ namespace NewProtector.Services
                  if (Clientpostion != null)
                  {
                      m_position_builder = new PositionBuilder(Clientpostion);
+                     m_daily_position_done_exchanges.Clear();
 
                      if (Clientpostion.Count > 0)
                      {
@@ -159,7 +160,7 @@ namespace NewProtector.Services
              }
 
 
-             // An exchange's daily positions are applied once, and only when rows exist. Empty
+             // An exchange's daily positions are applied once per builder, and only when rows exist. Empty
              // exchanges are asked for again on every pass.
              foreach (int ExchangeNo in GetExchageNoForDailyPoistion())
              {
