@@ -12,7 +12,7 @@ namespace NewProtector.UserControls
         string mFormat;
         bool mSelectOnFocus;
         bool mAllowDecimal;
-        bool mAllowNegative;
+        bool mAllowNegative = true;
         public bool ShowDefaultToolTip {
             get { return blShowDefaultToolTip; }
             set { blShowDefaultToolTip = value; }
@@ -70,7 +70,7 @@ namespace NewProtector.UserControls
             decimal newValue;
             // Any text that does not parse, including an empty box, is replaced by "0" before
             // listeners are told. The nested change then parses, so this does not loop.
-            if (!decimal.TryParse(Text, out newValue)) Text = "0";
+            if (!decimal.TryParse(Text, out newValue)) { Text = "0"; SelectionStart = Text.Length; }
             base.OnTextChanged(e);
         }
         ToolTip tTip;
