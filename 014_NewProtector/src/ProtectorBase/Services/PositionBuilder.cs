@@ -230,10 +230,14 @@ namespace ProtectorBase.Services
                 if (Cancelled_trades.Count > 0)
                 {
                     // A cancellation can change history that was already counted, so the stored
-                    // opening position is reloaded for the client, exchange and asset of the first
-                    // trade in sorted order. It is replayed with the cancellations before the
+                    // opening position is reloaded for the client and for each exchange and asset
+                    // that has a cancelled trade. It is replayed with the cancellations before the
                     // batch's own trades are added.
-                    List<ClientScripPosition> opening_position = GetClientPickPosition(trade_pos_details.n_ClientNo, trade_pos_details.n_ExNo, trade_pos_details.n_AssetToken);
+                    List<ClientScripPosition> opening_position = new List<ClientScripPosition>();
+                    foreach (var cancelled_asset in Cancelled_trades.Select(tr => new { tr.n_ExNo, tr.n_AssetToken }).Distinct())
+                    {
+                        opening_position.AddRange(GetClientPickPosition(trade_pos_details.n_ClientNo, cancelled_asset.n_ExNo, cancelled_asset.n_AssetToken));
+                    }
                     clientPositionSet.ProcessForCancelledTrade(Cancelled_trades);
                     List<ClientScripPosition> client_postion = m_ClientPositionCollection.ClientPositionCollectionSet(opening_position, clientPositionSet, last_trade_date_time, false, last_trade_number,true);
                     var consolidatedPosition = client_postion.Find((ClientScripPosition item1) =>
@@ -247,8 +251,9 @@ namespace ProtectorBase.Services
                 }
                 // The handler is attached before AddTrades, so every asset-wise position built
                 // during the replay is staged for the database. The same set is kept in the
-                // collection across calls and gets another subscription each time a batch for that
-                // client arrives.
+                // collection across calls, so the handler is detached first to keep a single
+                // subscription.
+                clientPositionSet.OnAssetWisePositionBuilt -= OnAssetPositionUpdate_EventHnder;
                 clientPositionSet.OnAssetWisePositionBuilt += OnAssetPositionUpdate_EventHnder;
                 clientPositionSet.AddTrades(trades, last_trade_date_time, last_trade_number);
 
