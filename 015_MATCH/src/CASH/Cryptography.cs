@@ -148,7 +148,7 @@ namespace MATCH.CASH
             string st2 = "";
             sH = "";
 
-            if (ab_flg && as_str1.Length > LogPassword.Length)
+            if (as_str1.Length > LogPassword.Length)
             {
                 int iRepeat = as_str1.Length > 10 ? (int)Math.Ceiling((double)((as_str1.Length - 10) / 10d)) : 0;  //as_str1.Length / 10;
                 LogPassword = LogPassword.Trim() != string.Empty ? LogPassword : "LEGACY_KEY.";
@@ -166,7 +166,7 @@ namespace MATCH.CASH
             //----------------Added for encryption method compatibility with Settlement 2210 hence 450 trade limitation----------------//
             ln1 = as_str1.Length;
             ln2 = LogPassword.Length;
-            double tmpval1 = ln1 / ln2; ;
+            double tmpval1 = (double)ln1 / ln2;
             li_ctr2 = ln1 / ln2;
 
             if ((tmpval1 - li_ctr2) > 0)
