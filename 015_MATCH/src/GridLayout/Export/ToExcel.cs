@@ -170,9 +170,10 @@ namespace MATCH.GridLayout.Export
                 computeFilter = string.Empty;
                 for (int v = 0; v <= level; v++)
                 {
-                    // Every group value is compared as a quoted string, with single quotes doubled
-                    // so the filter expression stays valid.
-                    computeFilter += string.Format("[{0}]='{1}' AND ", layout.GroupedColumns[v].Name, gColValues[v].ToString().Replace("'", "''"));
+                    // A null group value is matched with IS NULL; any other is compared as a quoted
+                    // string, with single quotes doubled so the filter expression stays valid.
+                    if (gColValues[v] == DBNull.Value) computeFilter += string.Format("[{0}] IS NULL AND ", layout.GroupedColumns[v].Name);
+                    else computeFilter += string.Format("[{0}]='{1}' AND ", layout.GroupedColumns[v].Name, gColValues[v].ToString().Replace("'", "''"));
                 }
                 if (computeFilter.Length > 5)
                 {
