@@ -177,10 +177,9 @@ namespace MATCH.ImpExp
                 {
                     for (int fieldCnt = 0; fieldCnt < exportFileSchema.FieldCount; fieldCnt++)
                     {
-                        // PadRight only pads, so values longer than Length are not truncated and
-                        // shift every later column. For example, "ABCDEFG" in a 5-wide field stays
-                        // 7 characters long.
-                        tw.Write(Schema.Fields[fieldCnt].Name.PadRight(Schema.Fields[fieldCnt].Length));
+                        // Values are padded and then cut to Length, so every column keeps its
+                        // width. For example, "ABCDEFG" in a 5-wide field becomes "ABCDE".
+                        tw.Write(Schema.Fields[fieldCnt].Name.PadRight(Schema.Fields[fieldCnt].Length).Substring(0, Schema.Fields[fieldCnt].Length));
                     }
 
                 }
@@ -198,23 +197,23 @@ namespace MATCH.ImpExp
                             {
                                 // OutPutFormat is a composite format such as "{0:yyyyMMdd}",
                                 // applied to the raw cell value before padding.
-                                tw.Write(string.Format(field.OutPutFormat, dtExport.Rows[RowCounter][field.Name]).PadRight(field.Length));
+                                tw.Write(string.Format(field.OutPutFormat, dtExport.Rows[RowCounter][field.Name]).PadRight(field.Length).Substring(0, field.Length));
                             }
                             else
                             {
-                                tw.Write(dtExport.Rows[RowCounter][field.Name].ToString().PadRight(field.Length));
+                                tw.Write(dtExport.Rows[RowCounter][field.Name].ToString().PadRight(field.Length).Substring(0, field.Length));
                             }
                         }
                         else if (field.FieldType == FieldTypeEnum.ConstantField)
                         {
                             if (!string.IsNullOrEmpty(field.OutPutFormat))
                             {
-                                tw.Write(string.Format(field.OutPutFormat, field.NullOrConstantValue).PadRight(field.Length));
+                                tw.Write(string.Format(field.OutPutFormat, field.NullOrConstantValue).PadRight(field.Length).Substring(0, field.Length));
                             }
                             else
                             {
                                 // A ConstantField with a null NullOrConstantValue throws here.
-                                tw.Write(field.NullOrConstantValue.ToString().PadRight(field.Length));
+                                tw.Write(field.NullOrConstantValue.ToString().PadRight(field.Length).Substring(0, field.Length));
                             }
                         }
                     }
@@ -243,9 +242,9 @@ namespace MATCH.ImpExp
                             string dataFieldValue = dtExport.Rows[RowCounter][field.Name].ToString();
                             if (!string.IsNullOrEmpty(field.OutPutFormat))
                             {
-                                // In this layout the format is applied to the cell's string form,
-                                // so numeric or date format specifiers have no effect.
-                                tw.Write(field.OutPutFormat, dataFieldValue);
+                                // The format is applied to the raw cell value, as in the
+                                // fixed-length layout.
+                                tw.Write(field.OutPutFormat, dtExport.Rows[RowCounter][field.Name]);
                             }
                             else
                             {
@@ -256,15 +255,12 @@ namespace MATCH.ImpExp
                         {
                             if (!string.IsNullOrEmpty(field.OutPutFormat))
                             {
-                                tw.Write(field.OutPutFormat, field.NullOrConstantValue.ToString());
+                                tw.Write(field.OutPutFormat, field.NullOrConstantValue);
                             }
                             else
                             {
                                 tw.Write(field.NullOrConstantValue.ToString());
                             }
-                            // Constant fields get their separator written twice, once here and
-                            // once after the branch.
-                            tw.Write(field.Seprator);
                         }
 
                         // A separator is also written after the last field of each row.
