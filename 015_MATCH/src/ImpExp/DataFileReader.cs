@@ -228,7 +228,7 @@ namespace MATCH.ImpExp {
               if (nbyte == 13 || nbyte == 10) {
                 linesReaded++;
                 nbyte = dataFileReader.ReadByte();
-                if (nbyte != 10) {
+                if (nbyte != 10 && nbyte != -1) {
                   dataFileReader.Position--;
                 }
               } else if (nbyte == -1) {
@@ -277,6 +277,9 @@ namespace MATCH.ImpExp {
                     // Every retry goes back to a record boundary, so the field index and the
                     // buffer are reset together.
                     dataFileReader.Seek(lastPosition, SeekOrigin.Begin);
+                    if (recordCount == 0) {
+                      linesReaded = 0;
+                    }
                     dataBuffer = string.Empty;
                     startFieldIndex = 0;
                     return false;
@@ -295,10 +298,10 @@ namespace MATCH.ImpExp {
               }
               //Reading data from stream to buffer in chucks
               s_ErrorData = dataBuffer;
-              // For a fixed-length file the field always takes dataField.Length characters. For a
-              // delimited file it ends at the first separator, and -1 means the separator has not
-              // arrived yet.
-              int sepIndex = (Schema.IsFixedLength ? dataField.Length : dataBuffer.IndexOf(dataField.Seprator));
+              // For a fixed-length file the field takes dataField.Length characters, and -1 means
+              // they have not all arrived yet. For a delimited file it ends at the first separator,
+              // and -1 means the separator has not arrived yet.
+              int sepIndex = (Schema.IsFixedLength ? (dataBuffer.Length >= dataField.Length ? dataField.Length : -1) : dataBuffer.IndexOf(dataField.Seprator));
               if (sepIndex >= 0) {
                 #region field Seprator Found
                 string data = dataBuffer.Substring(0, sepIndex);
@@ -343,7 +346,7 @@ namespace MATCH.ImpExp {
                 if (isOnlineFile) {
                   #region Log the Invalid Field
                   string errorData = string.Empty;
-                  if (string.IsNullOrEmpty(fieldData[0].ToString()))
+                  if (fieldData[0] != null && !string.IsNullOrEmpty(fieldData[0].ToString()))
                     errorData = fieldData[0].ToString();
                   else
                     errorData = "No Data";
@@ -415,7 +418,7 @@ namespace MATCH.ImpExp {
         return false;
       } catch (Exception ex) {
         string errorData = string.Empty;
-        if (string.IsNullOrEmpty(fieldData[0].ToString()))
+        if (fieldData[0] != null && !string.IsNullOrEmpty(fieldData[0].ToString()))
           errorData = fieldData[0].ToString();
         else
           errorData = "No Data";
@@ -487,11 +490,13 @@ namespace MATCH.ImpExp {
               //Reading data from stream to buffer in chucks
               if (s_ErrorData != null && s_ErrorData.Contains("##") && ((DataFileSkeleton)dataFileSchema).SkeletonId == 83) {
                 dataBuffer = string.Empty;
+                fullDataInBuffer = false;
                 break;
               }
               s_ErrorData = dataBuffer;
               if (dataBuffer.Contains("##") && !dataBuffer.Contains("\r\n") && ((DataFileSkeleton)dataFileSchema).SkeletonId == 83) {
                 dataBuffer = string.Empty;
+                fullDataInBuffer = false;
                 break;
               }
               int sepIndex;
@@ -502,7 +507,7 @@ namespace MATCH.ImpExp {
                 sepIndex = 0;
               }
               else {
-                sepIndex = (Schema.IsFixedLength ? dataField.Length : dataBuffer.IndexOf(dataField.Seprator));
+                sepIndex = (Schema.IsFixedLength ? (dataBuffer.Length >= dataField.Length ? dataField.Length : -1) : dataBuffer.IndexOf(dataField.Seprator));
               }
 
               // For custom file type 8, a missing separator after the first line ends reading. On
@@ -514,6 +519,14 @@ namespace MATCH.ImpExp {
               // recordCount to 1 stops it from being treated as the first-record header on the
               // next call.
               if (sepIndex == -1 && ((DataFileSkeleton)dataFileSchema).SkeletonId == 130 && nLineCount == 0) { //skip first line in file (which does not contain customer code). 
+                int eol = dataBuffer.IndexOf('\n');
+                if (eol >= 0) {
+                  dataBuffer = dataBuffer.Substring(eol + 1);
+                } else {
+                  dataBuffer = string.Empty;
+                  dataBufferReader.ReadLine();
+                }
+                nLineCount++;
                 recordCount = 1;
                 return false;
               }
@@ -535,7 +548,7 @@ namespace MATCH.ImpExp {
                   if (dataField.DataType == typeof(DateTime)) {
                     DateTime dt;
                     if (DateTime.TryParse(data, out dt))
-                      data = dt.ToString();
+                      data = dt.ToString(dataField.InputFormat, DateTimeFormatInfo.InvariantInfo);
                     else
                       data = "";
                   } else if (dataField.DataType == typeof(int)) {
@@ -559,6 +572,8 @@ namespace MATCH.ImpExp {
                 }
                 if (dataBuffer.Length >= (sepIndex + dataField.Seprator.Length)) {
                   dataBuffer = dataBuffer.Substring(sepIndex + dataField.Seprator.Length);
+                } else if (!isOnlineFile && dataBufferReader.EndOfStream) {
+                  dataBuffer = string.Empty;
                 }
 
                 if (string.IsNullOrEmpty(data)) {
@@ -608,7 +623,7 @@ namespace MATCH.ImpExp {
                   }
                 }
                 #endregion
-              } else if (sepIndex == -1) {
+              } else if (sepIndex == -1 && (!isOnlineFile || ((DataFileSkeleton)dataFileSchema).iCustomeFileType == 8)) {
                 // For custom file type 8, the whole remaining buffer is the last field of a line
                 // that has no trailing separator. sepIndex is -1 here, so the substring below
                 // starts at separator length minus one.
@@ -620,7 +635,7 @@ namespace MATCH.ImpExp {
                   if (dataField.DataType == typeof(DateTime)) {
                     DateTime dt;
                     if (DateTime.TryParse(data, out dt))
-                      data = dt.ToString();
+                      data = dt.ToString(dataField.InputFormat, DateTimeFormatInfo.InvariantInfo);
                     else
                       data = "";
                   } else if (dataField.DataType == typeof(int)) {
@@ -690,7 +705,7 @@ namespace MATCH.ImpExp {
                 if (isOnlineFile) {
                   #region Log the Invalid Field
                   string errorData = string.Empty;
-                  if (string.IsNullOrEmpty(fieldData[0].ToString()))
+                  if (fieldData[0] != null && !string.IsNullOrEmpty(fieldData[0].ToString()))
                     errorData = fieldData[0].ToString();
                   else
                     errorData = "No Data";
@@ -771,9 +786,9 @@ namespace MATCH.ImpExp {
         return false;
       } catch (Exception ex) {
         string errorData = string.Empty;
-        // Record values are logged only when the first field has text. fieldData[0] must not be
-        // null here, or ToString throws inside the handler.
-        if  (!string.IsNullOrEmpty(fieldData[0].ToString())) {
+        // Record values are logged only when the first field has text. A null first field counts
+        // as having no text.
+        if  (fieldData[0] != null && !string.IsNullOrEmpty(fieldData[0].ToString())) {
           errorData = fieldData[0].ToString();
           if (fieldData.Length > 0) {
             StringBuilder sbTradeData = new StringBuilder();
