@@ -163,7 +163,7 @@ namespace MATCH.ImpExp
 						STPFileFormatCol[11] = string.Empty; //sqoff - not used
 						STPFileFormatCol[12] = "N"; //market type - no fixed value to assign yet
 						STPFileFormatCol[13] = string.Empty; //Client Id
-						STPFileFormatCol[14] = objData[3].ToString(); //partcipant code - (BUY TM ID) //40874
+						STPFileFormatCol[14] = objData[14].ToString(); //partcipant code - (BUY TM ID) //40874
 						// Times go out as seconds since 1970-01-01, taken with no time-zone
 						// adjustment; for example, 1970-01-02 00:00:00 gives "86400". An empty
 						// source field gives an empty value rather than 0.
@@ -221,7 +221,7 @@ namespace MATCH.ImpExp
 						STPFileFormatCol[11] = string.Empty; //sqoff - not used
 						STPFileFormatCol[12] = "N"; //market type - no fixed value to assign yet
 						STPFileFormatCol[13] = string.Empty; //Client Id
-						STPFileFormatCol[14] = objData[3].ToString(); //partcipant code - (BUY TM ID) //40874
+						STPFileFormatCol[14] = objData[14].ToString(); //partcipant code - (BUY TM ID) //40874
 						STPFileFormatCol[15] = (objData[15].ToString() != "" ? (Convert.ToDateTime(objData[15]) - Start01011970).TotalSeconds.ToString().Trim() : string.Empty); //35994334396, 
 						STPFileFormatCol[16] = (objData[15].ToString() != "" ? (Convert.ToDateTime(objData[15]) - Start01011970).TotalSeconds.ToString().Trim() : string.Empty); //35994334396,
 						STPFileFormatCol[17] = string.Empty; //custom field in the trade file - not used
@@ -502,9 +502,9 @@ namespace MATCH.ImpExp
 						STPFileFormatCol[23] = ((objData[30].ToString() == string.Empty) ? objData[31].ToString() : objData[30].ToString());
 						STPFileFormatCol[24] = "Open";
 						STPFileFormatCol[25] = ((objData[24].ToString() == string.Empty) ? objData[25].ToString() : objData[24].ToString());
-						// This tests only objData[34]; it does not fall back to objData[35] as the
+						// This tests the first non-empty of objData[34] and objData[35], as the
 						// remarks fields above do.
-						STPFileFormatCol[26] = ((objData[34].ToString().ToUpper().Trim() == "OWN")) ? "P" : "C";	//call/ put;
+						STPFileFormatCol[26] = ((((objData[34].ToString() == "") ? objData[35].ToString() : objData[34].ToString()).ToUpper().Trim() == "OWN")) ? "P" : "C";	//call/ put;
 						STPFileFormatCol[27] = 0.ToString();
 						STPFileFormatCol[28] = string.Empty;
 						STPFileFormatCol[29] = (Convert.ToDateTime(objData[6]) - Start01011970).TotalSeconds.ToString(); ;
@@ -530,6 +530,8 @@ namespace MATCH.ImpExp
             catch (Exception ex)
             {
                 fileLogger.Write(ex.Message.ToString());
+                // A record that failed to map is not routed to any send rule by Write.
+                n_ExNo = -3;
             }
             return STPFileFormatCol;
         }//SetColumnIndices()
@@ -580,8 +582,7 @@ namespace MATCH.ImpExp
 								Int16 nOpenClose = Convert.ToInt16((objData[11].ToString() == "A") ? "17" : "-1");
 								Trade_Status = Comp_MemberCode(Db_MemberCode, "-1", "-1", nOpenClose.ToString());
 							}
-							// When both the status here and the NOTIS setting select a trade, the
-							// same record can be sent twice.
+							// A trade sent here is not sent again by the NOTIS branch below.
 							if (Trade_Status == 17)
 							{
 								if (iSkeletonId == (int)TradeParam.NSEDERIVATIVES || iSkeletonId == (int)TradeParam.NSEDERIVATIVES_AMD)
@@ -590,7 +591,7 @@ namespace MATCH.ImpExp
 									Send(sContent, TemArr);
 								}
 							}
-							if (strOnlineNNFTrades == "Y")
+							else if (strOnlineNNFTrades == "Y")
 							{
 								// In the derivative path the NOTIS status is read from objData[1],
 								// replacing the one from Comp_MemberCode, so a value that does not
@@ -637,11 +638,15 @@ namespace MATCH.ImpExp
 									Send(sContent, TemArr);
 								}
 							}
-							// Unlike the derivative path, the cash path does not re-read the
-							// status from the row, so the NOTIS branch uses the status from
-							// Comp_MemberCode, which is -3 for the CTCL skeletons.
-							if (strOnlineNNFTrades == "Y")
+							// A trade sent here is not sent again by the NOTIS branch. For
+							// skeletons other than plain cash, that branch reads the status from
+							// objData[1], as the derivative path does.
+							else if (strOnlineNNFTrades == "Y")
 							{
+								if (iSkeletonId != (int)TradeParam.NSECASH && iSkeletonId != (int)TradeParam.NSECASH_AMD)
+								{
+									Trade_Status = Convert.ToInt32(objData[1]);
+								}
 								if (strPendingTrade == "Y")
 								{
 									switch (Trade_Status)
@@ -748,7 +753,7 @@ namespace MATCH.ImpExp
 
         /// <summary>
         /// Writes one comma-separated line of the 39 values followed by the local time. A null
-        /// field makes ToString throw here, and that exception reaches the catch in Send.
+        /// field is written as an empty value.
         /// </summary>
         private void Writetofile(string[] XMLTag)
         {
@@ -756,7 +761,7 @@ namespace MATCH.ImpExp
 
             for (int i = 0; i < XMLTag.Length; i++)
             {
-                sb.Append(XMLTag[i].ToString() + ",");
+                sb.Append(XMLTag[i] + ",");
             }
             // The "hh" format is 12-hour with no AM/PM marker, so 01:00 and 13:00 give the same
             // text.
