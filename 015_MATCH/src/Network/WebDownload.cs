@@ -77,7 +77,7 @@ namespace MATCH.Network
                     {
                         /* Code to check file on FTP location (sftp.mcxindia.com) using Chilkat library */
                         int FileNameStartIndex = url.LastIndexOf("/") + 1;
-                        string FileName = url.Substring(FileNameStartIndex, url.Length - FileNameStartIndex);
+                        string FileName = System.Text.RegularExpressions.Regex.Replace(url.Substring(FileNameStartIndex, url.Length - FileNameStartIndex), "%20", @" ");
                         // PathAndQuery keeps spaces percent-encoded, so they are turned back into
                         // spaces before being used as a remote directory. For "/a%20b/x.csv" this
                         // gives "/a b/x.csv".
@@ -190,11 +190,12 @@ namespace MATCH.Network
                                 // client.
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                                // The stream returned by OpenRead is not kept or closed here. It
-                                // is released only when the client is disposed at the end of the
-                                // using block.
-                                if (client.OpenRead(webRequestURI.ToString()) != null)
+                                // The stream returned by OpenRead is closed as soon as it has
+                                // been obtained.
+                                Stream openedStream = client.OpenRead(webRequestURI.ToString());
+                                if (openedStream != null)
                                 {
+                                    openedStream.Close();
                                     urlExists = true;
                                     WriteWebDownloadLog("Using WebClient Request:  File exists or found on server with URL ==> " + webRequestURI.ToString());
                                 }
@@ -236,13 +237,14 @@ namespace MATCH.Network
                         // into false. In practice the status check below mostly sees 200 or
                         // another 2xx/3xx response that was not auto-followed.
                         response = (HttpWebResponse)request.GetResponse();
-                        response.Close();
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
+                            response.Close();
                             WriteWebDownloadLog("Using HttpWebRequest:  File exists or found on server with URL ==> " + requestUri.ToString());
                             return true;
                         }
                         WriteWebDownloadLog("Using HttpWebRequest:  File does not exists or found on server with URL ==> " + requestUri.ToString() + " with Response status Code: " + response.StatusCode + " and Response Status " + response.StatusDescription);
+                        response.Close();
                         return false;
                         /* END : Code to Check WebFile Exists using HttpWebRequest */
                     }
@@ -348,7 +350,7 @@ namespace MATCH.Network
                     {
                         Uri requestUri1 = new Uri(url);
                         int FileNameStartIndex = url.LastIndexOf("/") + 1;
-                        string FileName = url.Substring(FileNameStartIndex, url.Length - FileNameStartIndex);
+                        string FileName = System.Text.RegularExpressions.Regex.Replace(url.Substring(FileNameStartIndex, url.Length - FileNameStartIndex), "%20", @" ");
                         string DirectoryFilePath = System.Text.RegularExpressions.Regex.Replace(requestUri1.PathAndQuery, "%20", @" ");
                         string DirectoryPath = DirectoryFilePath.Replace(FileName, "");
 
