@@ -203,7 +203,7 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                             {
                                 linesReaded++;
                                 i = dataFileReader.ReadByte();
-                                if (i != (int)'\n')
+                                if (i != (int)'\n' && i != -1)
                                     dataFileReader.Position -= 1;
                             }
                             else if (i == -1)
@@ -260,6 +260,10 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                                         dataFileReader.Close();
                                         dataFileReader = new FileStream(dataFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 40960);
                                         dataFileReader.Seek(lastPosition, SeekOrigin.Begin);
+                                        // Before the first record the stream is back at the file's
+                                        // start, so the header lines are skipped again.
+                                        if (recordCount == 0)
+                                            linesReaded = 0;
                                         dataBuffer = string.Empty;
                                         startFieldIndex = 0;
                                         return false;
@@ -270,10 +274,10 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                             }
 
                             s_ErrorData = dataBuffer;
-                            // For fixed-length layouts the field always ends at df.Length. For
-                            // delimited layouts the first separator ends it, and -1 means no
-                            // separator is buffered yet.
-                            int sepIndex = Schema.IsFixedLength ? df.Length : dataBuffer.IndexOf(df.Seprator);
+                            // For fixed-length layouts the field ends at df.Length, and -1 means
+                            // that many characters are not buffered yet. For delimited layouts the
+                            // first separator ends it, and -1 means no separator is buffered yet.
+                            int sepIndex = Schema.IsFixedLength ? (dataBuffer.Length >= df.Length ? df.Length : -1) : dataBuffer.IndexOf(df.Seprator);
                             if (sepIndex >= 0)
                             {
                                 //Get the data for this field
@@ -449,7 +453,7 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                             }
 
                             s_ErrorData = dataBuffer;
-                            int sepIndex = Schema.IsFixedLength ? df.Length : dataBuffer.IndexOf(df.Seprator);
+                            int sepIndex = Schema.IsFixedLength ? (dataBuffer.Length >= df.Length ? df.Length : -1) : dataBuffer.IndexOf(df.Seprator);
                             if (sepIndex >= 0)
                             {
                                 //Get the data for this field
@@ -459,6 +463,8 @@ namespace RENBEMEX.Match.Common.Db.FileReader
                                 //Remove the data from data buffer
                                 if (dataBuffer.Length >= sepIndex + df.Seprator.Length)
                                     dataBuffer = dataBuffer.Substring(sepIndex + df.Seprator.Length);
+                                else if (!isOnlineFile && dataBufferReader.EndOfStream)
+                                    dataBuffer = string.Empty;
 
                                 if (string.IsNullOrEmpty(data))
                                     fieldData[startFieldIndex] = df.NullOrConstantValue;
