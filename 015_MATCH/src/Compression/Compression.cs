@@ -44,18 +44,27 @@ namespace MATCH.Compression
 
                 if (ReadFileNameFromHeader)
                 {
+                    CompressedFileStream.Position = 3;
+                    int Flags = CompressedFileStream.ReadByte();
                     CompressedFileStream.Position = 10;
-                    while (true)
+                    // An extra field (FEXTRA) comes before the name, and the name is there only
+                    // when FNAME is set.
+                    if (Flags >= 0 && (Flags & 0x04) != 0)
                     {
-                        byte CharactorByte = (byte)CompressedFileStream.ReadByte();
+                        int ExtraLength = CompressedFileStream.ReadByte() | (CompressedFileStream.ReadByte() << 8);
+                        CompressedFileStream.Position += ExtraLength;
+                    }
+                    while (Flags >= 0 && (Flags & 0x08) != 0)
+                    {
+                        int CharactorByte = CompressedFileStream.ReadByte();
 
-                        if (CharactorByte == 0)
+                        if (CharactorByte <= 0)
                             break;
 
                         UnCompressedFileName = UnCompressedFileName + (char)CharactorByte;
                     }
                 }
-                else
+                if (UnCompressedFileName == "")
                     UnCompressedFileName = Path.ChangeExtension(FilePath, "").TrimEnd('.');
 
                 // Set Position back to Zero to read from starting of GZip >Compressed> Stream
