@@ -1278,7 +1278,9 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                 // In the fallback case, both strings are cut back to just after their last
                 // arithmetic operator, each string on its own. Example: "Qty*Price" becomes
                 // "Qty*". With no operator, the index is -1 and the text becomes empty, so reset()
-                // runs below.
+                // runs below. A column caption that itself contains an operator is removed as a
+                // whole.
+                string fullExp = exp, fullRealExp = realexp;
                 int temp = 0;
 
                 if (exp.LastIndexOf("+") > exp.LastIndexOf("-") && exp.LastIndexOf("+") > exp.LastIndexOf("*") && exp.LastIndexOf("+") > exp.LastIndexOf("/"))
@@ -1316,6 +1318,16 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                     temp = realexp.LastIndexOf("/");
                 }
                 realexp = realexp.Substring(0, temp + 1);
+                foreach (Column col in rpt.Columns)
+                {
+                    string colRealExp = fullRealExp.EndsWith("(" + col.GetExpression() + ")") ? "(" + col.GetExpression() + ")" : col.GetExpression();
+                    if (fullExp.EndsWith(col.Caption) && fullRealExp.EndsWith(colRealExp) &&
+                        fullExp.Length - col.Caption.Length < exp.Length)
+                    {
+                        exp = fullExp.Substring(0, fullExp.Length - col.Caption.Length);
+                        realexp = fullRealExp.Substring(0, fullRealExp.Length - colRealExp.Length);
+                    }
+                }
                 OpRequired = false;
                 SetControls();
             }
