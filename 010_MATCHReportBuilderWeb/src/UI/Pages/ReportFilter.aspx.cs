@@ -40,7 +40,7 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                 Title = rpt.Caption;
                 cbInternal.Checked = rpt.ContainsSqlGrouping;
                 cbInternal.InputAttributes.Add("onpropertychange", "cbInternal_Checked(this)");
-                lblReportCaption.Text = rpt.Caption;
+                lblReportCaption.Text = HttpUtility.HtmlEncode(rpt.Caption);
                 // Labels are 2 px narrower than their header cells. A 150 px header gives a 148 px
                 // label.
                 Unit labelWidth = new Unit(thBaseView.Width.Value - 2);
@@ -128,8 +128,8 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     tCell9.CssClass = "td-checkbox";
                     tCell10.CssClass = "td-nopadding";
 
-                    label = new Label(); label.Width = labelWidth; label.Text = c.BaseViewCaption; cell.Controls.Add(label);
-                    label2 = new Label(); label2.ID = "lblColCaption_" + strIndex; label2.Width = labelColWidth; label2.Text = c.Caption; tCell2.Controls.Add(label2);
+                    label = new Label(); label.Width = labelWidth; label.Text = HttpUtility.HtmlEncode(c.BaseViewCaption); cell.Controls.Add(label);
+                    label2 = new Label(); label2.ID = "lblColCaption_" + strIndex; label2.Width = labelColWidth; label2.Text = HttpUtility.HtmlEncode(c.Caption); tCell2.Controls.Add(label2);
 
                     // Column Selection Checkbox
                     cbFilter = new CheckBox(); cbFilter.Checked = c.IsFilterCompulsary || c.SaveFilterValue; cbFilter.ID = "cbFilter_" + strIndex; cbFilter.Enabled = !c.IsFilterCompulsary;
