@@ -121,6 +121,33 @@ namespace MATCH.Tests.ReportBuilder
         }
 
         [Fact]
+        public void TextExportCountsEveryRowOfEachGroup()
+        {
+            Report report = fixture.LoggedIn().OpenReport(41);
+            report.Columns["Amount"].AggregateType = AggregateTypes.Count;
+            string txt = Path.Combine(TestFiles.NewFolder(), "trades.txt");
+            ReportViewer viewer = fixture.Show(report);
+            using (viewer.FindForm())
+            {
+                viewer.ExpandAll();
+                report.Export(ExportFormats.TXT, txt, viewer);
+            }
+            string[] groups = File.ReadAllLines(txt).Select(l => l.Trim('\x1b', 'C', '0', '\x0f', '\x12', '\r', '\f')).Where(l => l.StartsWith("|Client Name: ")).ToArray();
+            Assert.Equal(new[] { "|Client Name: ACME  3.00|", "|Client Name: BETA  1.00|" }, groups);
+        }
+
+        [Fact]
+        public void NotesOrACaptionSetToTheirOwnTextKeepTheReportModified()
+        {
+            Report report = fixture.LoggedIn().OpenReport(41);
+            report.HeadNote = "Net of charges";
+            report.FootNote = report.FootNote;
+            report.UseGlobalHeaderFooter = report.UseGlobalHeaderFooter;
+            report.Columns["Qty"].Caption = "Qty";
+            Assert.True(report.IsModified);
+        }
+
+        [Fact]
         public void SaveWritesTheViewAndTheReportXmlInOneTransactionOrRollsBack()
         {
             Report report = fixture.LoggedIn().OpenReport(41);

@@ -133,6 +133,19 @@ namespace MATCH.Tests.ReportBuilder
         }
 
         [Fact]
+        public void GridAndSqlAggregatesSetInEitherOrderAreBothKept()
+        {
+            Report report = fixture.LoggedIn().OpenReport(41);
+            Column amount = report.Columns["Amount"], qty = report.Columns["Qty"];
+            amount.SqlAggregateType = AggregateTypes.Max;
+            amount.AggregateType = AggregateTypes.Sum;
+            qty.AggregateType = AggregateTypes.Sum;
+            qty.SqlAggregateType = AggregateTypes.Max;
+            Assert.Equal(new[] { AggregateTypes.Sum, AggregateTypes.Max, AggregateTypes.Sum, AggregateTypes.Max },
+                new[] { amount.AggregateType, amount.SqlAggregateType, qty.AggregateType, qty.SqlAggregateType });
+        }
+
+        [Fact]
         public void ColumnDialogsFormatRoundAddACustomColumnAndRename()
         {
             Report report = fixture.LoggedIn().OpenReport(41);
@@ -167,6 +180,17 @@ namespace MATCH.Tests.ReportBuilder
                 });
                 Assert.Equal(new object[] { RoundingTypes.Round, 3 }, new object[] { report.Columns["Amount"].RoundingType, report.Columns["Amount"].RoundingOrTruncateUpto });
                 Assert.Contains("convert(numeric(28,3),RBV001_Trades.NONONN_Amount) [Amount]", Regex.Replace(log(), @"\s+", " "));
+
+                RightClickHeading(viewer, "Trade Date");
+                step = 0;
+                Dialogs.Run(() => Item(viewer, "colFormattingToolStripMenuItem").PerformClick(), form =>
+                {
+                    if (step++ > 0) return true;
+                    Dialogs.Field<ComboBox>(form, "cboGroupingInterval").SelectedItem = GroupingIntervals.Month;
+                    Dialogs.Field<Button>(form, "btnOk").PerformClick();
+                    return true;
+                });
+                Assert.Equal(GroupingIntervals.Month, report.Columns["Trade Date"].GroupingInterval);
 
                 fixture.Answer("RBV001_Trades", ReportBuilderFixture.Trades.Replace("Amount:decimal", "Amount:decimal,Double Qty:decimal").Replace("|ACME,2026-01-05,10,1000.50", "|ACME,2026-01-05,10,1000.50,20"));
                 try
