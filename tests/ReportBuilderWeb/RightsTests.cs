@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -31,6 +32,28 @@ namespace MATCH.Tests.ReportBuilderWeb
             Assert.Contains("@Ps_Cmd='UPDATE_REPORTCATEGORY', @Pn_CurrentUserNo=7, @Pn_CategoryId=1006, @Pn_ReportId=41", calls);
             Assert.Contains("BULK #tmp_ReportRights (EntityId, EntityCode, EntityName, n_AllowView, n_AllowModify, n_AllowDelete, EntityType) 8, 'dealer', 'Dealer One', True, True, False, 'U'", calls);
             Assert.Contains("@Ps_Cmd='SAVE_REPORT_RIGHTS', @Pn_ReportId=41, @Pn_CurrentUserNo=7", calls);
+        }
+
+        [Fact]
+        public void PropertiesOpenedAgainShowTheRightsTheDatabaseHoldsNow()
+        {
+            string page;
+            Browser browser = Browser.SignedOn(out page);
+            string properties = "/ReportBuilder/ReportProperties.aspx?reportId=41", rights = Path.Combine(site.Data, "sp_CRWorker.GET_REPORT_RIGHTS.xml");
+            Assert.Contains("<td>dealer</td><td>Dealer One</td>", browser.Get(properties));
+            string held = File.ReadAllText(rights);
+            try
+            {
+                string columns = "|EntityId:int,EntityCode,EntityName,n_AllowView:bool,n_AllowModify:bool,n_AllowDelete:bool,EntityType";
+                site.Answer("sp_CRWorker.GET_REPORT_RIGHTS", "Users" + columns + "|9,trader,Trader Two,true,false,false,U", "Groups" + columns);
+                page = browser.Get(properties);
+            }
+            finally
+            {
+                File.WriteAllText(rights, held);
+            }
+            Assert.Contains("<td>trader</td><td>Trader Two</td>", page);
+            Assert.DoesNotContain("Dealer One", page);
         }
 
         [Fact]
