@@ -99,6 +99,10 @@ namespace MATCH.Tests.NewProtector
             Assert.True(File.Exists(moved));
             Assert.Empty(Directory.GetFiles(watched));
             Assert.Contains("RPC sp_ImportTrades @Ps_Mode='T'", log());
+
+            // An exchange without a template fails the file.
+            FileDetails other = new FileDetails { FileType = FileType.TRADE, Exchange = "BSE", FileName = "junk.txt", FilePath = failed };
+            Assert.Equal(MethodResult.Fail, upload.ProcessData(other, null).ReturnCode);
         }
 
         [Fact]

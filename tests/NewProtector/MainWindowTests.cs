@@ -126,6 +126,43 @@ namespace MATCH.Tests.NewProtector
         }
 
         [Fact]
+        public void SwitchingTheMonitorOffAndOnWhileItsRunEndsNeitherHangsNorLeavesItStopped()
+        {
+            bool rearmed = false;
+            Thread window = new Thread(() =>
+            {
+                using (FrmMain main = new FrmMain(3))
+                {
+                    main.Show();
+                    CheckBox box = Dialogs.Field<CheckBox>(main, "chkNotification");
+                    box.Checked = true;
+                    box.Checked = false;
+                    box.Checked = true;
+                    // The cancelled run ends within half a second, and the monitor starts the next.
+                    for (int i = 0; i < 20; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
+                    rearmed = Dialogs.Field<BackgroundWorker>(Dialogs.Field<AdminServiceMonitor>(main, "monitor"), "worker").IsBusy;
+                    main.Close();
+                }
+            });
+            window.IsBackground = true;
+            window.SetApartmentState(ApartmentState.STA);
+            try
+            {
+                window.Start();
+                Assert.True(window.Join(30000), "The window hangs.");
+                Assert.True(rearmed);
+            }
+            finally
+            {
+                new AdminServiceMonitor().NotificationOn = false;
+            }
+        }
+
+        [Fact]
         public void TheSavedSettingSwitchesTheAdminServiceMonitorOnAndExitStopsIt()
         {
             fixture.Answer("sp_AdminServiceController.N", "Last|d_LastStatusAt:datetime|2026-12-13 10:00:00");

@@ -76,7 +76,8 @@ namespace MATCH.Tests.NewProtector
         {
             fixture.Answer("sp_GreekNeutralizer", "Exchanges|ExNo:int|1");
             fixture.Answer("sp_GreekNeutralizer.1", "Contracts|nSrNo:int,nAssetToken:int,nToken:int,n_BasePrice:decimal,nStrikePrice:decimal,dExpiryDate:datetime,"
-                + "sOptionType,s_InstrumentType,n_LTPPrice:decimal,n_BuyPrice:decimal,n_SellPrice:decimal|5,11,101,100,100,"
+                + "sOptionType,s_InstrumentType,n_LTPPrice:decimal,n_BuyPrice:decimal,n_SellPrice:decimal|4,12,102,100,100,"
+                + DateTime.Today.AddDays(364).ToString("yyyy-MM-dd") + ",CE,OPTIDX,10.4506,10,11|5,11,101,100,100,"
                 + DateTime.Today.AddDays(364).ToString("yyyy-MM-dd") + ",CE,OPTSTK,10.4506,10,11");
             fixture.Answer("sp_GreekSettings", "Settings|nInterestRate:decimal,nDividentYield:decimal,nVolatilityCall:decimal,nVolatilityPut:decimal,"
                 + "nMethod:int,nBinomialSteps:int,nPriceType:int,nIVExpiry:decimal|5,0,20,20,0,0,1,0.5");
@@ -85,7 +86,8 @@ namespace MATCH.Tests.NewProtector
 
             Pass(new GreekNeutralizer(key, owner, GlobalVariables.logger, 100));
 
-            string update = log().Split('\n').Single(l => l.Contains("@Ps_Mode='U'"));
+            // An index contract before it is priced without rate and yield; this one keeps them.
+            string update = log().Split('\n').Single(l => l.Contains("@Ps_Mode='U'") && l.Contains("@nToken=101"));
             Assert.Contains("@nSrNo=5, @nToken=101, @nBasePrice=100", update);
             Assert.Contains("@nDelta=0.6368", update);
             Assert.Contains("@nGamma=0.0187", update);
@@ -196,7 +198,11 @@ namespace MATCH.Tests.NewProtector
             {
                 fixture.Answer("sp_SendSMS.I", "Settings|s_SMSGatewayClassName,s_SMSGatewayClassAssembly,s_SMSGatewayUser,s_SMSGatewayPwd,s_SMSSenderName,s_SMSProvider,s_UrlEncoding|"
                     + "URL,,risk,pw,MATCH," + gateway.BaseUrl + "sms?u=<#UserName#>&to=<#MobileNumber#>&text=<#Message#>,Y");
-                fixture.Answer("sp_SMSTemplate.R", "Templates|n_TemplateId:int|3");
+                // The consolidated messages (template 9) wait for their interval; the next template is still sent.
+                fixture.Answer("sp_SMSTemplate.R", "Templates|n_TemplateId:int|9|3");
+                string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                fixture.Answer("sp_GetInlineQueryData.GetPreferenceData", "Preferences|n_SMSInterval:int,CurrentTime:datetime,d_StartTime:datetime,d_EndTime:datetime|30," + now + "," + now + "," + now);
+                fixture.Answer("sp_GetInlineQueryData.GetSMSHistoryDummy", "History|date:datetime|" + now);
                 fixture.Answer("sp_GetInlineQueryData.GetSMSHistory", "Count|count:int|0");
                 fixture.Answer("sp_SendSMS.3", "Messages|Mobile Number,Message,Client Code,s_Exchange|9800000001,Margin shortfall 5000,C1,NSE");
                 fixture.Answer("sp_SMSHistory", "Done|n:int");
