@@ -50,13 +50,15 @@ namespace MATCH.Tests
             clients.Rows.Add("C002", DBNull.Value, new DateTime(2024, 3, 2));
             DataTable output = answer.Tables.Add("OutputParameters");
             output.Columns.Add("Pn_Count", typeof(int));
-            output.Rows.Add(2);
+            output.Columns.Add("ReturnValue", typeof(int));
+            output.Rows.Add(2, 5);
             answer.WriteXml(Path.Combine(data, "sp_Clients.LIST.xml"), XmlWriteMode.WriteSchema);
 
             DbWorkItem item = new DbWorkItem("sp_Clients");
             item.AddParameter("@Ps_Mode", SqlDbType.VarChar, "LIST");
             item.AddParameter("@Pd_AsOn", SqlDbType.DateTime, new DateTime(2024, 3, 5));
             item.AddParameter(new SqlParameter("@Pn_Count", SqlDbType.Int) { Direction = ParameterDirection.Output });
+            item.AddParameter(new SqlParameter("@RETURN_VALUE", SqlDbType.Int) { Direction = ParameterDirection.ReturnValue });
             item.ResultType = QueryType.DataSet;
             Run(item);
 
@@ -68,6 +70,7 @@ namespace MATCH.Tests
             Assert.Equal(DBNull.Value, result.Rows[1]["n_Limit"]);
             Assert.Equal(new DateTime(2024, 3, 1, 9, 30, 0), result.Rows[0]["d_Opened"]);
             Assert.Equal(2, item.parameters[2].Value);
+            Assert.Equal(5, item.parameters[3].Value);
             Assert.Contains("RPC sp_Clients @Ps_Mode='LIST', @Pd_AsOn=2024-03-05 00:00:00.000, @Pn_Count=NULL OUTPUT", Log);
         }
 
