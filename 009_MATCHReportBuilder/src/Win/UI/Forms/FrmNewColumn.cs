@@ -426,8 +426,9 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                 {
                     if (MessageBox.Show("You have selected a text field and brackets are not required for non numeric expression. Do you want to remove brackets from the expression?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == DialogResult.Yes)
                     {
-                        txtBoxColumnName.Text = "";
+                        txtBoxExpression.Text = "";
                         txtBoxRealExpression.Text = "";
+                        OpenBrackets = 0;
                     }
                     else
                     {
@@ -1096,7 +1097,7 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
         private void btnOp4_Click(object sender, EventArgs e)
         {
             // / pressed
-            this.txtBoxExpression.Text = "/";
+            this.txtBoxExpression.Text += "/";
             this.txtBoxRealExpression.Text = this.txtBoxRealExpression.Text + "/";
             this.OpRequired = false;
             SetControls();
@@ -1195,6 +1196,15 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                     SubStringSetParameter = false;
                     SetControls();
                 }
+                else if (exp.Substring(0, exp.LastIndexOf("(")).EndsWith("ToText"))
+                {
+                    exp = exp.Substring(0, exp.LastIndexOf("ToText("));
+                    if (!ToText)
+                        realexp = realexp.Substring(0, Math.Max(realexp.LastIndexOf("Convert(varchar(255),"), realexp.LastIndexOf("dbo.RemoveTrailingZeros(")));
+                    ToText = false;
+                    OpRequired = false;
+                    SetControls();
+                }
                 else
                 {
                     exp = exp.Substring(0, exp.Length - 1);
@@ -1268,7 +1278,9 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                 // In the fallback case, both strings are cut back to just after their last
                 // arithmetic operator, each string on its own. Example: "Qty*Price" becomes
                 // "Qty*". With no operator, the index is -1 and the text becomes empty, so reset()
-                // runs below.
+                // runs below. A column caption that itself contains an operator is removed as a
+                // whole.
+                string fullExp = exp, fullRealExp = realexp;
                 int temp = 0;
 
                 if (exp.LastIndexOf("+") > exp.LastIndexOf("-") && exp.LastIndexOf("+") > exp.LastIndexOf("*") && exp.LastIndexOf("+") > exp.LastIndexOf("/"))
@@ -1306,6 +1318,16 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
                     temp = realexp.LastIndexOf("/");
                 }
                 realexp = realexp.Substring(0, temp + 1);
+                foreach (Column col in rpt.Columns)
+                {
+                    string colRealExp = fullRealExp.EndsWith("(" + col.GetExpression() + ")") ? "(" + col.GetExpression() + ")" : col.GetExpression();
+                    if (fullExp.EndsWith(col.Caption) && fullRealExp.EndsWith(colRealExp) &&
+                        fullExp.Length - col.Caption.Length < exp.Length)
+                    {
+                        exp = fullExp.Substring(0, fullExp.Length - col.Caption.Length);
+                        realexp = fullRealExp.Substring(0, fullRealExp.Length - colRealExp.Length);
+                    }
+                }
                 OpRequired = false;
                 SetControls();
             }
