@@ -118,7 +118,7 @@ namespace MATCH.ReportBuilder.Engine
                 // result is 5, which fails the >= 6 check below.
                 startSelQuery = q.IndexOf("SELECT", StringComparison.CurrentCultureIgnoreCase) + 6;
                 {
-                    //Added to fix Two From(s) both being from query - Bugid 643
+                    //Added to fix Two From(s) both being from query
                     int count = 0, depth = 0, scanned = startSelQuery;
                     // Keeps the position of the first whole-word FROM after SELECT that is outside
                     // any parentheses or square brackets, so a FROM inside a subquery in the
