@@ -100,12 +100,9 @@ namespace MATCH.Tests.ReportBuilder
             }
         }
 
-        [Fact]
-        public void TextExportOfTwoGroupLevelsWiderThanTheirColumnsWritesEveryGroupAndRow()
+        /// <summary>The text export of the report shown with every group expanded, its lines without printer codes.</summary>
+        private string[] TextExportOfShownReport(Report report)
         {
-            Report report = fixture.LoggedIn().OpenReport(41);
-            report.Columns["Trade Date"].GroupingOrder = 2;
-            report.Columns["Trade Date"].GroupingType = GroupingTypes.GridGrouping;
             string txt = Path.Combine(TestFiles.NewFolder(), "trades.txt");
             ReportViewer viewer = fixture.Show(report);
             using (viewer.FindForm())
@@ -113,7 +110,16 @@ namespace MATCH.Tests.ReportBuilder
                 viewer.ExpandAll();
                 report.Export(ExportFormats.TXT, txt, viewer);
             }
-            string[] lines = File.ReadAllLines(txt).Select(l => l.Trim('\x1b', 'C', '0', '\x0f', '\x12', '\r', '\f')).ToArray();
+            return File.ReadAllLines(txt).Select(l => l.Trim('\x1b', 'C', '0', '\x0f', '\x12', '\r', '\f')).ToArray();
+        }
+
+        [Fact]
+        public void TextExportOfTwoGroupLevelsWiderThanTheirColumnsWritesEveryGroupAndRow()
+        {
+            Report report = fixture.LoggedIn().OpenReport(41);
+            report.Columns["Trade Date"].GroupingOrder = 2;
+            report.Columns["Trade Date"].GroupingType = GroupingTypes.GridGrouping;
+            string[] lines = TextExportOfShownReport(report);
             Assert.Equal("Acme Broking Ltd", lines[0]);
             Assert.Equal(new[] { "|Qty|  Amount|", "--------------", "|Client Name: ACME|", "|    Trade Date: 20-01-2026|", "| 40|  250.25|",
                 "|    Trade Date: 12-01-2026|", "| 20|  300.00|", "|    Trade Date: 05-01-2026|", "| 10|1,000.50|",
@@ -125,14 +131,7 @@ namespace MATCH.Tests.ReportBuilder
         {
             Report report = fixture.LoggedIn().OpenReport(41);
             report.Columns["Amount"].AggregateType = AggregateTypes.Count;
-            string txt = Path.Combine(TestFiles.NewFolder(), "trades.txt");
-            ReportViewer viewer = fixture.Show(report);
-            using (viewer.FindForm())
-            {
-                viewer.ExpandAll();
-                report.Export(ExportFormats.TXT, txt, viewer);
-            }
-            string[] groups = File.ReadAllLines(txt).Select(l => l.Trim('\x1b', 'C', '0', '\x0f', '\x12', '\r', '\f')).Where(l => l.StartsWith("|Client Name: ")).ToArray();
+            string[] groups = TextExportOfShownReport(report).Where(l => l.StartsWith("|Client Name: ")).ToArray();
             Assert.Equal(new[] { "|Client Name: ACME  3.00|", "|Client Name: BETA  1.00|" }, groups);
         }
 
