@@ -3,9 +3,30 @@ namespace RENBEMEX.Match.Common
     using System;
     using System.Collections.Generic;
     using System.Text;
+    using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
     public class InterAppComm
     {
+        /// <summary>
+        /// Lets the formatter read only the types that GetXmlStringFromIPCObjects writes: the
+        /// dictionary and the entities it carries, and refuses any other type in the string.
+        /// </summary>
+        private sealed class IPCBinder : SerializationBinder
+        {
+            private static readonly Type[] types = {
+                typeof(Dictionary<IACEntities, object>), typeof(KeyValuePair<IACEntities, object>), typeof(KeyValuePair<IACEntities, object>[]),
+                EqualityComparer<IACEntities>.Default.GetType(), typeof(IACEntities),
+                typeof(AppUser), typeof(AppSettings), typeof(Product), typeof(Db.DbConnectionParameters) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in types)
+                    if (type.FullName == typeName && type.Assembly.FullName == assemblyName)
+                        return type;
+                throw new SerializationException("Type not allowed in an IPC string: " + typeName);
+            }
+        }
+
         public MethodExecResult GetXmlStringFromIPCObjects(Dictionary<IACEntities, object> IPCObjects, ref string IPCString)
         {
             try
@@ -29,6 +50,7 @@ namespace RENBEMEX.Match.Common
             try
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new IPCBinder();
                 StringBuilder sb = new StringBuilder("");
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(Convert.FromBase64String(IPCString)))
                 {
