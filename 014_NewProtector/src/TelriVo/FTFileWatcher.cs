@@ -404,13 +404,17 @@ namespace TelriVo
                     }
                     catch (IOException)
                     {
-                        lstPendingFilesToMove.Add(new PendingFilesToMove(sSourceFileName, sDestFilePath));
                         // Only one background mover runs at a time; later failures are appended to
-                        // the same list.
-                        if (!blRemovingFailedFiles)
+                        // the same list. The list and the flag are shared with the mover, so both
+                        // are used under the list's lock.
+                        lock (lstPendingFilesToMove)
                         {
-                            blRemovingFailedFiles = true;
-                            ThreadPool.QueueUserWorkItem(new WaitCallback(MoveFailedFiles));
+                            lstPendingFilesToMove.Add(new PendingFilesToMove(sSourceFileName, sDestFilePath));
+                            if (!blRemovingFailedFiles)
+                            {
+                                blRemovingFailedFiles = true;
+                                ThreadPool.QueueUserWorkItem(new WaitCallback(MoveFailedFiles));
+                            }
                         }
                     }
                 }
@@ -427,13 +431,25 @@ namespace TelriVo
         /// </summary>
         private void MoveFailedFiles(object state)
         {
-            while (lstPendingFilesToMove.Count > 0)
+            while (true)
             {
+                PendingFilesToMove pendingFiles;
+                // The mover ends, and clears its flag, only under the lock, so a move added
+                // meanwhile either is seen here or starts a new mover.
+                lock (lstPendingFilesToMove)
+                {
+                    if (lstPendingFilesToMove.Count == 0)
+                    {
+                        blRemovingFailedFiles = false;
+                        return;
+                    }
+                    pendingFiles = lstPendingFilesToMove[0];
+                }
                 try
                 {
-                    PendingFilesToMove pendingFiles = lstPendingFilesToMove[0];
                     File.Move(pendingFiles.SourceFile, pendingFiles.DestinationPath);
-                    lstPendingFilesToMove.Remove(pendingFiles);
+                    lock (lstPendingFilesToMove)
+                        lstPendingFilesToMove.Remove(pendingFiles);
                 }
                 catch (IOException)
                 {
@@ -445,7 +461,6 @@ namespace TelriVo
                     System.Threading.Thread.Sleep(30000);
                 }
             }
-            blRemovingFailedFiles = false;
         }
         
         /// <summary>
@@ -526,8 +541,11 @@ namespace TelriVo
             }
             catch (Exception ex)
             {
-                // An exception from a subscriber ends the loop with the running flag still set,
-                // and is thrown on a pool thread with no caller to catch it.
+                // An exception from a subscriber ends the loop. The running flag is cleared, so the
+                // next file queued starts a new worker; the exception is thrown on a pool thread
+                // with no caller to catch it.
+                lock (myobject)
+                    blDQProcRunning = false;
                 throw new FTFileWatcherException("FTFileWatcher : Dequeue() : " + ex.Message);
             }
         }
