@@ -51,8 +51,15 @@ namespace MATCH.Tests.NewProtector
                 Assert.Contains("RPC sp_ImportOnlineTrades @Exchange='2'", log());
 
                 File.AppendAllText(nse, "1003,TCS,7,3500.75\n");
+                // The change is handled on the form's thread, so nothing is loaded until its
+                // messages are pumped.
+                Thread.Sleep(1500);
+                Assert.DoesNotContain("1003, 'TCS'", log());
                 for (int i = 0; i < 100 && !log().Contains("1003, 'TCS'"); i++)
+                {
+                    Application.DoEvents();
                     Thread.Sleep(100);
+                }
                 Assert.Contains("BULK tbl_OnlineTrade (n_TradeNo, s_Symbol, n_Qty, n_Price) 1003, 'TCS', 7, 3500.7500", log());
                 Assert.DoesNotContain("1001, 'NIFTY'", log().Substring(log().IndexOf("1003")));
             }

@@ -300,6 +300,9 @@ namespace NewProtector.ImportForms
                             // Only size changes trigger a reload, so touching the file's
                             // timestamps alone does not.
                             fswWatcher.NotifyFilter = NotifyFilters.Size;
+                            // Changes are handled on the form's thread, one at a time, as the grid
+                            // and RowNo that the handler uses belong to it.
+                            fswWatcher.SynchronizingObject = this;
                             fswWatcher.Changed += new FileSystemEventHandler(fswWatcher_Changed);
                             fswWatcher.EnableRaisingEvents = true;
                             fsw.Add(fswWatcher, c1FlexGridTradeImport.Rows[i]); 
