@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -53,6 +54,24 @@ namespace MATCH.Tests.ReportBuilderWeb
             Assert.Contains("<option value=\"BETA\">BETA</option>", browser.Rpc("getFilterColumn", "NewRpt_1", "Client Name"));
             Assert.Contains(".c3{text-align:right;width:100px}", browser.Get("/ReportBuilder/RBCssBuilder.ashx?ReportId=NewRpt_1"));
             Assert.Contains("{\"statusCode\":0,\"message\":\"Report saved successfully\",\"param\":44}", browser.Rpc("saveReport", "NewRpt_1"));
+
+            // A hidden column has no controls on the filter page, and Next keeps its SQL grouping.
+            string open = Path.Combine(site.Data, "sp_CRWorker.OPEN_RPT.xml"), saved = File.ReadAllText(open);
+            try
+            {
+                File.WriteAllText(open, saved.Replace("[NONSNN_Amount]", "[NONSNN_Amount],</Text></View><View><Text>\tRBV001_Trades.SONONN_Branch\t[HOSONN_Branch]"));
+                browser.Get(Viewer);
+                filter = "/ReportBuilder/RBReportFilter.aspx?ReportId=41&w=1200&h=800";
+                page = browser.Get(filter);
+                Assert.Contains("location.href='RBReportViewer.aspx?ReportId=41", browser.Post(filter, page, "cbShowIn_0", "on", "cbGroup_0", "on", "cbShowIn_3", "on", "ddAggregate_3", "SUM", "btnNext", "Next"));
+                log = site.LogFromNow();
+                browser.Rpc("saveReport", "41");
+                Assert.Contains("name=\"HOSONN_Branch\"", log());
+            }
+            finally
+            {
+                File.WriteAllText(open, saved);
+            }
         }
 
         [Fact]

@@ -523,6 +523,11 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
                     }
                 }
 
+                // A hidden column has no controls on the page (Page_Load skips it), so its settings
+                // below are kept as they are.
+                if (c.IsHidden)
+                    continue;
+
                 // Grouping transitions: ReportGroup plus ticked becomes Both, InternalGroup
                 // unticked becomes NA, and NA ticked becomes InternalGroup. Both and any other
                 // type are left unchanged whatever the box says.
