@@ -67,14 +67,21 @@ namespace MATCH.Tests.ReportBuilder
             {
                 viewer.ExpandAll();
                 string htm = Path.Combine(folder, "trades.htm"), txt = Path.Combine(folder, "trades.txt"), xls = Path.Combine(folder, "trades.xls");
+                C1.Win.C1TrueDBGrid.AlignHorzEnum evenRows = viewer.EvenRowStyle.HorizontalAlignment;
                 report.Export(ExportFormats.HTM, htm, viewer);
                 string html = File.ReadAllText(htm);
+                // The export leaves the grid's own row styles as they were.
+                Assert.Equal(evenRows, viewer.EvenRowStyle.HorizontalAlignment);
                 Assert.True(File.Exists(Path.Combine(folder, "trades_files", "logo.png")));
                 Assert.Contains("<IMG SRC=\"trades_files\\logo.png\">", html);
                 Assert.Contains("<TD class=\"hc0\">Client Name</TD><TD class=\"hc1\">Trade Date</TD>", html);
                 Assert.Contains(">Client Name: ACME</TD><TD class=\"grc2\">40</TD><TD class=\"grc3\">1,550.75</TD>", html);
                 Assert.Contains(">Client Name: BETA</TD><TD class=\"grc2\">5</TD><TD class=\"grc3\">500.00</TD>", html);
                 Assert.Contains("<TD class=\"ec1\" nowrap=\"false\">20-01-2026</TD>", html);
+                // A header picture in the centre keeps the page header's text.
+                viewer.PrintInfo.PageHeaderStyle.ForeGroundPicturePosition = C1.Win.C1TrueDBGrid.ForeGroundPicturePositionEnum.Center;
+                report.Export(ExportFormats.HTM, htm, viewer);
+                Assert.Contains("<TD CLASS=\"rh\" COLSPAN=2>Acme Broking Ltd<BR>", File.ReadAllText(htm));
 
                 report.Export(ExportFormats.TXT, txt, viewer);
                 string[] lines = File.ReadAllLines(txt).Select(l => l.Trim('\x1b', 'C', '0', '\x0f', '\x12', '\r', '\f')).ToArray();

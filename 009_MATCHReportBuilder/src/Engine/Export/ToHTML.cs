@@ -109,12 +109,12 @@ namespace MATCH.ReportBuilder.Engine.Export
             {
                 C1.Win.C1TrueDBGrid.Style evenRow, oddRow, header, footer, prgHeader;
 
-                // These are the grid's own style objects, not copies. Setting their alignment here
-                // changes the grid itself, and each pass leaves the value of the last column.
-                evenRow = this.grid.EvenRowStyle;
-                oddRow = this.grid.OddRowStyle;
-                header = this.grid.Splits[0].DisplayColumns[0].HeadingStyle;
-                footer = this.grid.Splits[0].DisplayColumns[0].FooterStyle;
+                // Copies of the grid's styles, so that setting each column's alignment here leaves
+                // the grid itself unchanged.
+                evenRow = cloneStyle(this.grid.EvenRowStyle);
+                oddRow = cloneStyle(this.grid.OddRowStyle);
+                header = cloneStyle(this.grid.Splits[0].DisplayColumns[0].HeadingStyle);
+                footer = cloneStyle(this.grid.Splits[0].DisplayColumns[0].FooterStyle);
                 prgHeader = this.grid.PrintInfo.PageHeaderStyle;
 
 
@@ -254,7 +254,7 @@ namespace MATCH.ReportBuilder.Engine.Export
                 }
                 else if (grid.PrintInfo.PageHeaderStyle.ForeGroundPicturePosition == ForeGroundPicturePositionEnum.Center)
                 {
-                    bufferHTML.Append(string.Format("<TR><TD ALIGN=\"LEFT\" WIDTH=\"100%\" COLSPAN=2><IMG SRC=\"{0}\"></TD></TR>", imageRelativePath, grid.PrintInfo.PageHeader.Replace("\r\n", "<BR>")));
+                    bufferHTML.Append(string.Format("<TR><TD ALIGN=\"LEFT\" WIDTH=\"100%\" COLSPAN=2><IMG SRC=\"{0}\"></TD></TR><TR><TD CLASS=\"rh\" COLSPAN=2>{1}</TD></TR>", imageRelativePath, grid.PrintInfo.PageHeader.Replace("\r\n", "<BR>")));
                 }
                 else if (grid.PrintInfo.PageHeaderStyle.ForeGroundPicturePosition == ForeGroundPicturePositionEnum.RightBottom)
                 {
