@@ -101,6 +101,10 @@ namespace MATCH.Tests
                 Assert.DoesNotContain("SELECT", File.ReadAllText(dat));
                 Assert.Equal("SELECT 1\r\nFROM t\r\n", DatCrypto.Decrypt(dat, product).Replace("\n", "\r\n").Replace("\r\r", "\r"));
             }
+            // A NumberDats file gives back its body lines (here the fourth of seven).
+            File.WriteAllLines(txt, new[] { "H", "1", "2", "SELECT 3", "4", "5", "F" });
+            DatCrypto.Encrypt(txt, dat, MATCHProduct.NumberDats);
+            Assert.Equal("SELECT 3", DatCrypto.Decrypt(dat, MATCHProduct.NumberDats).Trim());
         }
     }
 }

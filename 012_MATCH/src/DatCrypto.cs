@@ -123,9 +123,9 @@ namespace MATCH
                 int encryptionKeyLength = 0;
                 int byteArrayIndex = 0;
 
-                // Encrypt picks the key by product separately from Decrypt. A round trip needs
-                // both to choose the same key for the product.
-                if (Product == MATCHProduct.CashDats)
+                // Encrypt picks the key by product as Decrypt does, so a round trip uses the same
+                // key.
+                if (Product == MATCHProduct.CashDats || Product == MATCHProduct.NumberDats)
                     encryptionKey = "FT-EncryptDecrypt";
                 else
                     encryptionKey = "FT-Quality";
