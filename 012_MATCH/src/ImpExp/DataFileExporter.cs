@@ -33,8 +33,10 @@ namespace MATCH.ImpExp
                     for (int i = 0; i < exportFileSchema.FieldCount; i++)
                     {
                         // Names are padded and then cut to the field length, so the record keeps
-                        // its width.
+                        // its width. Each field is followed by its separator, as the reader
+                        // expects, so the last field's separator ends the record.
                         tw.Write(Schema.Fields[i].Name.PadRight(Schema.Fields[i].Length).Substring(0, Schema.Fields[i].Length));
+                        tw.Write(Schema.Fields[i].Seprator);
                     }
                 }
                 for (int i = 0; i < dtExport.Rows.Count; i++)
@@ -59,6 +61,7 @@ namespace MATCH.ImpExp
                             else
                                 tw.Write(df.NullOrConstantValue.ToString().PadRight(df.Length).Substring(0, df.Length));
                         }
+                        tw.Write(df.Seprator);
                     } 
                     recordCount++;
                 }

@@ -168,8 +168,8 @@ namespace MATCH.ImpExp
         {
             int recordsExported = 0;
 
-            // Neither layout writes line breaks, so the header and all rows run together on one
-            // line.
+            // Each field is followed by its separator in both layouts, as the reader expects, so a
+            // record ends with its last field's separator (a line break such as "\r\n").
             TextWriter tw = new StreamWriter(exportFilePath, true);
             if (Schema.IsFixedLength)
             {
@@ -180,6 +180,7 @@ namespace MATCH.ImpExp
                         // Values are padded and then cut to Length, so every column keeps its
                         // width. For example, "ABCDEFG" in a 5-wide field becomes "ABCDE".
                         tw.Write(Schema.Fields[fieldCnt].Name.PadRight(Schema.Fields[fieldCnt].Length).Substring(0, Schema.Fields[fieldCnt].Length));
+                        tw.Write(Schema.Fields[fieldCnt].Seprator);
                     }
 
                 }
@@ -216,6 +217,7 @@ namespace MATCH.ImpExp
                                 tw.Write(field.NullOrConstantValue.ToString().PadRight(field.Length).Substring(0, field.Length));
                             }
                         }
+                        tw.Write(field.Seprator);
                     }
                     recordsExported++;
                 }
