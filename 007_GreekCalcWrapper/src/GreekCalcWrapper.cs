@@ -138,13 +138,13 @@ namespace GreekCalcWrapper {
 			string CallPutFlag,        // [in] Identifies option as a call 'C' or a put 'P'
 			[MarshalAs(UnmanagedType.LPStr)]
 			string EuAmFlag,         // [in] Identifies whether the option is European 'E' or American 'A'
-			double S,           // [in] Asset price
-			double X,           // [in] strikeprice
-			double T,           // [in] Time to maturity
-			double r,           // [in] interest rates
-			double b,           // [in] Cost of carrying (for underlying security b=r)
-			double v,           // [in] volatility
-			double n);          // [in] number of steps 
+			float S,           // [in] Asset price
+			float X,           // [in] strikeprice
+			float T,           // [in] Time to maturity
+			float r,           // [in] interest rates
+			float b,           // [in] Cost of carrying (for underlying security b=r)
+			float v,           // [in] volatility
+			float n);          // [in] number of steps 
     
 		/// <summary>
 		/// Without a MarshalAs attribute, a bool return or parameter is marshalled as a 4-byte
@@ -280,7 +280,7 @@ namespace GreekCalcWrapper {
 			double b,           // [in] Cost of carrying (for underlying security b=r)
 			double v,           // [in] volatility
 			double n) {         // [in] number of steps 
-			return fnBinoMialCalculation(CallPutFlag,EuAmFlag,S,X,T,r,b,v,n);
+			return fnBinoMialCalculation(CallPutFlag,EuAmFlag,(float)S,(float)X,(float)T,(float)r,(float)b,(float)v,(float)n);
 		}
 		
 		public override double GreekBinomialCalculation(
@@ -404,13 +404,13 @@ namespace GreekCalcWrapper {
 			string CallPutFlag,        // [in] Identifies option as a call 'C' or a put 'P'
 			[MarshalAs(UnmanagedType.LPStr)]
 			string EuAmFlag,         // [in] Identifies whether the option is European 'E' or American 'A'
-			double S,           // [in] Asset price
-			double X,           // [in] strikeprice
-			double T,           // [in] Time to maturity
-			double r,           // [in] interest rates
-			double b,           // [in] Cost of carrying (for underlying security b=r)
-			double v,           // [in] volatility
-			double n);          // [in] number of steps 
+			float S,           // [in] Asset price
+			float X,           // [in] strikeprice
+			float T,           // [in] Time to maturity
+			float r,           // [in] interest rates
+			float b,           // [in] Cost of carrying (for underlying security b=r)
+			float v,           // [in] volatility
+			float n);          // [in] number of steps 
 
 		[DllImport("GreekValues.dll", EntryPoint="?CalculateGreekValuesLastIV@@YGXNNNNNNHAAN0000HHH@Z", CharSet=CharSet.Ansi)]
 		public static extern void fnCalculateGreekValuesLastIV(
@@ -530,7 +530,7 @@ namespace GreekCalcWrapper {
 			double v,           // [in] volatility
 			double n) {         // [in] number of steps 
 			// Thin forwarder with no validation, identical to the 32-bit override.
-			return fnBinoMialCalculation(CallPutFlag,EuAmFlag,S,X,T,r,b,v,n);
+			return fnBinoMialCalculation(CallPutFlag,EuAmFlag,(float)S,(float)X,(float)T,(float)r,(float)b,(float)v,(float)n);
 		}
 
 		public override double GreekBinomialCalculation(
