@@ -256,6 +256,14 @@ namespace RENBEMEX.Match.Common.Utils
                             else
                                 l_ReturnValue = l_UpperValue;
                         }
+                        // With RL the nearer bound wins too, and a tie goes to the lower bound.
+                        else if (i_RoundOrTruncate == "RL")
+                        {
+                            if ((l_RoundedOrTruncatedValue - l_LowerValue) > (l_UpperValue - l_RoundedOrTruncatedValue))
+                                l_ReturnValue = l_UpperValue;
+                            else
+                                l_ReturnValue = l_LowerValue;
+                        }
                         else                                                                            // DEFAULT SHOULD BE CONSIDERED AS UPPER ROUNDING
                             l_ReturnValue = l_UpperValue;
                     }
