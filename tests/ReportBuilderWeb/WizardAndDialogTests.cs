@@ -120,6 +120,12 @@ namespace MATCH.Tests.ReportBuilderWeb
             Assert.Equal("Quantity Amount Trade Date Desk Half", Headings(page));
             Assert.Contains("isCustomColumn=\"true\" class=\"c5\">Half", page);
             Assert.Matches("'FO'\\s*\\[Desk\\].*RBV001_Trades.NONONN_Amount\\s*/\\s*2\\)?\\s*\\[Half\\]", log());
+
+            // An edit whose new caption is refused keeps the column.
+            string edit = "/ReportBuilder/RBNewCustomColumn.aspx?ReportId=41&edit=true&col=Half";
+            Assert.Throws<System.InvalidOperationException>(() => browser.Post(edit, browser.Get(edit), "btnOk", "Edit Column", "txtColumnCaption", "Quantity"));
+            page = browser.PostBack(Viewer, page, "rptViewer", "reload[false,false]");
+            Assert.Equal("Quantity Amount Trade Date Desk Half", Headings(page));
         }
 
         [Fact]

@@ -811,9 +811,20 @@ namespace MATCH.ReportBuilder.Web.UI.Pages
             else if (isEditMode)
             {
                 dataType = editColumn.DataType;
-                int indx = rpt.Columns.IndexOf(editColumn);
+                Engine.Column oldColumn = editColumn;
+                int indx = rpt.Columns.IndexOf(oldColumn);
                 rpt.Columns.RemoveAt(indx);
-                Engine.Column col = rpt.Columns.AddCustomColumn(txtColumnCaption.Text, txtRealExpression.Text, dataType);
+                Engine.Column col;
+                try
+                {
+                    col = rpt.Columns.AddCustomColumn(txtColumnCaption.Text, txtRealExpression.Text, dataType);
+                }
+                catch (Engine.ValidationException)
+                {
+                    // An edited column whose replacement is refused is put back at its place.
+                    rpt.Columns.Move(oldColumn, indx);
+                    throw;
+                }
                 rpt.Columns.Move(col, indx); //to restore its position
                 System.Web.UI.ScriptManager.RegisterStartupScript((System.Web.UI.Page)this, this.GetType(), "colAddedModify", "window.returnValue=true;window.close();", true);
             }

@@ -119,13 +119,14 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
 				expression = String.Format("ISNULL({0},'')", expression);
 			}
 
+			int colindex = -1;
 			try
 			{
 				if(editMode)
 				{
 					// The old column is removed first, and then the new one is moved to the index
 					// the old one had, so an edited column keeps its position in the report.
-					int colindex = rpt.Columns.IndexOf(oldColumn);
+					colindex = rpt.Columns.IndexOf(oldColumn);
 					rpt.Columns.RemoveAt(colindex);
 					Column c = rpt.Columns.AddCustomColumn(txtBoxColumnName.Text, expression, ColumnDataType);
 					rpt.Columns.Move(c, colindex);
@@ -137,6 +138,9 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
 			}
 			catch(ValidationException ex)
 			{
+				// An edited column whose replacement is refused is put back at its place.
+				if(colindex >= 0 && rpt.Columns.IndexOf(oldColumn) < 0)
+					rpt.Columns.Move(oldColumn, colindex);
 				MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 				txtBoxColumnName.Focus();
 				DialogResult = DialogResult.None;
