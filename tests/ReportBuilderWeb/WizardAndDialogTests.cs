@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -53,6 +54,24 @@ namespace MATCH.Tests.ReportBuilderWeb
             Assert.Contains("<option value=\"BETA\">BETA</option>", browser.Rpc("getFilterColumn", "NewRpt_1", "Client Name"));
             Assert.Contains(".c3{text-align:right;width:100px}", browser.Get("/ReportBuilder/RBCssBuilder.ashx?ReportId=NewRpt_1"));
             Assert.Contains("{\"statusCode\":0,\"message\":\"Report saved successfully\",\"param\":44}", browser.Rpc("saveReport", "NewRpt_1"));
+
+            // A hidden column has no controls on the filter page, and Next keeps its SQL grouping.
+            string open = Path.Combine(site.Data, "sp_CRWorker.OPEN_RPT.xml"), saved = File.ReadAllText(open);
+            try
+            {
+                File.WriteAllText(open, saved.Replace("[NONSNN_Amount]", "[NONSNN_Amount],</Text></View><View><Text>\tRBV001_Trades.SONONN_Branch\t[HOSONN_Branch]"));
+                browser.Get(Viewer);
+                filter = "/ReportBuilder/RBReportFilter.aspx?ReportId=41&w=1200&h=800";
+                page = browser.Get(filter);
+                Assert.Contains("location.href='RBReportViewer.aspx?ReportId=41", browser.Post(filter, page, "cbShowIn_0", "on", "cbGroup_0", "on", "cbShowIn_3", "on", "ddAggregate_3", "SUM", "btnNext", "Next"));
+                log = site.LogFromNow();
+                browser.Rpc("saveReport", "41");
+                Assert.Contains("name=\"HOSONN_Branch\"", log());
+            }
+            finally
+            {
+                File.WriteAllText(open, saved);
+            }
         }
 
         [Fact]
@@ -101,6 +120,12 @@ namespace MATCH.Tests.ReportBuilderWeb
             Assert.Equal("Quantity Amount Trade Date Desk Half", Headings(page));
             Assert.Contains("isCustomColumn=\"true\" class=\"c5\">Half", page);
             Assert.Matches("'FO'\\s*\\[Desk\\].*RBV001_Trades.NONONN_Amount\\s*/\\s*2\\)?\\s*\\[Half\\]", log());
+
+            // An edit whose new caption is refused keeps the column.
+            string edit = "/ReportBuilder/RBNewCustomColumn.aspx?ReportId=41&edit=true&col=Half";
+            Assert.Throws<System.InvalidOperationException>(() => browser.Post(edit, browser.Get(edit), "btnOk", "Edit Column", "txtColumnCaption", "Quantity"));
+            page = browser.PostBack(Viewer, page, "rptViewer", "reload[false,false]");
+            Assert.Equal("Quantity Amount Trade Date Desk Half", Headings(page));
         }
 
         [Fact]
