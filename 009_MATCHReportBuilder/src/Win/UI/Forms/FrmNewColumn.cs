@@ -139,7 +139,7 @@ namespace MATCH.ReportBuilder.Win.UI.Forms
 			catch(ValidationException ex)
 			{
 				// An edited column whose replacement is refused is put back at its place.
-				if(colindex >= 0 && rpt.Columns.IndexOf(oldColumn) < 0)
+				if(colindex >= 0)
 					rpt.Columns.Move(oldColumn, colindex);
 				MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 				txtBoxColumnName.Focus();
