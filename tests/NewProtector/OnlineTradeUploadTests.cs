@@ -29,6 +29,9 @@ namespace MATCH.Tests.NewProtector
         public void ListsTemplatesImportsTradeFilesAndReReadsAChangedFile()
         {
             Func<string> log = fixture.LogFromNow();
+            // In this run BSE CASH's files start with a header line: its template starts at line 2.
+            string exchanges = Path.Combine(fixture.Data, "v_Exchange.xml"), shipped = File.ReadAllText(exchanges);
+            File.WriteAllText(exchanges, shipped.Remove(shipped.LastIndexOf("<n_StartLine>1"), 14).Insert(shipped.LastIndexOf("<n_StartLine>1"), "<n_StartLine>2"));
             using (FrmOnlineTradeImport form = new FrmOnlineTradeImport())
             {
                 form.Show();
@@ -38,7 +41,7 @@ namespace MATCH.Tests.NewProtector
 
                 string nse = Path.Combine(TestFiles.NewFolder(), "trades.txt"), bse = Path.Combine(TestFiles.NewFolder(), "bse.csv");
                 File.WriteAllText(nse, "1001,NIFTY,50,21500.25\n1002,INFY,-10,1450.5\n");
-                File.WriteAllText(bse, "2001,RELIANCE,5,2450\n");
+                File.WriteAllText(bse, "TradeNo,Symbol,Qty,Price\n2001,RELIANCE,5,2450\n");
                 PathBox(form, "NSE FO").Text = nse;
                 PathBox(form, "BSE CASH").Text = bse;
                 Assert.Empty(Dialogs.Run(() => Dialogs.Call(form, "btnStart_Click", this, EventArgs.Empty)));
@@ -51,17 +54,40 @@ namespace MATCH.Tests.NewProtector
                 Assert.Contains("RPC sp_ImportOnlineTrades @Exchange='2'", log());
 
                 File.AppendAllText(nse, "1003,TCS,7,3500.75\n");
+                File.AppendAllText(bse, "2002,SBIN,3,610\n");
                 // The change is handled on the form's thread, so nothing is loaded until its
                 // messages are pumped.
                 Thread.Sleep(1500);
                 Assert.DoesNotContain("1003, 'TCS'", log());
-                for (int i = 0; i < 100 && !log().Contains("1003, 'TCS'"); i++)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(100);
-                }
+                Pump(() => log().Contains("1003, 'TCS'") && log().Contains("2002, 'SBIN'"));
                 Assert.Contains("BULK tbl_OnlineTrade (n_TradeNo, s_Symbol, n_Qty, n_Price) 1003, 'TCS', 7, 3500.7500", log());
                 Assert.DoesNotContain("1001, 'NIFTY'", log().Substring(log().IndexOf("1003")));
+                Assert.Single(log().Split('\n'), line => line.Contains("2001, 'RELIANCE'"));
+
+                // After Stop a change is not loaded.
+                Dialogs.Call(form, "btnStop_Click", this, EventArgs.Empty);
+                File.AppendAllText(nse, "1004,WIPRO,1,450\n");
+                Pump(() => false, 15);
+                Assert.DoesNotContain("1004, 'WIPRO'", log());
+
+                // After a second Start a change is loaded once, by the new start's watcher.
+                Assert.Empty(Dialogs.Run(() => Dialogs.Call(form, "btnStart_Click", this, EventArgs.Empty)));
+                log = fixture.LogFromNow();
+                File.AppendAllText(nse, "1005,ITC,2,440\n");
+                Pump(() => log().Contains("1005, 'ITC'"));
+                Pump(() => false, 10);
+                Assert.Single(log().Split('\n'), line => line.Contains("1005, 'ITC'"));
+                Assert.Equal("Import Completed successfully", grid[1, 15]);
+            }
+        }
+
+        /// <summary>Pumps the messages of the form's thread until done, at most tries times 0.1 s.</summary>
+        private static void Pump(Func<bool> done, int tries = 100)
+        {
+            for (int i = 0; i < tries && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(100);
             }
         }
 

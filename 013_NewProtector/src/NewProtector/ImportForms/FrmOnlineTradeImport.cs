@@ -251,6 +251,10 @@ namespace NewProtector.ImportForms
             // Keeps only the header row. i is the next grid row to fill, starting at 1 because row
             // 0 is fixed.
             c1FlexGridTradeImport.Rows.Count = i;
+            // The watchers of an earlier Start watched the rows just cleared, so they are let go.
+            foreach (FileSystemWatcher watcher in fsw.Keys)
+                watcher.Dispose();
+            fsw.Clear();
 
             foreach (TabPage tabPage in tabExchanges.TabPages)
             {
@@ -431,9 +435,10 @@ namespace NewProtector.ImportForms
             // it is resumed by double-click.
             if (rFlexRow.Style.Name == "SuccessRow")
             {
-                // Continues after the records already counted for this row. With 120 records
-                // loaded, the reload starts at record 121.
-                int iFirstRec = Convert.ToInt32(rFlexRow[8]) + 1;
+                // Continues after the lines already read for this row: the records counted,
+                // after the start line. With 120 records loaded from line 2, the reload starts at
+                // line 122.
+                int iFirstRec = Convert.ToInt32(rFlexRow[8]) + Math.Max(Convert.ToInt32(rFlexRow[10]), 1);
                
                 // Points RowNo at the watched row so that the AfterWatch callbacks update this row
                 // and not the one last touched by the first pass.
@@ -460,6 +465,10 @@ namespace NewProtector.ImportForms
         #region button clicks
         private void btnStop_Click(object sender, EventArgs e)
         {
+            // Changed files are no longer loaded once stopped; Start sets up new watchers.
+            firstRead = false;
+            foreach (FileSystemWatcher watcher in fsw.Keys)
+                watcher.EnableRaisingEvents = false;
             tabExchanges.Enabled = true;
             btnUncheckAll.Enabled = true;
             btnStart.Enabled = true;
@@ -638,6 +647,11 @@ namespace NewProtector.ImportForms
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                foreach (FileSystemWatcher watcher in fsw.Keys)
+                    watcher.Dispose();
             }
             base.Dispose(disposing);
         }
