@@ -105,6 +105,38 @@ namespace MATCH.Tests.ReportBuilder
                     Assert.Single(((HSSFPatriarch)sheet.DrawingPatriarch).Children);
                 }
             }
+
+            // Empty values are left out of a group's aggregates, and a group of one row averages
+            // to its value.
+            fixture.Answer("RBV001_Trades", ReportBuilderFixture.Trades + "|GAMMA,2026-01-21,,");
+            try
+            {
+                report = fixture.LoggedIn().OpenReport(41);
+                report.Columns["Amount"].AggregateType = AggregateTypes.Average;
+                viewer = fixture.Show(report);
+                using (viewer.FindForm())
+                {
+                    viewer.ExpandAll();
+                    string htm = Path.Combine(folder, "averages.htm"), xls = Path.Combine(folder, "averages.xls");
+                    report.Export(ExportFormats.HTM, htm, viewer);
+                    string html = File.ReadAllText(htm);
+                    Assert.Contains(">Client Name: ACME</TD><TD class=\"grc2\">40</TD><TD class=\"grc3\">516.92</TD>", html);
+                    Assert.Contains(">Client Name: BETA</TD><TD class=\"grc2\">5</TD><TD class=\"grc3\">500.00</TD>", html);
+                    Assert.Contains(">Client Name: GAMMA</TD><TD class=\"grc2\"></TD><TD class=\"grc3\">0.00</TD>", html);
+                    report.Export(ExportFormats.XLS, xls, viewer);
+                    using (FileStream stream = File.OpenRead(xls))
+                    {
+                        ISheet sheet = new HSSFWorkbook(stream).GetSheet("Trades by client");
+                        string[][] cells = Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => sheet.GetRow(r))
+                            .Select(r => r == null ? new string[0] : r.Cells.Select(c => c.ToString()).ToArray()).ToArray();
+                        Assert.Contains(cells, r => r.SequenceEqual(new[] { "Client Name: BETA", "5", "500.00" }));
+                    }
+                }
+            }
+            finally
+            {
+                fixture.Answer("RBV001_Trades", ReportBuilderFixture.Trades);
+            }
         }
 
         /// <summary>The text export of the report shown with every group expanded, its lines without printer codes.</summary>

@@ -776,7 +776,7 @@ namespace MATCH.ReportBuilder.Engine.Export
             }
             else if (dc.DataColumn.Aggregate == AggregateEnum.Average)
             {
-                if (endIndex == startIndex)
+                if (endIndex < startIndex)
                     return "0";
                 double res = 0;
                 for (int i = startIndex; i <= endIndex; i++)

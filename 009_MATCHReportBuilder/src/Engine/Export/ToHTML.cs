@@ -447,7 +447,8 @@ namespace MATCH.ReportBuilder.Engine.Export
 
         /// <summary>
         /// Computes a group subtotal over the grid rows from startIndex to endIndex, inclusive. For
-        /// example, rows 4 to 7 give a Count of 4.
+        /// example, rows 4 to 7 give a Count of 4. Empty values are left out, as the Excel export
+        /// does; the average still divides by every row.
         /// </summary>
         private object getAggregateValue(C1.Win.C1TrueDBGrid.C1DisplayColumn dc, int startIndex, int endIndex)
         {
@@ -462,7 +463,8 @@ namespace MATCH.ReportBuilder.Engine.Export
                 double sum = 0.0;
                 for (int i = startIndex; i <= endIndex; i++)
                 {
-                    sum += Convert.ToDouble(dc.DataColumn.CellValue(i));
+                    if (dc.DataColumn.CellValue(i) != DBNull.Value)
+                        sum += Convert.ToDouble(dc.DataColumn.CellValue(i));
                 }
                 return sum.ToString(dc.DataColumn.NumberFormat);
             }
@@ -470,44 +472,49 @@ namespace MATCH.ReportBuilder.Engine.Export
             else if (dc.DataColumn.Aggregate == AggregateEnum.Avg)
             {
                 double sum = 0.0;
-                // A group of exactly one row gives an average of 0, not that row's value.
-                if (endIndex == startIndex)
+                // A range without rows gives an average of 0.
+                if (endIndex < startIndex)
                 {
                     return sum.ToString(dc.DataColumn.NumberFormat);
                 }
                 for (int i = startIndex; i <= endIndex; i++)
                 {
-                    sum += Convert.ToDouble(dc.DataColumn.CellValue(i));
+                    if (dc.DataColumn.CellValue(i) != DBNull.Value)
+                        sum += Convert.ToDouble(dc.DataColumn.CellValue(i));
                 }
                 return (sum / (endIndex - startIndex + 1)).ToString(dc.DataColumn.NumberFormat);
             }
             //Max
             else if (dc.DataColumn.Aggregate == AggregateEnum.Max)
             {
-                double max = Convert.ToDouble(dc.DataColumn.CellValue(startIndex));
-                for (int i = startIndex + 1; i <= endIndex; i++)
+                double? max = null;
+                for (int i = startIndex; i <= endIndex; i++)
                 {
+                    if (dc.DataColumn.CellValue(i) == DBNull.Value)
+                        continue;
                     double val = Convert.ToDouble(dc.DataColumn.CellValue(i));
-                    if (max < val)
+                    if (max == null || max < val)
                     {
                         max = val;
                     }
                 }
-                return max.ToString(dc.DataColumn.NumberFormat);
+                return max == null ? "" : max.Value.ToString(dc.DataColumn.NumberFormat);
             }
             //Min
             else if (dc.DataColumn.Aggregate == AggregateEnum.Min)
             {
-                double max = Convert.ToDouble(dc.DataColumn.CellValue(startIndex));
-                for (int i = startIndex + 1; i <= endIndex; i++)
+                double? max = null;
+                for (int i = startIndex; i <= endIndex; i++)
                 {
+                    if (dc.DataColumn.CellValue(i) == DBNull.Value)
+                        continue;
                     double val = Convert.ToDouble(dc.DataColumn.CellValue(i));
-                    if (max > val)
+                    if (max == null || max > val)
                     {
                         max = val;
                     }
                 }
-                return max.ToString(dc.DataColumn.NumberFormat);
+                return max == null ? "" : max.Value.ToString(dc.DataColumn.NumberFormat);
             }
             else
             {
