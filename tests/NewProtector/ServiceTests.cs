@@ -254,7 +254,9 @@ namespace MATCH.Tests.NewProtector
                 string folder = TestFiles.NewFolder();
                 File.WriteAllText(Path.Combine(folder, name + ".xml"), "<BMS><OPM_UNDRLNG_MSTR><OUM_SMBL>GOLD</OUM_SMBL><OUM_SOM_CHRG>1.5</OUM_SOM_CHRG></OPM_UNDRLNG_MSTR></BMS>");
                 Compression.Zip.Compress(Path.Combine(folder, name + ".zip"), new[] { Path.Combine(folder, name + ".xml") });
-                exchange.Serve("/span/" + name + ".zip", File.ReadAllBytes(Path.Combine(folder, name + ".zip")));
+                // First the download is no zip: it is not recorded, so the next check fetches it
+                // again.
+                exchange.Serve("/span/" + name + ".zip", new byte[] { 1, 2, 3 });
                 fixture.Answer("sp_DoComputation.I", "Settings|s_Title,b_CompPositionLimit:bool,s_LastSPANFile,d_LastSPANFileUploadedAt,n_MarginCompServiceNo:int,s_HostName|NCDEX SPAN,false,,,280,");
                 fixture.Answer("sp_DoComputation.C", "Last|s_LastSpanFile,s_DownloadUrl,s_LastAutoDownloadedFileName|," + exchange.BaseUrl + "span/index.html,",
                     "Files|s_DownloadFileName|BMS_RA_yyyyMMdd.zip", "Ftp|s_FTPHost,s_FTPUserId,s_FTPPassword|,,");
@@ -268,6 +270,9 @@ namespace MATCH.Tests.NewProtector
                 // Downloads are checked at most once a minute since the last check.
                 FieldInfo checkedAt = typeof(ComputationService).GetField("lastDownFileCheckedAt", BindingFlags.NonPublic | BindingFlags.Instance);
                 service.Start();
+                WaitFor(() => { checkedAt.SetValue(service, DateTime.Now.AddHours(-1)); return log().Split(new[] { "sp_ExchangeMaster" }, StringSplitOptions.None).Length > 2; });
+                Assert.DoesNotContain("@Ps_Mode='A'", log());
+                exchange.Serve("/span/" + name + ".zip", File.ReadAllBytes(Path.Combine(folder, name + ".zip")));
                 WaitFor(() => { checkedAt.SetValue(service, DateTime.Now.AddHours(-1)); return log().Contains("@Ps_Mode='A'"); });
                 service.Stop();
 

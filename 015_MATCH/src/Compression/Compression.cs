@@ -289,7 +289,7 @@ namespace MATCH.Compression
             {
                 WriteZipLog("Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " ---> Error Message: " + ex.Message.ToString()+
                     " ---> Error StackTrace: " + ex.StackTrace.ToString());
-                return extractedFolder;
+                throw;
             }
         }
         public static void Decompress(string zipFilePath, string outputPath)
