@@ -390,15 +390,16 @@ namespace GreekCalcWrapper {
 
 	/// <summary>
 	/// Binding used when the process has 8-byte pointers. It mirrors Declarations32 declaration for
-	/// declaration, so any change to one must be repeated in the other.
+	/// declaration, only the decorated names differing, so any change to one must be repeated in
+	/// the other.
 	/// </summary>
 	class Declarations64 : Declaration {
 		/// <summary>
-		/// This uses the same library name and entry point strings as the 32-bit binding. Which
-		/// file is actually loaded depends on where the library is found when the process searches
-		/// for it.
+		/// The same library name as the 32-bit binding; which file is loaded depends on where the
+		/// process finds it. A 64-bit library decorates its C++ names without the 32-bit calling
+		/// convention (YA for YG) and marks references as 64-bit (AEAN for AAN).
 		/// </summary>
-		[DllImport("GreekValues.dll", EntryPoint="?BinoMialCalculation@@YGNV?$CStringT@DV?$StrTraitMFC_DLL@DV?$ChTraitsCRT@D@ATL@@@@@ATL@@0MMMMMMM@Z", CharSet=CharSet.Ansi)]
+		[DllImport("GreekValues.dll", EntryPoint="?BinoMialCalculation@@YANV?$CStringT@DV?$StrTraitMFC_DLL@DV?$ChTraitsCRT@D@ATL@@@@@ATL@@0MMMMMMM@Z", CharSet=CharSet.Ansi)]
 		public static extern double fnBinoMialCalculation(
 			[MarshalAs(UnmanagedType.LPStr)]
 			string CallPutFlag,        // [in] Identifies option as a call 'C' or a put 'P'
@@ -412,7 +413,7 @@ namespace GreekCalcWrapper {
 			float v,           // [in] volatility
 			float n);          // [in] number of steps 
 
-		[DllImport("GreekValues.dll", EntryPoint="?CalculateGreekValuesLastIV@@YGXNNNNNNHAAN0000HHH@Z", CharSet=CharSet.Ansi)]
+		[DllImport("GreekValues.dll", EntryPoint="?CalculateGreekValuesLastIV@@YAXNNNNNNHAEAN0000HHH@Z", CharSet=CharSet.Ansi)]
 		public static extern void fnCalculateGreekValuesLastIV(
 			double m_nIndexPrice, 
 			double m_nStrikePrice, 
@@ -431,7 +432,7 @@ namespace GreekCalcWrapper {
 			int m_nBinomialSteps);
 
 
-		[DllImport("GreekValues.dll", EntryPoint="?CallOptionValue@@YGNNNNNN@Z", CharSet=CharSet.Ansi)]
+		[DllImport("GreekValues.dll", EntryPoint="?CallOptionValue@@YANNNNNN@Z", CharSet=CharSet.Ansi)]
 		public static extern double fnCallOptionValue(
 			double nIndexPrice, 
 			double nStrikePrice, 
@@ -439,7 +440,7 @@ namespace GreekCalcWrapper {
 			double nHighSigma,
 			double nExpiryDays); 
 
-		[DllImport("GreekValues.dll", EntryPoint="?GreekBinomialCalculation@@YGNNNNNNNHHH@Z", CharSet=CharSet.Ansi)]
+		[DllImport("GreekValues.dll", EntryPoint="?GreekBinomialCalculation@@YANNNNNNNHHH@Z", CharSet=CharSet.Ansi)]
 		public static extern double fnGreekBinomialCalculation(
 			[MarshalAs(UnmanagedType.R8)]
 			double m_nIndexPrice, 
@@ -505,10 +506,10 @@ namespace GreekCalcWrapper {
 			int nCallOrPut,
 			double m_nDividentYield);
 
-		[DllImport("GreekValues.dll", EntryPoint="?NormalDensityFunction@@YGNN@Z", CharSet=CharSet.Ansi)]
+		[DllImport("GreekValues.dll", EntryPoint="?NormalDensityFunction@@YANN@Z", CharSet=CharSet.Ansi)]
 		public static extern double fnNormalDensityFunction(double value);
 
-		[DllImport("GreekValues.dll", EntryPoint="?PutOptionValue@@YGNNNNNN@Z", CharSet=CharSet.Ansi)]
+		[DllImport("GreekValues.dll", EntryPoint="?PutOptionValue@@YANNNNNN@Z", CharSet=CharSet.Ansi)]
 		public static extern double fnPutOptionValue(
 			double nIndexPrice, 
 			double nStrikePrice, 
@@ -516,7 +517,7 @@ namespace GreekCalcWrapper {
 			double nHighSigma,
 			double nExpiryDays); 
     
-		[DllImport("GreekValues.dll", EntryPoint="?StdNormal@@YGNN@Z", CharSet=CharSet.Ansi)]
+		[DllImport("GreekValues.dll", EntryPoint="?StdNormal@@YANN@Z", CharSet=CharSet.Ansi)]
 		public static extern double fnStdNormal(double value);
 
 		public override double BinoMialCalculation(
