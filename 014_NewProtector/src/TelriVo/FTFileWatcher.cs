@@ -426,8 +426,8 @@ namespace TelriVo
         }
 
         /// <summary>
-        /// Retries the oldest pending move every 30 seconds until it succeeds, so one file that
-        /// never moves holds back the rest.
+        /// Retries the oldest pending move every 30 seconds until it is done: moved, gone from its
+        /// folder, or refused access. A file that stays locked holds back the rest.
         /// </summary>
         private void MoveFailedFiles(object state)
         {
@@ -447,7 +447,20 @@ namespace TelriVo
                 }
                 try
                 {
-                    File.Move(pendingFiles.SourceFile, pendingFiles.DestinationPath);
+                    // A file that is gone has nothing left to move; one already at the
+                    // destination is replaced, as MoveFile does.
+                    if (File.Exists(pendingFiles.SourceFile))
+                    {
+                        if (File.Exists(pendingFiles.DestinationPath))
+                            File.Delete(pendingFiles.DestinationPath);
+                        File.Move(pendingFiles.SourceFile, pendingFiles.DestinationPath);
+                    }
+                    lock (lstPendingFilesToMove)
+                        lstPendingFilesToMove.Remove(pendingFiles);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // Access denied is not retried, as MoveFile does not queue it either.
                     lock (lstPendingFilesToMove)
                         lstPendingFilesToMove.Remove(pendingFiles);
                 }
