@@ -59,7 +59,7 @@ namespace MATCH.Tests.NewProtector
                 // messages are pumped.
                 Thread.Sleep(1500);
                 Assert.DoesNotContain("1003, 'TCS'", log());
-                Pump(() => log().Contains("1003, 'TCS'") && log().Contains("2002, 'SBIN'"));
+                ServiceTests.WaitFor(() => log().Contains("1003, 'TCS'") && log().Contains("2002, 'SBIN'"));
                 Assert.Contains("BULK tbl_OnlineTrade (n_TradeNo, s_Symbol, n_Qty, n_Price) 1003, 'TCS', 7, 3500.7500", log());
                 Assert.DoesNotContain("1001, 'NIFTY'", log().Substring(log().IndexOf("1003")));
                 Assert.Single(log().Split('\n'), line => line.Contains("2001, 'RELIANCE'"));
@@ -67,27 +67,19 @@ namespace MATCH.Tests.NewProtector
                 // After Stop a change is not loaded.
                 Dialogs.Call(form, "btnStop_Click", this, EventArgs.Empty);
                 File.AppendAllText(nse, "1004,WIPRO,1,450\n");
-                Pump(() => false, 15);
+                DateTime until = DateTime.Now.AddSeconds(1.5);
+                ServiceTests.WaitFor(() => DateTime.Now > until);
                 Assert.DoesNotContain("1004, 'WIPRO'", log());
 
                 // After a second Start a change is loaded once, by the new start's watcher.
                 Assert.Empty(Dialogs.Run(() => Dialogs.Call(form, "btnStart_Click", this, EventArgs.Empty)));
                 log = fixture.LogFromNow();
                 File.AppendAllText(nse, "1005,ITC,2,440\n");
-                Pump(() => log().Contains("1005, 'ITC'"));
-                Pump(() => false, 10);
+                ServiceTests.WaitFor(() => log().Contains("1005, 'ITC'"));
+                until = DateTime.Now.AddSeconds(1);
+                ServiceTests.WaitFor(() => DateTime.Now > until);
                 Assert.Single(log().Split('\n'), line => line.Contains("1005, 'ITC'"));
                 Assert.Equal("Import Completed successfully", grid[1, 15]);
-            }
-        }
-
-        /// <summary>Pumps the messages of the form's thread until done, at most tries times 0.1 s.</summary>
-        private static void Pump(Func<bool> done, int tries = 100)
-        {
-            for (int i = 0; i < tries && !done(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(100);
             }
         }
 
